@@ -1,0 +1,57 @@
+using System;
+
+namespace PRITAVIO.Evaluate
+{
+    /// <summary>
+    /// Buckets values in 0..1 into classes 1..10. NaN becomes 0, -9998 becomes 254 and -9999
+    /// becomes 255.
+    /// </summary>
+    public class TenNormalizeClassifier : ClassifiedDataProvider
+    {
+        FloatDataProvider provider;
+        int width;
+        float[] fdata;
+
+        public TenNormalizeClassifier(FloatDataProvider provider, int width)
+        {
+            this.provider = provider;
+            this.width = width;
+            this.fdata = new float[width];
+        }
+
+        public override int ClassCount()
+        {
+            return 10;
+        }
+
+        public override void GetRow(int row, byte[] data)
+        {
+            provider.GetRow(row, fdata);
+            for (int i = 0; i < width; i++)
+            {
+                float fv = fdata[i];
+                if (float.IsNaN(fv))
+                {
+                    data[i] = 0;
+                }
+                else if (fv == -9998f)
+                {
+                    data[i] = 254;
+                }
+                else if (fv == -9999f)
+                {
+                    data[i] = 255;
+                }
+                else if (fv <= 0) data[i] = 1;
+                else if (fv >= 1) data[i] = 10;
+                else
+                {
+                    // For example, 0.05 gives floor(1.5) = 1 and 0.35 gives 4. Values of 1 or more
+                    // are clamped to 10 earlier, so they never reach 11.
+                    data[i] = (byte)Math.Floor(1d + fv * 10f);
+                }
+            }
+            
+        }
+    }
+}

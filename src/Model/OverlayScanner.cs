@@ -1,0 +1,68 @@
+using System.Collections;
+using System.IO;
+using System.Runtime.CompilerServices;
+
+
+
+namespace PRITAVIO.Model
+{
+    /// <summary>
+    /// Lists overlay folders under a root in the same flat, indented form as the dataset list.
+    /// </summary>
+    public class OverlayScanner
+    {
+        public OverlayScanner()
+        {
+        }
+        
+        public ArrayList ScanFolder(string path)
+        {
+            ArrayList result = new ArrayList();
+            this.LoadFolder(result, path, 0);
+            return result;
+        }
+        
+        /// <summary>
+        /// A folder is an overlay when it directly contains any .dbf or .adf file.
+        /// </summary>
+        private bool IsOverlay(DirectoryInfo path)
+        {
+            if (path.GetFiles("*.dbf").Length != 0)
+            {
+                return true;
+            }
+            if (path.GetFiles("*.adf").Length != 0)
+            {
+                return true;
+            }
+            return false;
+        }
+        
+        private void LoadFolder(ArrayList list, string folderPath, int indent)
+        {
+            DirectoryInfo directoryInfo = new DirectoryInfo(folderPath);
+            DirectoryInfo[] directories = directoryInfo.GetDirectories();
+
+            foreach (DirectoryInfo directoryInfo2 in directories)
+            {
+                // Folders named "info" are skipped at every level; the match is case-sensitive.
+                if (directoryInfo2.Name != "info")
+                {
+                    if (this.IsOverlay(directoryInfo2))
+                    {
+                        OverlayItem val = new OverlayItem(directoryInfo2.FullName, indent, false);
+                        list.Add(val);
+                    }
+                    else
+                    {
+                        OverlayItem val2 = new OverlayItem(directoryInfo2.FullName, indent, true);
+                        list.Add(val2);
+                        // Non-overlay folders are listed and then searched recursively, one indent
+                        // deeper.
+                        this.LoadFolder(list, directoryInfo2.FullName, indent + 1);
+                    }
+                }
+            }
+        }
+    }
+}
