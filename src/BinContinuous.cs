@@ -1,4 +1,4 @@
-namespace PRITAVIO
+namespace PRITAVIO.Properties
 {
 	using System;
 	using System.Drawing;

@@ -9,7 +9,6 @@ using System.Text;
 
 using PRITAVIO.Dialogs;
 using PRITAVIO.Evaluate;
-using PRITAVIO.Views;
 using PRITAVIO.Model;
 
 namespace PRITAVIO

@@ -5,7 +5,6 @@ using System.ComponentModel;
 using System.Drawing;
 using System.Text;
 using System.Windows.Forms;
-using PRITAVIO.Function.VB;
 using PRITAVIO.Evaluate;
 using PRITAVIO.Model;
 using System.IO;

@@ -4,11 +4,9 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
 using PRITAVIO.Colours;
-using PRITAVIO.Computations;
 using PRITAVIO.Function;
 using PRITAVIO.Import;
 using PRITAVIO.Model;
-using PRITAVIO.Utils;
 using PRITAVIO;
 using PRITAVIO.Evaluate;
 

@@ -180,8 +180,6 @@ namespace PRITAVIO
         [DllImport("FENDABEXEngine.dll")]
         public static extern void SetMask(byte[] data, int width, int height, int stride);
         [DllImport("FENDABEXEngine.dll")]
-        public static extern void LayerLiveReport(IntPtr layer, float category);
-        [DllImport("FENDABEXEngine.dll")]
         public static extern void LayerLiveReportAddItem(float category);
         [DllImport("FENDABEXEngine.dll")]
         public static extern void LayerLiveClassRange(int mode, int startClass, int endClass);
@@ -225,7 +223,6 @@ namespace PRITAVIO
         #endregion
 
         private DataLayerType m_Type;
-        public DataLayerType Type { get { return m_Type; } }
 
         private PRITAVIO.Model.Project m_Project;
         public PRITAVIO.Model.Project Project { get { return m_Project; } }

@@ -10,7 +10,6 @@ using System.Windows.Forms;
 
 using PRITAVIO.Data;
 using PRITAVIO.Model;
-using PRITAVIO.Palettes;
 using PRITAVIO.Popups;
 using PRITAVIO.Properties;
 using PRITAVIO.Dialogs;

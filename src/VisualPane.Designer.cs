@@ -1567,7 +1567,7 @@ namespace PRITAVIO
 				float strWid = g2.MeasureString("" + layer.EffectiveMaximum, f).Width;
 				g2.DrawString("" + layer.EffectiveMaximum, f, Brushes.Black, 384 - strWid, -15);
 			}
-			BinContinuous.DrawHistogram(g2, 384, 80, layer);
+			Properties.BinContinuous.DrawHistogram(g2, 384, 80, layer);
 			g2.Dispose();
 			g.ReleaseHdc(hDC);
 			g.Dispose();

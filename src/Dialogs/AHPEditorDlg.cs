@@ -14,7 +14,7 @@ namespace PRITAVIO.Dialogs
     {
         private System.Windows.Forms.Button btnOK;
         private System.Windows.Forms.Button btnCancel;
-        private PRITAVIO.AHPGrid ahpGrid1;
+        private AHPGrid ahpGrid1;
         private System.Windows.Forms.Label lblRightLayer;
         private System.Windows.Forms.ComboBox cmbWeighting;
         private System.Windows.Forms.Label lblLeftLayer;
@@ -71,7 +71,7 @@ namespace PRITAVIO.Dialogs
             this.cmbWeighting = new System.Windows.Forms.ComboBox();
             this.lblLeftLayer = new System.Windows.Forms.Label();
             this.btnHelp = new System.Windows.Forms.Button();
-            this.ahpGrid1 = new PRITAVIO.AHPGrid();
+            this.ahpGrid1 = new AHPGrid();
             this.SuspendLayout();
             // 
             // btnOK
@@ -163,7 +163,7 @@ namespace PRITAVIO.Dialogs
             this.ahpGrid1.Name = "ahpGrid1";
             this.ahpGrid1.Size = new System.Drawing.Size(312, 208);
             this.ahpGrid1.TabIndex = 2;
-            this.ahpGrid1.SelChange += new PRITAVIO.AHPSelectionChange(this.ahpGrid1_SelChange);
+            this.ahpGrid1.SelChange += new AHPSelectionChange(this.ahpGrid1_SelChange);
             // 
             // AHPEditorDlg
             // 

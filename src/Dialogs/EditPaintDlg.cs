@@ -81,7 +81,7 @@ namespace PRITAVIO.Dialogs
 		private void InitializeComponent()
 		{
 			this.btnSave = new System.Windows.Forms.Button();
-			this.binPalette1 = new PRITAVIO.Controls.BinPalette();
+			this.binPalette1 = new BinPalette();
 			this.paintToolPalette1 = new PRITAVIO.Controls.PaintToolPalette();
 			this.picLayer = new System.Windows.Forms.PictureBox();
 			this.btnCancel = new System.Windows.Forms.Button();

@@ -24,7 +24,7 @@ namespace PRITAVIO.Popups
 			{
 				// The wait cursor is shown only when a load actually happens.
 				Cursor.Current = Cursors.WaitCursor;
-				m_MaskData = Popups.DataLayerItem.OpenDataLayer(m_Name);
+				m_MaskData = DataLayerItem.OpenDataLayer(m_Name);
 			}
 			
 			return m_MaskData;

@@ -6,8 +6,7 @@ using System.Windows.Forms;
 using System.IO;
 using PRITAVIO.Colours;
 
-using VisualModel;
-using PRITAVIO.Util;
+using static PRITAVIO.VisualModel;
 using PRITAVIO.Dialogs;
 
 namespace PRITAVIO.Properties
@@ -95,7 +94,7 @@ namespace PRITAVIO.Properties
             this.ctlCategoriesGroup = new PRITAVIO.ThemeGroupBox();
             this.ctlMaximum = new System.Windows.Forms.Label();
             this.ctlMinimum = new System.Windows.Forms.Label();
-            this.binPalette1 = new PRITAVIO.Properties.BinPalette();
+            this.binPalette1 = new BinPalette();
             this.ctlCategoryPanel = new System.Windows.Forms.Panel();
             this.ctlColors = new System.Windows.Forms.ComboBox();
             this.label2 = new System.Windows.Forms.Label();

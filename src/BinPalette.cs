@@ -1,0 +1,6 @@
+namespace PRITAVIO
+{
+    public class BinPalette : System.Windows.Forms.UserControl
+    {
+    }
+}

@@ -1,0 +1,6 @@
+namespace PRITAVIO.Colours
+{
+    public static class ColourManager
+    {
+    }
+}

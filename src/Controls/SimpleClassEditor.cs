@@ -1,0 +1,6 @@
+namespace PRITAVIO.Controls
+{
+    public class SimpleClassEditor : System.Windows.Forms.UserControl
+    {
+    }
+}

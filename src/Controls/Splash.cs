@@ -1,0 +1,6 @@
+namespace PRITAVIO.Controls
+{
+    public class Splash : System.Windows.Forms.UserControl
+    {
+    }
+}

@@ -1,0 +1,6 @@
+namespace PRITAVIO.Controls
+{
+    public class TransparencySlider : System.Windows.Forms.Form
+    {
+    }
+}

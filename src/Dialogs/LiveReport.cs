@@ -1,0 +1,6 @@
+namespace PRITAVIO.Dialogs
+{
+    public class LiveReport : System.Windows.Forms.Form
+    {
+    }
+}

@@ -1,0 +1,6 @@
+namespace PRITAVIO.Function.Parser
+{
+    public class Parser
+    {
+    }
+}

@@ -1,0 +1,9 @@
+using PRITAVIO.Model;
+
+namespace PRITAVIO
+{
+	public interface ICombinerFactory
+	{
+		DataLayerItem Construct(Project project);
+	}
+}

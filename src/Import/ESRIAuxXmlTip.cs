@@ -1,0 +1,6 @@
+namespace PRITAVIO.Import
+{
+    public class ESRIAuxXmlTip
+    {
+    }
+}

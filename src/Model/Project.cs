@@ -1,0 +1,6 @@
+namespace PRITAVIO.Model
+{
+    public class Project
+    {
+    }
+}

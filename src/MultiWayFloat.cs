@@ -1,0 +1,6 @@
+namespace PRITAVIO
+{
+    public class MultiWayFloat : System.Windows.Forms.Form
+    {
+    }
+}

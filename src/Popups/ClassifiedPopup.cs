@@ -1,0 +1,6 @@
+namespace PRITAVIO.Popups
+{
+    public class ClassifiedPopup : System.Windows.Forms.UserControl
+    {
+    }
+}

@@ -1,0 +1,6 @@
+namespace PRITAVIO.Popups
+{
+    public class MaskPopup : System.Windows.Forms.UserControl
+    {
+    }
+}

@@ -1,0 +1,6 @@
+namespace PRITAVIO.Popups
+{
+    public class OverlayPopup : System.Windows.Forms.UserControl
+    {
+    }
+}

@@ -1,0 +1,6 @@
+namespace PRITAVIO.Popups
+{
+    public class PrimaryIndicatorPopup : System.Windows.Forms.UserControl
+    {
+    }
+}

@@ -1,0 +1,6 @@
+namespace PRITAVIO.Properties
+{
+    public class ThemeGroupBox : System.Windows.Forms.GroupBox
+    {
+    }
+}
