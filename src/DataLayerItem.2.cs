@@ -580,7 +580,7 @@ namespace PRITAVIO
 			// The NODATA value written here matches the -999 nodata used by the float export.
 			writer.WriteLine("NODATA_value -999");
 			writer.WriteLine("xllcorner " + transform[0]);
-			writer.WriteLine("yllcorner " + transform[3]);
+			writer.WriteLine("yllcorner " + (transform[3] + height * transform[5]));
 			writer.WriteLine("cellsize " + transform[1]);
 			writer.Close();
 		}

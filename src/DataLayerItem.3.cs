@@ -23,7 +23,7 @@ namespace PRITAVIO
         /// Class layers go through ClassNormalizeProvider. Returns null when a two-way or reclass
         /// layer lacks an axis, and throws for an unknown type.
         /// </summary>
-        public FloatDataProvider NormalCompositeInput(double[] bounds, int width, int height, string projection)
+        public FloatDataProvider NormalCompositeInput(double[] bounds, int width, int height, string projection = null)
         {
             if (m_Type == DataLayerType.ContinuousData || m_Type == DataLayerType.OverlayRange)
             {
@@ -118,7 +118,7 @@ namespace PRITAVIO
             }
         }
 
-        public FloatDataProvider RawCompositeInput(double[] bounds, int width, int height, string projection)
+        public FloatDataProvider RawCompositeInput(double[] bounds, int width, int height, string projection = null)
         {
             FloatDataProvider rtn = FullRawCompositeInput(bounds, width, height, projection);
             if (HasDataMask())
@@ -141,7 +141,7 @@ namespace PRITAVIO
             }
             return rtn;
         }
-        private FloatDataProvider UncroppedContinuousInput(double[] bounds, int width, int height, string projection)
+        private FloatDataProvider UncroppedContinuousInput(double[] bounds, int width, int height, string projection = null)
         {
             if (m_Type == DataLayerType.ContinuousData)
             {
@@ -567,10 +567,8 @@ namespace PRITAVIO
                 string s = System.Text.Encoding.UTF8.GetString(fields, 8, 40).Trim();
                 rtn[v] = s;
                 ++bytesSoFar;
-                // Each record is read as 48 bytes, but the next read starts at the record index
-                // times 684, so records sit 684 bytes apart. The loop stops at the first short
-                // read, including a truncated final record.
-                stream.Position = bytesSoFar * 684;
+                // The loop stops at the first short read, including a truncated final record.
+                stream.Position = bytesSoFar * 48;
             }
             
             return rtn;

@@ -32,7 +32,7 @@ namespace PRITAVIO {
 			else if (m_Type == DataLayerType.CompositeLayer) {
 				writer.WriteAttributeString("type", "multi-criteria");
 				writer.WriteAttributeString("method", m_CompositeMethod.ToString());
-				if (m_CompositeMethod == CompositeMethod.Function) {
+				if (m_CompositeMethod == CompositeMethod.Standard) {
 					writer.WriteAttributeString("manual-function", m_ManualCompositeFunction.ToString());
 				}
 			} else if (m_Type == DataLayerType.TwoWayLayer) writer.WriteAttributeString("type", "combination");
@@ -798,7 +798,7 @@ namespace PRITAVIO {
 			for (int i = 0; i < BinCount; i++) {
 				logWriter.WriteStartElement("class");
 				// BinNames is indexed 1-based, so class i is written under name i + 1.
-				logWriter.WriteAttributeString("name", BinNames[i + 1]);
+				logWriter.WriteAttributeString("name", ClassName(i + 1));
 				Color cl = Colors[i];
 				logWriter.WriteAttributeString("color", string.Format("{0},{1},{2}", cl.R, cl.G, cl.B));
 				logWriter.WriteEndElement();

@@ -315,7 +315,7 @@ namespace PRITAVIO {
 					return;
 			} else {
 				try {
-					Directory.CreateDirectory( folder );
+					Directory.CreateDirectory( newPath );
 				} catch {
 					MessageBox.Show( this, "Unable to create the project folder.", Application.ProductName, MessageBoxButtons.OK, MessageBoxIcon.Error );
 					return;

@@ -539,7 +539,7 @@ namespace PRITAVIO
             }
 
             // Fall back on the smaller 1k dataset.
-			mcasFile = Path.Combine(path, "5k Dataset\\sample_1k.mcas");
+			mcasFile = Path.Combine(path, "1k Dataset\\sample_1k.mcas");
 			if(File.Exists(mcasFile))
 			{
 				nrmSamplePath = mcasFile;
@@ -1258,6 +1258,7 @@ namespace PRITAVIO
 						CategoricalEditor ce = new CategoricalEditor();
 						ce.Layers = GetNonInfluencedLayers(singleLayer, true);
 						ce.Layer = singleLayer;
+						ce.Changed += new LayerChangedEvent(ctlEditor_Changed);
 						ce.TypeChanged += new LayerTypeChangedEvent(ctlEditor_TypeChanged);
 						ce.Dock = DockStyle.Fill;
 						infoPanel.Controls.Add(ce);
@@ -2512,7 +2513,7 @@ namespace PRITAVIO
 			}
 			else
 			{
-				ctlVisualPane.Left = 356;
+				ctlVisualPane.Left = 336;
 				ctlVisualPane.Top = 68;
 			} 
 			

@@ -708,7 +708,7 @@ namespace PRITAVIO
 				else
 				{
 					int px = (int)(layer.Width * zoom * resolutionZoom);
-					int py = (int)(layer.Width * zoom * resolutionZoom);
+					int py = (int)(layer.Height * zoom * resolutionZoom);
 					double[] bounds;
 					layer.DrawTo(g, (int)(layer.X * zoom), (int)(layer.Y * zoom), px, py, true, true, out bounds);
 				}

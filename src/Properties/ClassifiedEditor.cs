@@ -71,9 +71,8 @@ namespace PRITAVIO.Properties
 
 					 grpClasses.Controls.Add(b);
 
-					 // BinNames is read with the 1-based class number, so it needs BinCount + 1
-					 // entries.
-					 string name = item.BinNames[index];
+					 // BinNames is read with the 1-based class number.
+					 string name = item.BinNames.ContainsKey(index) ? item.BinNames[index] : null;
 					 if (name == null)
 						 name = "Class " + index;
 

@@ -431,7 +431,7 @@ namespace PRITAVIO.Properties
 
       switch (m_Layer.CroppingMode)
       {
-        case CropMode.None:
+        case CropMode.DiscardData:
           ctlBoundsFunction.SelectedIndex = 0;
           break;
 
