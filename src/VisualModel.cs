@@ -113,6 +113,7 @@ namespace PRITAVIO
 		private MenuItem menuItem13;
 		private MenuItem menuEditViewer;
 		private MenuItem menuFileSaveAs;
+		private MenuItem menuFileExport;
 
         public static VisualModel MainWnd;
         private MenuItem menuItem14;
@@ -691,6 +692,7 @@ namespace PRITAVIO
             this.menuItem4 = new System.Windows.Forms.MenuItem();
             this.menuFileSave = new System.Windows.Forms.MenuItem();
             this.menuFileSaveAs = new System.Windows.Forms.MenuItem();
+            this.menuFileExport = new System.Windows.Forms.MenuItem();
             this.menuItem2 = new System.Windows.Forms.MenuItem();
             this.menuFilePageSetup = new System.Windows.Forms.MenuItem();
             this.menuFilePrint = new System.Windows.Forms.MenuItem();
@@ -763,6 +765,7 @@ namespace PRITAVIO
             this.menuItem4,
             this.menuFileSave,
             this.menuFileSaveAs,
+            this.menuFileExport,
             this.menuItem2,
             this.menuFilePageSetup,
             this.menuFilePrint,
@@ -804,32 +807,38 @@ namespace PRITAVIO
             this.menuFileSaveAs.Text = "Save &As...";
             this.menuFileSaveAs.Click += new System.EventHandler(this.menuFileSaveAs_Click);
             // 
+            // menuFileExport
+            // 
+            this.menuFileExport.Index = 5;
+            this.menuFileExport.Text = "&Export...";
+            this.menuFileExport.Click += new System.EventHandler(this.menuFileExport_Click);
+            // 
             // menuItem2
             // 
-            this.menuItem2.Index = 5;
+            this.menuItem2.Index = 6;
             this.menuItem2.Text = "-";
             // 
             // menuFilePageSetup
             // 
-            this.menuFilePageSetup.Index = 6;
+            this.menuFilePageSetup.Index = 7;
             this.menuFilePageSetup.Text = "Page Set&up...";
             this.menuFilePageSetup.Click += new System.EventHandler(this.menuFilePageSetup_Click);
             // 
             // menuFilePrint
             // 
-            this.menuFilePrint.Index = 7;
+            this.menuFilePrint.Index = 8;
             this.menuFilePrint.Shortcut = System.Windows.Forms.Shortcut.CtrlP;
             this.menuFilePrint.Text = "&Print...";
             this.menuFilePrint.Click += new System.EventHandler(this.menuFilePrint_Click);
             // 
             // menuItem14
             // 
-            this.menuItem14.Index = 8;
+            this.menuItem14.Index = 9;
             this.menuItem14.Text = "-";
             // 
             // menuFileRecentProjects
             // 
-            this.menuFileRecentProjects.Index = 9;
+            this.menuFileRecentProjects.Index = 10;
             this.menuFileRecentProjects.MenuItems.AddRange(new System.Windows.Forms.MenuItem[] {
             this.menuFileRecentProject1,
             this.menuFileRecentProject2,
@@ -867,12 +876,12 @@ namespace PRITAVIO
             // 
             // menuItem3
             // 
-            this.menuItem3.Index = 10;
+            this.menuItem3.Index = 11;
             this.menuItem3.Text = "-";
             // 
             // menuFileExit
             // 
-            this.menuFileExit.Index = 11;
+            this.menuFileExit.Index = 12;
             this.menuFileExit.Text = "E&xit";
             this.menuFileExit.Click += new System.EventHandler(this.menuFileExit_Click);
             // 
