@@ -85,13 +85,13 @@ namespace PRITAVIO.Properties
         private void InitializeComponent()
         {
             this.ctlBinCount = new System.Windows.Forms.ComboBox();
-            this.binGroupBox = new PRITAVIO.ThemeGroupBox();
+            this.binGroupBox = new PRITAVIO.Properties.ThemeGroupBox();
             this.btnInfo = new System.Windows.Forms.Button();
             this.btnSaveCategorical = new System.Windows.Forms.Button();
             this.btnContinuous = new System.Windows.Forms.Button();
             this.ctlLayerName = new System.Windows.Forms.TextBox();
             this.label1 = new System.Windows.Forms.Label();
-            this.ctlCategoriesGroup = new PRITAVIO.ThemeGroupBox();
+            this.ctlCategoriesGroup = new PRITAVIO.Properties.ThemeGroupBox();
             this.ctlMaximum = new System.Windows.Forms.Label();
             this.ctlMinimum = new System.Windows.Forms.Label();
             this.binPalette1 = new BinPalette();

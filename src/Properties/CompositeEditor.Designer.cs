@@ -212,7 +212,7 @@ namespace PRITAVIO.Properties
 			this.label1 = new System.Windows.Forms.Label();
 			this.ctlColors = new System.Windows.Forms.ComboBox();
 			this.lblFunction = new System.Windows.Forms.TextBox();
-			this.groupBox1 = new PRITAVIO.ThemeGroupBox();
+			this.groupBox1 = new PRITAVIO.Properties.ThemeGroupBox();
 			this.chkFillNoData = new System.Windows.Forms.CheckBox();
 			this.chkFill9999 = new System.Windows.Forms.CheckBox();
 			this.ctlManualFunction = new System.Windows.Forms.ComboBox();
@@ -225,7 +225,7 @@ namespace PRITAVIO.Properties
 			this.radioManualWeighting = new System.Windows.Forms.RadioButton();
 			this.radioAHPWeighting = new System.Windows.Forms.RadioButton();
 			this.btnAHPEdit = new System.Windows.Forms.Button();
-			this.binGroupBox = new PRITAVIO.ThemeGroupBox();
+			this.binGroupBox = new PRITAVIO.Properties.ThemeGroupBox();
 			this.ctlMaximum = new System.Windows.Forms.Label();
 			this.ctlMinimum = new System.Windows.Forms.Label();
 			this.ctlDistribution = new PRITAVIO.Controls.Distribution();
