@@ -29,22 +29,9 @@ struct Layer {
     void makeBinned();
 };
 
-uint8_t classOf(const Layer& l, float v);
-Layer* openRaster(const char* path);
-std::string wktFromUser(const char* proj);
-
-// Pixel mask set by SetMask/SetCurrentMask/UnionMask, in the mask layer's grid.
-struct MaskState {
-    bool set = false;
-    int mode = 0, width = 0, height = 0;
-    std::vector<uint8_t> cells;
-    bool inside(int x, int y) const { return cells[(size_t)y * width + x] != 0; }
-};
-extern MaskState g_mask;
-
 // Map coordinates to pixel for a geotransform (north-up or rotated).
 void geoToPixel(const double gt[6], double gx, double gy, double& px, double& py);
 
 struct Overlay;
-void drawOverlayPaths(void* graphics, const Overlay* o, uint32_t argb,
+void drawOverlayPaths(void* graphics, int width, int height, const Overlay* o, uint32_t argb,
                       double left, double top, double stepX, double stepY);

@@ -14,13 +14,13 @@ Layer::~Layer() { if (ds) GDALClose(ds); }
 
 bool Layer::isNoData(float v) const { return std::isnan(v) || v == noData; }
 
-uint8_t classOf(const Layer& l, float v)
+static uint8_t classOf(const Layer& l, float v)
 {
     if (l.isNoData(v)) return CLASS_NONE;
     if (v == -9999.f) return CLASS_9999;
     if (v == -9998.f) return CLASS_MASKED;
     long c = std::lround(v);
-    return (c < 0 || c > 253) ? CLASS_NONE : (uint8_t)c;
+    return (c < 0 || c > 253) ? (uint8_t)CLASS_NONE : (uint8_t)c;
 }
 
 void Layer::readFloat(int row, float* out) const
@@ -60,7 +60,7 @@ void Layer::makeBinned()
     if (ds) { GDALClose(ds); ds = nullptr; }
 }
 
-std::string wktFromUser(const char* proj)
+static std::string wktFromUser(const char* proj)
 {
     std::string out;
     if (!proj || !*proj) return out;
@@ -73,7 +73,7 @@ std::string wktFromUser(const char* proj)
     return out;
 }
 
-Layer* openRaster(const char* path)
+static Layer* openRaster(const char* path)
 {
     if (!path) return nullptr;
     GDALDatasetH ds = GDALOpenEx(path, GDAL_OF_RASTER | GDAL_OF_READONLY, nullptr, nullptr, nullptr);
@@ -222,16 +222,6 @@ static void closeSave()
     g_save = SaveState();
 }
 
-static void writeFloats(FILE* f, const float* v, size_t n)
-{
-    if (CPL_IS_LSB) { fwrite(v, 4, n, f); return; }
-    for (size_t i = 0; i < n; i++) {
-        float s = v[i];
-        CPL_SWAP32PTR(&s);
-        fwrite(&s, 4, 1, f);
-    }
-}
-
 static GDALDatasetH createTiff(const char* path, GDALDataType t, const char* projection,
                                const double* gt, int w, int h, double noData)
 {
@@ -245,8 +235,8 @@ static GDALDatasetH createTiff(const char* path, GDALDataType t, const char* pro
     return ds;
 }
 
-// format 0: GeoTIFF; format 1: ESRI float grid, the raw little-endian .flt only (the caller
-// writes the .hdr beside it).
+// format 0: GeoTIFF; format 1: ESRI float grid, the raw .flt only (the caller writes the .hdr
+// beside it).
 static BOOL startSave(int format, const char* path, const char* projection, const double* gt,
                       int w, int h, double noData, GDALDataType t)
 {
@@ -272,33 +262,26 @@ EXPORT BOOL LayerStartClassifiedSave(int format, const char* path, const char* p
     return startSave(format, path, projection, gt, w, h, noData, GDT_Int32);
 }
 
-EXPORT void LayerSaveAddFloatRow(int y, int xsize, const float* data)
+// ESRI float grids are written big-endian: the .hdr the caller writes names no byte order,
+// and readers then take MSBFIRST.
+static void addRow(int y, int xsize, const void* data, GDALDataType t)
 {
     int n = std::min(xsize, g_save.width);
-    if (y < 0 || y >= g_save.height) return;
+    if (y < 0 || y >= g_save.height || n <= 0) return;
     if (g_save.ds)
-        GDALRasterIO(GDALGetRasterBand(g_save.ds, 1), GF_Write, 0, y, n, 1, (void*)data, n, 1,
-                     GDT_Float32, 0, 0);
+        (void)!GDALRasterIO(GDALGetRasterBand(g_save.ds, 1), GF_Write, 0, y, n, 1, (void*)data, n, 1,
+                            t, 0, 0);
     else if (g_save.flt) {
+        std::vector<float> f(n);
+        GDALCopyWords(data, t, GDALGetDataTypeSizeBytes(t), f.data(), GDT_Float32, 4, n);
+        for (float& v : f) CPL_MSBPTR32(&v);
         fseek(g_save.flt, (long)y * g_save.width * 4, SEEK_SET);
-        writeFloats(g_save.flt, data, n);
+        fwrite(f.data(), 4, n, g_save.flt);
     }
 }
 
-EXPORT void LayerSaveAddIntRow(int y, int xsize, const int32_t* data)
-{
-    int n = std::min(xsize, g_save.width);
-    if (y < 0 || y >= g_save.height) return;
-    if (g_save.ds)
-        GDALRasterIO(GDALGetRasterBand(g_save.ds, 1), GF_Write, 0, y, n, 1, (void*)data, n, 1,
-                     GDT_Int32, 0, 0);
-    else if (g_save.flt) {
-        std::vector<float> f(data, data + n);
-        fseek(g_save.flt, (long)y * g_save.width * 4, SEEK_SET);
-        writeFloats(g_save.flt, f.data(), n);
-    }
-}
-
+EXPORT void LayerSaveAddFloatRow(int y, int xsize, const float* data) { addRow(y, xsize, data, GDT_Float32); }
+EXPORT void LayerSaveAddIntRow(int y, int xsize, const int32_t* data) { addRow(y, xsize, data, GDT_Int32); }
 EXPORT void LayerSaveComplete() { closeSave(); }
 
 // Writes the layer as GeoTIFF. Class data is written as Int16 with 0 as no data and class 255
@@ -344,3 +327,7 @@ EXPORT void LayerSaveFast(Layer* l, const char* filename)
     }
     fclose(f);
 }
+
+static struct RegisterDrivers {
+    RegisterDrivers() { GDALAllRegister(); }
+} registerDrivers;
