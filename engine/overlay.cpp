@@ -261,18 +261,20 @@ EXPORT void ExportOverlayXML(Overlay* o, const char* filename, Layer* coordLayer
 
 // ---- Layer coordinates to WGS84 longitude/latitude ----
 
-static OGRCoordinateTransformationH g_toWgs84 = nullptr;
+static OGRCoordinateTransformationH g_toWgs84 = nullptr, g_fromWgs84 = nullptr;
 
 EXPORT void EstablishTransformProjection(const char* projection)
 {
     if (g_toWgs84) OCTDestroyCoordinateTransformation(g_toWgs84);
-    g_toWgs84 = nullptr;
+    if (g_fromWgs84) OCTDestroyCoordinateTransformation(g_fromWgs84);
+    g_toWgs84 = g_fromWgs84 = nullptr;
     if (!projection || !*projection) return;
     OGRSpatialReferenceH src = OSRNewSpatialReference(nullptr), dst = OSRNewSpatialReference(nullptr);
     if (OSRSetFromUserInput(src, projection) == OGRERR_NONE && OSRSetWellKnownGeogCS(dst, "WGS84") == OGRERR_NONE) {
         OSRSetAxisMappingStrategy(src, OAMS_TRADITIONAL_GIS_ORDER);
         OSRSetAxisMappingStrategy(dst, OAMS_TRADITIONAL_GIS_ORDER);
         g_toWgs84 = OCTNewCoordinateTransformation(src, dst);
+        g_fromWgs84 = OCTNewCoordinateTransformation(dst, src);
     }
     OSRDestroySpatialReference(src);
     OSRDestroySpatialReference(dst);
@@ -283,6 +285,16 @@ EXPORT void TransformCoords(double* x, double* y)
 {
     double tx = *x, ty = *y;
     if (g_toWgs84 && OCTTransform(g_toWgs84, 1, &tx, &ty, nullptr)) {
+        *x = tx;
+        *y = ty;
+    }
+}
+
+// The inverse of TransformCoords: WGS84 longitude/latitude back to the established projection.
+EXPORT void ReverseTransformCoords(double* x, double* y)
+{
+    double tx = *x, ty = *y;
+    if (g_fromWgs84 && OCTTransform(g_fromWgs84, 1, &tx, &ty, nullptr)) {
         *x = tx;
         *y = ty;
     }
