@@ -50,7 +50,7 @@ namespace PRITAVIO
 			this.lblTitle.Name = "lblTitle";
 			this.lblTitle.Size = new System.Drawing.Size(336, 40);
 			this.lblTitle.TabIndex = 0;
-			this.lblTitle.Text = "Multi-Criteria Analysis Shell for Spatial Decision Support (MCAS-S)";
+			this.lblTitle.Text = "PRITAVIO";
 			// 
 			// lblVersion
 			// 
@@ -92,7 +92,7 @@ namespace PRITAVIO
 			this.Name = "AboutDlg";
 			this.ShowInTaskbar = false;
 			this.StartPosition = System.Windows.Forms.FormStartPosition.CenterParent;
-			this.Text = "About MCAS-S";
+			this.Text = "About PRITAVIO";
 			this.ResumeLayout(false);
 		}
 		#endregion

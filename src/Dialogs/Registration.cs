@@ -62,7 +62,7 @@ namespace PRITAVIO.Dialogs
 			this.lblIntro.Name = "lblIntro";
 			this.lblIntro.Size = new System.Drawing.Size(392, 44);
 			this.lblIntro.TabIndex = 0;
-			this.lblIntro.Text = "Please register your copy of the Multi-Criteria Analysis Shell for Spatial Decision Support (MCAS-S). " +
+			this.lblIntro.Text = "Please register your copy of PRITAVIO. " +
 				"The program cannot be used without registering.";
 			// 
 			// lblName

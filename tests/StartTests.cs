@@ -1,0 +1,40 @@
+using System.Reflection;
+using System.Windows.Forms;
+using Microsoft.Win32;
+using PRITAVIO.Dialogs;
+using Xunit;
+
+namespace PRITAVIO.Tests
+{
+	public class StartTests
+	{
+		static bool Registered()
+		{
+			RegistryKey key = Registry.CurrentUser.OpenSubKey("Software\\QUADERIO\\MCAS");
+			return key != null && true.ToString() == (key.GetValue("IsRegistered") ?? "").ToString();
+		}
+
+		[Fact]
+		public void FirstStartShowsDisclaimerThenRegistrationThenTheWindow()
+		{
+			VisualModel window = Ui.Window;
+			Assert.True(Ui.Run(() => window.Visible));
+			Assert.True(Registered());
+		}
+
+		[Fact]
+		public void DecliningRegistrationClosesTheProgramAndAsksAgainNextTime()
+		{
+			FieldInfo autoClose = typeof(VisualModel).GetField("gAutoClose", BindingFlags.Static | BindingFlags.NonPublic);
+			Ui.FirstRun();
+			bool asked = false;
+			Ui.Answer<Disclaimer>(d => Ui.Click(d, "ctlOK"));
+			Ui.Answer<Registration>(r => { asked = true; Ui.Click(r, "btnCancel"); });
+			Ui.Start();
+			Ui.WaitFor(() => asked && VisualModel.MainWnd != null && (bool)autoClose.GetValue(null));
+			Assert.False(Registered());
+			Ui.Run(() => VisualModel.MainWnd.Dispose());
+			autoClose.SetValue(null, false);
+		}
+	}
+}
