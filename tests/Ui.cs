@@ -174,9 +174,9 @@ namespace PRITAVIO.Tests
 					FirstRun();
 					Answer<Disclaimer>(d => Click(d, "ctlOK"));
 					Answer<Registration>(Register);
-					AnswerMessage(DialogResult.No);
 					Start();
-					WaitFor(() => VisualModel.MainWnd != null && VisualModel.MainWnd.Visible && PendingAnswers == 0);
+					WaitFor(() => VisualModel.MainWnd != null && VisualModel.MainWnd.Visible && PendingAnswers == 0 &&
+						!Application.OpenForms.Cast<Form>().Any(f => f.Modal));
 					s_Window = VisualModel.MainWnd;
 				}
 				return s_Window;
