@@ -138,7 +138,7 @@ EXPORT void AddOverlay(const Overlay* overlay, int col)
     if (overlay) g_overlays.emplace_back(overlay, (c >> 24) ? c : c | 0xFF000000);
 }
 
-// Pixel (0,0) sits at (left, top); a pixel steps stepX, stepY in map units. Returns a
+// Pixel (0,0)'s top left corner sits at (left, top); a pixel steps stepX, stepY in map units. Returns a
 // libgdiplus GpBitmap*, released with DisposeLayerBitmap.
 EXPORT void* CompleteBuildBitmap(double left, double top, double stepX, double stepY)
 {

@@ -184,8 +184,9 @@ void drawOverlayPaths(void* graphics, int width, int height, const Overlay* o, u
     };
     for (const OverlayPath& p : o->paths) {
         for (size_t i = 2; i + 1 < p.xy.size(); i += 2) {
-            double ax = (p.xy[i - 2] - left) / stepX, ay = (p.xy[i - 1] - top) / stepY;
-            double bx = (p.xy[i] - left) / stepX, by = (p.xy[i + 1] - top) / stepY;
+            // GDI+ puts pixel centres at whole coordinates; map (left, top) is pixel (0,0)'s corner.
+            double ax = (p.xy[i - 2] - left) / stepX - .5, ay = (p.xy[i - 1] - top) / stepY - .5;
+            double bx = (p.xy[i] - left) / stepX - .5, by = (p.xy[i + 1] - top) / stepY - .5;
             if (!clipSegment(ax, ay, bx, by, -2, -2, width + 2, height + 2)) { flush(); continue; }
             GpPointF a{(float)ax, (float)ay}, b{(float)bx, (float)by};
             if (run.empty() || run.back().X != a.X || run.back().Y != a.Y) { flush(); run.push_back(a); }

@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Text;
 
 namespace PRITAVIO.Tests
 {
@@ -55,6 +57,123 @@ namespace PRITAVIO.Tests
 			foreach (string sub in new[] { "Primary", "Classified", "Mask", "Overlay" })
 				Directory.CreateDirectory(Path.Combine(folder, "Data", sub));
 			return Path.Combine(folder, name + ".mcas");
+		}
+
+		/// <summary>
+		/// Writes a dBase III table. A field is "NAME:C:width" (text) or "NAME:N:width" (number); the rows
+		/// listed in deleted are marked deleted.
+		/// </summary>
+		public static void Dbf(string path, string[] fields, string[][] rows, params int[] deleted)
+		{
+			int[] widths = Array.ConvertAll(fields, f => int.Parse(f.Split(':')[2]));
+			int recordLength = 1;
+			foreach (int w in widths)
+				recordLength += w;
+			using (BinaryWriter b = new BinaryWriter(File.Create(path), Encoding.ASCII))
+			{
+				b.Write(new byte[] { 3, 124, 1, 1 });
+				b.Write(rows.Length);
+				b.Write((ushort)(33 + 32 * fields.Length));
+				b.Write((ushort)recordLength);
+				b.Write(new byte[20]);
+				foreach (string field in fields)
+				{
+					string[] f = field.Split(':');
+					b.Write(Encoding.ASCII.GetBytes(f[0].PadRight(11, '\0')));
+					b.Write((byte)f[1][0]);
+					b.Write(new byte[4]);
+					b.Write((byte)int.Parse(f[2]));
+					b.Write(new byte[15]);
+				}
+				b.Write((byte)0x0D);
+				for (int r = 0; r < rows.Length; r++)
+				{
+					b.Write((byte)(Array.IndexOf(deleted, r) >= 0 ? '*' : ' '));
+					for (int k = 0; k < fields.Length; k++)
+					{
+						string v = fields[k].Split(':')[1] == "N" ? rows[r][k].PadLeft(widths[k]) : rows[r][k].PadRight(widths[k]);
+						b.Write(Encoding.ASCII.GetBytes(v.Substring(0, widths[k])));
+					}
+				}
+				b.Write((byte)0x1A);
+			}
+		}
+
+		/// <summary>
+		/// Writes a shapefile (.shp, .shx and a .dbf with an ID field): shape type 1 takes each shape as
+		/// one point {x, y}, type 3 as one line {x0, y0, x1, y1, ...}.
+		/// </summary>
+		public static void Shapefile(string path, int type, params double[][] shapes)
+		{
+			Directory.CreateDirectory(Path.GetDirectoryName(path));
+			List<byte[]> records = new List<byte[]>();
+			double[] box = { double.MaxValue, double.MaxValue, double.MinValue, double.MinValue };
+			foreach (double[] s in shapes)
+			{
+				MemoryStream m = new MemoryStream();
+				BinaryWriter w = new BinaryWriter(m);
+				w.Write(type);
+				double[] own = { double.MaxValue, double.MaxValue, double.MinValue, double.MinValue };
+				for (int i = 0; i < s.Length; i += 2)
+				{
+					own[0] = Math.Min(own[0], s[i]); own[1] = Math.Min(own[1], s[i + 1]);
+					own[2] = Math.Max(own[2], s[i]); own[3] = Math.Max(own[3], s[i + 1]);
+				}
+				for (int k = 0; k < 4; k++)
+					box[k] = k < 2 ? Math.Min(box[k], own[k]) : Math.Max(box[k], own[k]);
+				if (type == 3)
+				{
+					foreach (double v in own)
+						w.Write(v);
+					w.Write(1);
+					w.Write(s.Length / 2);
+					w.Write(0);
+				}
+				foreach (double v in s)
+					w.Write(v);
+				records.Add(m.ToArray());
+			}
+			int shpLength = 100, offset = 100;
+			foreach (byte[] r in records)
+				shpLength += 8 + r.Length;
+			using (BinaryWriter shp = new BinaryWriter(File.Create(Path.ChangeExtension(path, ".shp"))))
+			using (BinaryWriter shx = new BinaryWriter(File.Create(Path.ChangeExtension(path, ".shx"))))
+			{
+				ShapeHeader(shp, shpLength, type, box);
+				ShapeHeader(shx, 100 + 8 * records.Count, type, box);
+				for (int i = 0; i < records.Count; i++)
+				{
+					shp.Write(BigEndian(i + 1));
+					shp.Write(BigEndian(records[i].Length / 2));
+					shp.Write(records[i]);
+					shx.Write(BigEndian(offset / 2));
+					shx.Write(BigEndian(records[i].Length / 2));
+					offset += 8 + records[i].Length;
+				}
+			}
+			string[][] ids = new string[shapes.Length][];
+			for (int i = 0; i < ids.Length; i++)
+				ids[i] = new[] { (i + 1).ToString() };
+			Dbf(Path.ChangeExtension(path, ".dbf"), new[] { "ID:N:6" }, ids);
+		}
+
+		static void ShapeHeader(BinaryWriter w, int length, int type, double[] box)
+		{
+			w.Write(BigEndian(9994));
+			w.Write(new byte[20]);
+			w.Write(BigEndian(length / 2));
+			w.Write(1000);
+			w.Write(type);
+			foreach (double v in box)
+				w.Write(v);
+			w.Write(new byte[32]);
+		}
+
+		static byte[] BigEndian(int v)
+		{
+			byte[] b = BitConverter.GetBytes(v);
+			Array.Reverse(b);
+			return b;
 		}
 	}
 }

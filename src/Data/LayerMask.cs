@@ -33,7 +33,7 @@ namespace PRITAVIO.Data
 
         /// <summary>
         /// Sets a cell to 1 where the layer value equals v exactly and never clears a cell, so
-        /// repeated calls build a union. Columns beyond the narrower of the two widths are ignored.
+        /// repeated calls build a union. Cells beyond the narrower width or height are ignored.
         /// </summary>
         public void UnionMask(IntPtr layer, double v)
         {
@@ -45,7 +45,7 @@ namespace PRITAVIO.Data
             else
                 s = width;
             float[] rowdata = new float[w];
-            for (int y = 0; y < h; y++)
+            for (int y = 0; y < h && y < height; y++)
             {
                 int rowidx = stride * y;
                 DataLayerItem.LayerGetFloatRow(layer, y, rowdata);

@@ -40,8 +40,11 @@ namespace PRITAVIO.Evaluate
                     byte cls = rows[k][i];
                     if (cls == 255)
                         nodata = -9999f;
-                    else if (cls == 254 && nodata != -9999f)
-                        nodata = -9998f;
+                    else if (cls == 254)
+                    {
+                        if (nodata != -9999f)
+                            nodata = -9998f;
+                    }
                     else if (cls != 0)
                     {
                         hasClass = true;
