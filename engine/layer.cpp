@@ -329,5 +329,5 @@ EXPORT void LayerSaveFast(Layer* l, const char* filename)
 }
 
 static struct RegisterDrivers {
-    RegisterDrivers() { GDALAllRegister(); }
+    RegisterDrivers() { CPLSetConfigOption("GDAL_PAM_ENABLED", "NO"); GDALAllRegister(); }
 } registerDrivers;
