@@ -542,10 +542,10 @@ namespace PRITAVIO
             }
             if (m_Path == null)
                 return null;
-            // A vat.adf file in the same folder takes priority over the .txt labels and the
+            // A vat.adf file in the grid folder takes priority over the .txt labels and the
             // attribute table. The file is looked up by fixed name, not from the layer's own file
             // name.
-            string path = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(m_Path), "vat.adf");
+            string path = System.IO.Path.Combine(m_Path, "vat.adf");
             if (!System.IO.File.Exists(path))
             {
                 return LoadSuppliedCategoricalLabelsTxt();

@@ -1,0 +1,314 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Drawing;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using PRITAVIO.Dialogs;
+using PRITAVIO.Popups;
+using PRITAVIO.Properties;
+using Xunit;
+
+namespace PRITAVIO.Tests
+{
+	/// <summary>
+	/// Jobs 7 to 20 of shared/JOBS.md, through the main window, the pane's drops and context menu,
+	/// the editors and the dialogs. Each test opens a small project of its own (see Project).
+	/// </summary>
+	public class LayerJobsTests
+	{
+		[Fact]
+		public void CategoricalRasterIsAskedOnDropAndItsEditorNamesAndSwitchesCategories()
+		{
+			string mcas = Project();
+			bool asked = false;
+			Ui.Answer<AskCategoricalDlg>(d => { asked = true; Ui.Click(d, "ctlCategorical"); });
+			DataLayerItem layer = Drop(new PrimaryItem(Primary(mcas, "landcover.tif")));
+			Assert.True(asked);
+			Assert.Equal(DataLayerType.DiskCategoricalData, layer.Type);
+
+			CategoricalEditor editor = Editor<CategoricalEditor>();
+			Assert.Equal(new[] { 10, 20 }, layer.GetCategorySet());
+			Ui.Run(() => Ui.Find(editor, "ctlCategoryPanel").Controls.OfType<TextBox>().First().Text = "Forest");
+			Assert.Equal("Forest", layer.CategoryNames[10]);
+
+			Ui.Run(() => ((ComboBox)Ui.Find(editor, "cmbType")).SelectedIndex = 1);
+			Assert.Equal(DataLayerType.DiskNumericalCategorical, layer.Type);
+			Ui.Run(() => Ui.Find(Editor<CategoricalEditor>(), "ctlCategoryPanel").Controls.OfType<TextBox>()
+				.Where(t => t.Left > 100).Last().Text = "7");
+			Assert.Equal(7f, layer.OverridenCategoryWeights[20]);
+		}
+
+		[Fact]
+		public void CategoricalEditorNamesTheCategoriesOfAGridFromItsAttributeTable()
+		{
+			string mcas = Project();
+			string grid = Grid(Primary(mcas, "crops"), (x, y) => x < 5 ? 1 : 2);
+			using (BinaryWriter vat = new BinaryWriter(File.Create(Path.Combine(grid, "vat.adf"))))
+			{
+				foreach (KeyValuePair<int, string> row in new Dictionary<int, string> { { 1, "Wheat" }, { 2, "Barley" } })
+				{
+					vat.Write(BigEndian(row.Key));
+					vat.Write(BitConverter.GetBytes(50));
+					vat.Write(System.Text.Encoding.ASCII.GetBytes(row.Value.PadRight(40)));
+				}
+			}
+			Ui.Answer<AskCategoricalDlg>(d => Ui.Click(d, "ctlCategorical"));
+			Drop(new PrimaryItem(grid));
+
+			Assert.Equal(new[] { "Wheat", "Barley" }, Ui.Run(() => Ui.Find(Editor<CategoricalEditor>(), "ctlCategoryPanel")
+				.Controls.OfType<TextBox>().Select(t => t.Text).ToArray()));
+		}
+
+		[Fact]
+		public void CompositeDraggedOntoThePaneWeighsItsInputsInTheEditor()
+		{
+			string mcas = Project();
+			DataLayerItem east = Drop(new PrimaryItem(Primary(mcas, "east.tif")));
+			DataLayerItem north = Drop(new PrimaryItem(Primary(mcas, "north.tif")));
+			DataLayerItem composite = Drop(new DragCombinerFactory(new CompositeFactory(Pane)));
+			Assert.Equal(DataLayerType.CompositeLayer, composite.Type);
+
+			Weigh(Editor<CompositeEditor>(), 1, 2);
+			Assert.Equal(new[] { 1f, 2f }, Ui.Run(() => composite.Weighting.Select(w => w.Weight).ToArray()));
+			Assert.Equal(new[] { east, north }, Ui.Run(() => composite.Weighting.Select(w => w.Layer).ToArray()));
+			byte[][] classes = Classes(composite);
+			Assert.Equal(5, classes[0][9]);
+			Assert.Equal(1, classes[9][0]);
+			Assert.Equal(3, classes[5][4]);
+		}
+
+		[Theory]
+		[InlineData(0, 3f)]
+		[InlineData(1, 2f)]
+		[InlineData(2, 1f)]
+		[InlineData(3, 2f)]
+		public void CompositeFunctionCombinesTheWeightedInputs(int function, float top)
+		{
+			string mcas = Project();
+			Drop(new PrimaryItem(Primary(mcas, "east.tif")));
+			Drop(new PrimaryItem(Primary(mcas, "north.tif")));
+			DataLayerItem composite = Drop(new DragCombinerFactory(new CompositeFactory(Pane)));
+			CompositeEditor editor = Editor<CompositeEditor>();
+			Weigh(editor, 1, 2);
+
+			Ui.Run(() => ((ComboBox)Ui.Find(editor, "ctlManualFunction")).SelectedIndex = function);
+			Assert.Equal(top, Values(composite)[0][9], 3);
+			Assert.Equal(0f, Values(composite)[9][0], 3);
+		}
+
+		// ---- The project, the pane and the editors ----
+
+		/// <summary>
+		/// A project of 10 x 10 rasters of 100 m cells: Primary/east.tif is x + 0.5 and north.tif
+		/// 9.5 - y (five even classes: two columns or rows each); Primary/landcover.tif the whole
+		/// numbers 10 (west half) and 20; Classified/soil.tif classes 1 (top half) and 2, named Sand
+		/// and Clay; Mask/regions.tif regions 1 (West, x &lt; 5) and 2 (East). It is opened empty.
+		/// </summary>
+		static string Project()
+		{
+			string mcas = Data.ProjectFolder();
+			string data = Path.Combine(Path.GetDirectoryName(mcas), "Data");
+			Data.Raster(Path.Combine(data, "Primary", "east.tif"), 10, 10, (x, y) => x + 0.5f);
+			Data.Raster(Path.Combine(data, "Primary", "north.tif"), 10, 10, (x, y) => 9.5f - y);
+			Data.Raster(Path.Combine(data, "Primary", "landcover.tif"), 10, 10, (x, y) => x < 5 ? 10 : 20);
+			Data.Classes(Path.Combine(data, "Classified", "soil.tif"), 10, 10, (x, y) => y < 5 ? 1 : 2);
+			File.WriteAllText(Path.Combine(data, "Classified", "soil.xml"), "<classified-data float-data=\"false\">" +
+				"<class name=\"Sand\" color=\"230,200,120\" /><class name=\"Clay\" color=\"120,80,40\" /></classified-data>");
+			Data.Classes(Path.Combine(data, "Mask", "regions.tif"), 10, 10, (x, y) => x < 5 ? 1 : 2);
+			File.WriteAllText(Path.Combine(data, "Mask", "regions.txt"), "1=West\n2=East\n");
+			File.WriteAllText(mcas, "<?xml version=\"1.0\" encoding=\"utf-8\"?><project version=\"3.2.0\"><layers /></project>");
+			Open(mcas);
+			return mcas;
+		}
+
+		static string Primary(string mcas, string name)
+		{
+			return Path.Combine(Path.GetDirectoryName(mcas), "Data", "Primary", name);
+		}
+
+		static string Classified(string mcas, string name)
+		{
+			return Path.Combine(Path.GetDirectoryName(mcas), "Data", "Classified", name);
+		}
+
+		/// <summary>Opens a project as File > Open does once its file is chosen.</summary>
+		static void Open(string mcas)
+		{
+			VisualModel window = Ui.Window;
+			MethodInfo open = typeof(VisualModel).GetMethod("OpenFile", BindingFlags.Instance | BindingFlags.NonPublic);
+			Assert.True(Ui.Run(() => (bool)open.Invoke(window, new object[] { mcas })));
+		}
+
+		static VisualPane Pane
+		{
+			get { return Ui.Window.Pane; }
+		}
+
+		static Model.Project CurrentProject
+		{
+			get { return Ui.Run(() => Ui.Window.Project); }
+		}
+
+		/// <summary>
+		/// Drops what a popup or toolbar button drags onto the pane, each drop 220 pixels right of
+		/// the last one's layer; returns the layer the drop selected.
+		/// </summary>
+		static DataLayerItem Drop(object item)
+		{
+			return Ui.Run(() =>
+			{
+				VisualPane pane = Pane;
+				Point at = pane.PointToScreen(new Point(120 + 220 * pane.Project.Layers.Count, 120));
+				MethodInfo onDrop = typeof(Control).GetMethod("OnDragDrop", BindingFlags.Instance | BindingFlags.NonPublic);
+				onDrop.Invoke(pane, new object[] { new DragEventArgs(new DataObject(item), 0, at.X, at.Y,
+					DragDropEffects.Copy, DragDropEffects.Copy) });
+				return pane.SingleSelectedLayer;
+			});
+		}
+
+		/// <summary>Clicks the middle of the layer's box on the pane, which selects it.</summary>
+		static void Select(DataLayerItem layer)
+		{
+			Ui.Run(() =>
+			{
+				VisualPane pane = Pane;
+				Point at = new Point((int)((layer.X + layer.Width / 2) * pane.ZoomFactor) - Private<int>(pane, "leftPos"),
+					(int)((layer.Y + layer.Height / 2) * pane.ZoomFactor) - Private<int>(pane, "topPos"));
+				Mouse(pane, "OnMouseDown", MouseButtons.Left, at.X, at.Y);
+				Mouse(pane, "OnMouseUp", MouseButtons.Left, at.X, at.Y);
+			});
+		}
+
+		/// <summary>Selects these layers together, as shift-clicks do.</summary>
+		static void SelectAll(params DataLayerItem[] layers)
+		{
+			Ui.Run(() =>
+			{
+				ArrayList selection = Private<ArrayList>(Pane, "m_Selection");
+				selection.Clear();
+				selection.AddRange(layers);
+				Pane.SelectionChanged();
+			});
+		}
+
+		/// <summary>Clicks an item of the pane's context menu (shown by a right click on a layer).</summary>
+		static void ContextMenu(string text)
+		{
+			Ui.Run(() => Private<ContextMenu>(Pane, "ctlItemContextMenu").MenuItems.Cast<MenuItem>()
+				.First(m => m.Text == text).PerformClick());
+		}
+
+		/// <summary>The editor the property panel shows for the selected layer.</summary>
+		static T Editor<T>() where T : Control
+		{
+			return Ui.Run(() => All<T>(Ui.Window).Single());
+		}
+
+		static IEnumerable<T> All<T>(Control parent) where T : Control
+		{
+			foreach (Control child in parent.Controls)
+			{
+				if (child is T)
+					yield return (T)child;
+				foreach (T inner in All<T>(child))
+					yield return inner;
+			}
+		}
+
+		/// <summary>
+		/// Types the weights into the composite editor's weight boxes, one a layer in the order
+		/// listed, and waits for the editor to apply them.
+		/// </summary>
+		static void Weigh(CompositeEditor editor, params float[] weights)
+		{
+			Ui.Run(() =>
+			{
+				TextBox[] boxes = Ui.Find(editor, "ctlWeightingPanel").Controls.OfType<TextBox>().ToArray();
+				for (int i = 0; i < weights.Length; i++)
+					boxes[i].Text = weights[i].ToString();
+			});
+			DataLayerItem layer = Private<DataLayerItem>(editor, "m_Layer");
+			Ui.WaitFor(() => layer.Weighting != null && layer.Weighting.Count == weights.Length);
+		}
+
+		/// <summary>The layer's classes on the 10 x 10 grid of the project's rasters, by row.</summary>
+		static byte[][] Classes(DataLayerItem layer)
+		{
+			return Ui.Run(() =>
+			{
+				Evaluate.ClassifiedDataProvider data = layer.ClassifiedData(Bounds, 10, 10, null);
+				return Enumerable.Range(0, 10).Select(y => { byte[] row = new byte[10]; data.GetRow(y, row); return row; }).ToArray();
+			});
+		}
+
+		/// <summary>The layer's values (before classes) on the 10 x 10 grid of the project's rasters.</summary>
+		static float[][] Values(DataLayerItem layer)
+		{
+			return Ui.Run(() =>
+			{
+				Evaluate.FloatDataProvider data = layer.RawCompositeInput(Bounds, 10, 10, null);
+				return Enumerable.Range(0, 10).Select(y => { float[] row = new float[10]; data.GetRow(y, row); return row; }).ToArray();
+			});
+		}
+
+		static double[] Bounds
+		{
+			get { return new double[] { 500000, 6000000, 501000, 5999000 }; }
+		}
+
+		/// <summary>
+		/// Writes an ArcInfo binary grid folder of whole numbers (uncompressed, one tile, the
+		/// statistics without a deviation) on the 10 x 10 grid of the project's rasters.
+		/// </summary>
+		static string Grid(string folder, Func<int, int, int> value)
+		{
+			Directory.CreateDirectory(folder);
+			byte[] header = new byte[308];
+			System.Text.Encoding.ASCII.GetBytes("GRID1.2").CopyTo(header, 0);
+			int[] words = { 16, 1, 20, 1, 288, 1, 292, 1, 296, 10, 300, 1, 304, 10 };
+			for (int i = 0; i < words.Length; i += 2)
+				BigEndian(words[i + 1]).CopyTo(header, words[i]);
+			BigEndian(100.0).CopyTo(header, 256);
+			BigEndian(100.0).CopyTo(header, 264);
+			File.WriteAllBytes(Path.Combine(folder, "hdr.adf"), header);
+			File.WriteAllBytes(Path.Combine(folder, "dblbnd.adf"),
+				new[] { 500000.0, 5999000.0, 501000.0, 6000000.0 }.SelectMany(BigEndian).ToArray());
+			int[] values = Enumerable.Range(0, 100).Select(i => value(i % 10, i / 10)).ToArray();
+			File.WriteAllBytes(Path.Combine(folder, "sta.adf"),
+				new double[] { values.Min(), values.Max(), values.Average(), 0 }.SelectMany(BigEndian).ToArray());
+			byte[] tile = values.SelectMany(BigEndian).ToArray();
+			byte[] magic = { 0, 0, 0x27, 0x0A, 0xFF, 0xFF, 0xFC, 0x14 };
+			byte[] cells = magic.Concat(new byte[92]).Concat(new[] { (byte)0, (byte)(tile.Length / 2) }).Concat(tile).ToArray();
+			BigEndian(cells.Length / 2).CopyTo(cells, 24);
+			File.WriteAllBytes(Path.Combine(folder, "w001001.adf"), cells);
+			byte[] index = magic.Concat(new byte[92]).Concat(BigEndian(50)).Concat(BigEndian(tile.Length / 2)).ToArray();
+			BigEndian(index.Length / 2).CopyTo(index, 24);
+			File.WriteAllBytes(Path.Combine(folder, "w001001x.adf"), index);
+			return folder;
+		}
+
+		static byte[] BigEndian(int v)
+		{
+			return Enumerable.Reverse(BitConverter.GetBytes(v)).ToArray();
+		}
+
+		static byte[] BigEndian(double v)
+		{
+			return Enumerable.Reverse(BitConverter.GetBytes(v)).ToArray();
+		}
+
+		static void Mouse(Control control, string handler, MouseButtons button, int x, int y)
+		{
+			typeof(Control).GetMethod(handler, BindingFlags.Instance | BindingFlags.NonPublic)
+				.Invoke(control, new object[] { new MouseEventArgs(button, 1, x, y, 0) });
+		}
+
+		static T Private<T>(object owner, string field)
+		{
+			return (T)owner.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(owner);
+		}
+	}
+}
