@@ -639,18 +639,17 @@ namespace PRITAVIO
 				m_Overlay.ColorChanged += new ColorChangedEvent(model_ColorChanged);
 				Controls.Add(m_Overlay);
 				m_Overlay.Visible = false;
+				if (m_Project != null)
+				{
+					m_Overlay.ColorMap = m_Project.OverlayColors;
+				}
+				else
+				{
+					m_Overlay.ColorMap = null;
+				}
 
 				ctlVisualPane.Overlays = m_Overlay;
 				ctlVisualPane.Invalidate();
-			}
-
-			if (m_Project != null)
-			{
-				m_Overlay.ColorMap = m_Project.OverlayColors;
-			}
-			else
-			{
-				m_Overlay.ColorMap = null;
 			}
 
 			// Reloads on every call while a project path is set, not only on creation.
