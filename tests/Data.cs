@@ -175,5 +175,20 @@ namespace PRITAVIO.Tests
 			Array.Reverse(b);
 			return b;
 		}
+	
+
+		/// <summary>A copy of the sample project beside the program, in a new folder; returns the path of its .mcas file.</summary>
+		public static string SampleProject()
+		{
+			string from = Path.Combine(Path.GetDirectoryName(typeof(VisualModel).Assembly.Location), "Sample");
+			string to = Ui.TempFolder();
+			foreach (string file in Directory.GetFiles(from, "*", SearchOption.AllDirectories))
+			{
+				string copy = Path.Combine(to, file.Substring(from.Length + 1));
+				Directory.CreateDirectory(Path.GetDirectoryName(copy));
+				File.Copy(file, copy);
+			}
+			return Path.Combine(to, "soils_at_risk.mcas");
+		}
 	}
 }

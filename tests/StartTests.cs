@@ -26,6 +26,7 @@ namespace PRITAVIO.Tests
 		public void DecliningRegistrationClosesTheProgramAndAsksAgainNextTime()
 		{
 			FieldInfo autoClose = typeof(VisualModel).GetField("gAutoClose", BindingFlags.Static | BindingFlags.NonPublic);
+			VisualModel running = VisualModel.MainWnd;
 			Ui.FirstRun();
 			bool asked = false;
 			Ui.Answer<Disclaimer>(d => Ui.Click(d, "ctlOK"));
@@ -35,6 +36,7 @@ namespace PRITAVIO.Tests
 			Assert.False(Registered());
 			Ui.Run(() => VisualModel.MainWnd.Dispose());
 			autoClose.SetValue(null, false);
+			VisualModel.MainWnd = running;
 		}
 	}
 }

@@ -125,10 +125,12 @@ namespace PRITAVIO.Popups
 		}
 
 		/// <summary>
-		/// Rescans the overlays; a missing Overlay folder lists nothing. Ticks are kept.
+		/// Rescans the overlays of the open project, whose colours it takes; a missing Overlay folder
+		/// lists nothing. Ticks are kept.
 		/// </summary>
 		public void Reload(string dataFolder)
 		{
+			m_ColorMap = VisualModel.MainWnd.Project.OverlayColors;
 			m_Root = Path.Combine(dataFolder, "Overlay");
 			m_Items = Directory.Exists(m_Root) ? new OverlayScanner().ScanFolder(m_Root) : new ArrayList();
 
