@@ -27,6 +27,7 @@ namespace PRITAVIO.Tests
 		{
 			FieldInfo autoClose = typeof(VisualModel).GetField("gAutoClose", BindingFlags.Static | BindingFlags.NonPublic);
 			VisualModel running = VisualModel.MainWnd;
+			Ui.Run(() => { if (running != null) running.Hide(); });
 			Ui.FirstRun();
 			bool asked = false;
 			Ui.Answer<Disclaimer>(d => Ui.Click(d, "ctlOK"));
@@ -37,6 +38,7 @@ namespace PRITAVIO.Tests
 			Ui.Run(() => VisualModel.MainWnd.Dispose());
 			autoClose.SetValue(null, false);
 			VisualModel.MainWnd = running;
+			Ui.Run(() => { if (running != null) running.Show(); });
 		}
 	}
 }
