@@ -110,7 +110,7 @@ namespace PRITAVIO.Properties
 		private bool FindSplit(out int splitIdx, int x)
 		{
 			// Squared pixel distance: d <= 9 means within 3 pixels. When several splits are that
-			// close, the last one checked wins.
+			// close, the nearest one wins.
 			int mind = 20;
 			bool found = false;
 
@@ -129,6 +129,7 @@ namespace PRITAVIO.Properties
 				if (d <= 9 && d < mind)
 				{
 					splitIdx = i;
+					mind = d;
 					found = true;
 				}
 			}

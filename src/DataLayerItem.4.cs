@@ -1193,8 +1193,8 @@ namespace PRITAVIO
         return Colors.Count;
       }
 
-      // Setting BinCount resets the colours and spreads the splits evenly from 0 up to m_MaxValue,
-      // not from the minimum. Example: value 4 and max 8 give splits 2, 4, 6. A value of 0 throws,
+      // Setting BinCount resets the colours and spreads the splits evenly from m_MinValue up to
+      // m_MaxValue. Example: value 4, min 0 and max 8 give splits 2, 4, 6. A value of 0 throws,
       // because the array length would be -1.
       set
       {
@@ -1204,7 +1204,7 @@ namespace PRITAVIO
 
         for (int i = 1; i < value; ++i)
         {
-          m_ClassSplits[i - 1] = m_MaxValue * i / value;
+          m_ClassSplits[i - 1] = m_MinValue + (m_MaxValue - m_MinValue) * i / value;
         }
 
         UpdateColors();

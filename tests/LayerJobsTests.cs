@@ -19,6 +19,11 @@ namespace PRITAVIO.Tests
 	/// </summary>
 	public class LayerJobsTests
 	{
+		static LayerJobsTests()
+		{
+			AppDomain.CurrentDomain.UnhandledException += (s, e) => File.AppendAllText("/tmp/t-layers/unhandled.txt", DateTime.Now + " " + e.ExceptionObject + "\n");
+			Application.ThreadException += (s, e) => File.AppendAllText("/tmp/t-layers/unhandled.txt", DateTime.Now + " T " + e.Exception + "\n");
+		}
 		[Fact]
 		public void CategoricalRasterIsAskedOnDropAndItsEditorNamesAndSwitchesCategories()
 		{
@@ -99,11 +104,121 @@ namespace PRITAVIO.Tests
 			Assert.Equal(0f, Values(composite)[9][0], 3);
 		}
 
+		[Theory]
+		[InlineData("chkFill9999", 0)]
+		[InlineData("chkFillNoData", 1)]
+		public void CompositeFillsMissingDataOfAnInputWhenTicked(string fill, int column)
+		{
+			string mcas = Project();
+			Drop(new PrimaryItem(Primary(mcas, "east.tif")));
+			Drop(new PrimaryItem(Primary(mcas, "gaps.tif")));
+			DataLayerItem composite = Drop(new DragCombinerFactory(new CompositeFactory(Pane)));
+			CompositeEditor editor = Editor<CompositeEditor>();
+			Weigh(editor, 1, 1);
+			Assert.False(Values(composite)[0][column] >= 0);
+
+			Ui.Run(() => ((CheckBox)Ui.Find(editor, fill)).Checked = true);
+			Assert.Equal(column / 9f, Values(composite)[0][column], 3);
+		}
+
+		[Fact]
+		public void CompositeClassCountSpreadsCustomSplitsOverTheLayersRange()
+		{
+			string mcas = Project();
+			Drop(new PrimaryItem(Primary(mcas, "height.tif")));
+			DataLayerItem composite = Drop(new DragCombinerFactory(new CompositeFactory(Pane)));
+			CompositeEditor editor = Editor<CompositeEditor>();
+			Ui.Run(() => Ui.Find(editor, "ctlWeightingPanel").Controls.OfType<CheckBox>().First().Checked = true);
+			Weigh(editor, 1);
+			Ui.Run(() => Type(Ui.Find(editor, "binGroupBox").Controls.OfType<TextBox>().Where(t => t.Left > 150).ElementAt(1), "103"));
+			Assert.Equal(DistributionMode.Custom, composite.DistributionMode);
+
+			Ui.Run(() => ((ComboBox)Ui.Find(editor, "ctlBinCount")).SelectedIndex = 2);
+			Assert.Equal(new byte[] { 1, 1, 1, 2, 2, 3, 3, 4, 4, 4 }, Classes(composite)[0]);
+		}
+
+		[Fact]
+		public void DraggingAClassSplitOnTheHistogramMovesTheNearestSplit()
+		{
+			string mcas = Project();
+			Drop(new PrimaryItem(Primary(mcas, "east.tif")));
+			Drop(new PrimaryItem(Primary(mcas, "north.tif")));
+			DataLayerItem composite = Drop(new DragCombinerFactory(new CompositeFactory(Pane)));
+			CompositeEditor editor = Editor<CompositeEditor>();
+			Weigh(editor, 1, 2);
+			Ui.Run(() =>
+			{
+				TextBox[] from = Ui.Find(editor, "binGroupBox").Controls.OfType<TextBox>().Where(t => t.Left > 150).ToArray();
+				Type(from[1], "1.5");
+				Type(from[2], "1.51");
+			});
+
+			Ui.Run(() =>
+			{
+				Control histogram = Ui.Find(editor, "binContinuous1");
+				histogram.Capture = true;
+				Mouse(histogram, "OnMouseDown", MouseButtons.Left, histogram.Width / 2, 10);
+				Mouse(histogram, "OnMouseMove", MouseButtons.Left, histogram.Width / 5, 10);
+				histogram.Capture = false;
+			});
+			Assert.Equal(0.6f, composite.ClassSplits[0], 1);
+			Assert.Equal(1.51f, composite.ClassSplits[1], 3);
+		}
+
+		[Fact]
+		public void CompositeWeighsByAhpPairwiseComparison()
+		{
+			string mcas = Project();
+			DataLayerItem east = Drop(new PrimaryItem(Primary(mcas, "east.tif")));
+			Drop(new PrimaryItem(Primary(mcas, "north.tif")));
+			DataLayerItem composite = Drop(new DragCombinerFactory(new CompositeFactory(Pane)));
+			CompositeEditor editor = Editor<CompositeEditor>();
+			Ui.Run(() =>
+			{
+				((RadioButton)Ui.Find(editor, "radioAHPWeighting")).Checked = true;
+				foreach (CheckBox input in Ui.Find(editor, "ctlWeightingPanel").Controls.OfType<CheckBox>())
+					input.Checked = true;
+			});
+
+			Ui.Answer<AHPEditorDlg>(d =>
+			{
+				Mouse(Ui.Find(d, "ahpGrid1"), "OnMouseDown", MouseButtons.Left, 80 + 24 + 12, 80 + 12);
+				((ComboBox)Ui.Find(d, "cmbWeighting")).SelectedIndex = 10;
+				Ui.Click(d, "btnOK");
+			});
+			Ui.Run(() => Ui.Click(editor, "btnAHPEdit"));
+			Assert.Equal(east, composite.Weighting[0].Layer);
+			Assert.Equal(new[] { 0.75f, 0.25f }, composite.Weighting.Select(w => w.Weight).ToArray());
+		}
+
+		[Fact]
+		public void CompositeFunctionFromTheFunctionEditorGivesItsValues()
+		{
+			string mcas = Project();
+			Drop(new PrimaryItem(Primary(mcas, "east.tif")));
+			Drop(new PrimaryItem(Primary(mcas, "north.tif")));
+			DataLayerItem composite = Drop(new DragCombinerFactory(new CompositeFactory(Pane)));
+			CompositeEditor editor = Editor<CompositeEditor>();
+			Ui.Run(() => ((RadioButton)Ui.Find(editor, "radioFunctionWeighting")).Checked = true);
+
+			Ui.Answer<FunctionEditorDlg>(d =>
+			{
+				Ui.Find(d, "txtFunction").Text = "{east} - 2 * [north]";
+				Ui.Click(d, "btnOK");
+			});
+			Ui.Run(() => Ui.Click(editor, "btnAHPEdit"));
+			Assert.Equal(CompositeMethod.Function, composite.CompositeMethod);
+			Assert.Equal(7.5f, Values(composite)[0][9], 3);
+			Assert.Equal(0.5f, Values(composite)[9][0], 3);
+		}
+
+
 		// ---- The project, the pane and the editors ----
 
 		/// <summary>
 		/// A project of 10 x 10 rasters of 100 m cells: Primary/east.tif is x + 0.5 and north.tif
-		/// 9.5 - y (five even classes: two columns or rows each); Primary/landcover.tif the whole
+		/// 9.5 - y (five even classes: two columns or rows each); height.tif 100.5 + x; gaps.tif
+		/// y + 0.5 but -9999 in column 0 and no data in column 1; landcover.tif the whole
 		/// numbers 10 (west half) and 20; Classified/soil.tif classes 1 (top half) and 2, named Sand
 		/// and Clay; Mask/regions.tif regions 1 (West, x &lt; 5) and 2 (East). It is opened empty.
 		/// </summary>
@@ -114,6 +229,8 @@ namespace PRITAVIO.Tests
 			Data.Raster(Path.Combine(data, "Primary", "east.tif"), 10, 10, (x, y) => x + 0.5f);
 			Data.Raster(Path.Combine(data, "Primary", "north.tif"), 10, 10, (x, y) => 9.5f - y);
 			Data.Raster(Path.Combine(data, "Primary", "landcover.tif"), 10, 10, (x, y) => x < 5 ? 10 : 20);
+			Data.Raster(Path.Combine(data, "Primary", "height.tif"), 10, 10, (x, y) => 100.5f + x);
+			Data.Raster(Path.Combine(data, "Primary", "gaps.tif"), 10, 10, (x, y) => x == 0 ? -9999 : x == 1 ? -1 : y + 0.5f, -1);
 			Data.Classes(Path.Combine(data, "Classified", "soil.tif"), 10, 10, (x, y) => y < 5 ? 1 : 2);
 			File.WriteAllText(Path.Combine(data, "Classified", "soil.xml"), "<classified-data float-data=\"false\">" +
 				"<class name=\"Sand\" color=\"230,200,120\" /><class name=\"Clay\" color=\"120,80,40\" /></classified-data>");
@@ -220,7 +337,7 @@ namespace PRITAVIO.Tests
 
 		/// <summary>
 		/// Types the weights into the composite editor's weight boxes, one a layer in the order
-		/// listed, and waits for the editor to apply them.
+		/// listed, and waits for the editor to apply them (a second after the last key).
 		/// </summary>
 		static void Weigh(CompositeEditor editor, params float[] weights)
 		{
@@ -230,8 +347,7 @@ namespace PRITAVIO.Tests
 				for (int i = 0; i < weights.Length; i++)
 					boxes[i].Text = weights[i].ToString();
 			});
-			DataLayerItem layer = Private<DataLayerItem>(editor, "m_Layer");
-			Ui.WaitFor(() => layer.Weighting != null && layer.Weighting.Count == weights.Length);
+			Ui.WaitFor(() => Private<TextBox>(editor, "reweightBox") == null);
 		}
 
 		/// <summary>The layer's classes on the 10 x 10 grid of the project's rasters, by row.</summary>
@@ -298,6 +414,13 @@ namespace PRITAVIO.Tests
 		static byte[] BigEndian(double v)
 		{
 			return Enumerable.Reverse(BitConverter.GetBytes(v)).ToArray();
+		}
+
+		/// <summary>Types the text into the box a key at a time.</summary>
+		static void Type(TextBox box, string text)
+		{
+			for (int i = 1; i <= text.Length; i++)
+				box.Text = text.Substring(0, i);
 		}
 
 		static void Mouse(Control control, string handler, MouseButtons button, int x, int y)
