@@ -162,8 +162,8 @@ namespace PRITAVIO.Dialogs
 		private string getRelativeFolder(string item, string parent)
 		{
 			string dir = Path.GetDirectoryName (item);
-			if (!parent.EndsWith("\\")) {
-				parent = parent + "\\";
+			if (!parent.EndsWith(Path.DirectorySeparatorChar.ToString())) {
+				parent = parent + Path.DirectorySeparatorChar;
 			}
 			if (dir.StartsWith(parent)) {
 				return dir.Substring(parent.Length);
@@ -213,7 +213,7 @@ namespace PRITAVIO.Dialogs
 			Enabled = false;			// Dim this form until the export is complete
 			log(destPath, "Starting export");
 			// locate mconvert.exe
-			string ExEnginePath = Path.Combine (Application.StartupPath, "mconvert.exe");
+			string ExEnginePath = Path.Combine (Path.GetDirectoryName (typeof (ExportDataSetDlg).Assembly.Location), "mconvert.exe");
 			try {
 				// count the number of items to convert
 				int totalConversions = 0;
@@ -241,7 +241,7 @@ namespace PRITAVIO.Dialogs
 							try {
 								int processerror;
 								convCount++;
-								string relativeFolder = "Primary\\" + getRelativeFolder (item.Name, m_Project.PrimaryFolder);
+								string relativeFolder = Path.Combine ("Primary", getRelativeFolder (item.Name, m_Project.PrimaryFolder));
 								string mconvFolder = Path.Combine (destPath, relativeFolder);
 								Directory.CreateDirectory (mconvFolder);
 								string mconvPath = Path.Combine (mconvFolder, Path.GetFileNameWithoutExtension(item.Name) + ".mcb");
@@ -282,7 +282,7 @@ namespace PRITAVIO.Dialogs
 								dlg.UpdateDisplay (convCount + "/" + totalConversions + ": " 
 									+ Path.GetFileNameWithoutExtension(maskItem.Name));
 								// Set the output path
-								string relativeFolder = "Mask\\" + getRelativeFolder (maskItem.Name, m_Project.MaskFolder);
+								string relativeFolder = Path.Combine ("Mask", getRelativeFolder (maskItem.Name, m_Project.MaskFolder));
 								string mconvFolder = Path.Combine (destPath, relativeFolder);
 								Directory.CreateDirectory (mconvFolder);
 								string mconvPath = Path.Combine (mconvFolder, Path.GetFileNameWithoutExtension(maskItem.Name) + ".mcb");
@@ -315,7 +315,7 @@ namespace PRITAVIO.Dialogs
 							+ Path.GetFileNameWithoutExtension(overlayItem.Path));
 						try {
 							// Set the output path
-							string relativeFolder = "Overlay\\" + getRelativeFolder (overlayItem.Path, m_Project.OverlayFolder);
+							string relativeFolder = Path.Combine ("Overlay", getRelativeFolder (overlayItem.Path, m_Project.OverlayFolder));
 							string overlayFolder = Path.Combine (destPath, relativeFolder);
 							Directory.CreateDirectory (overlayFolder);
 							string overlayPath = Path.Combine (overlayFolder, Path.GetFileNameWithoutExtension(overlayItem.Path) + ".ovl");
