@@ -283,31 +283,40 @@ namespace PRITAVIO {
 		}
 
 		/// <summary>
-		/// Writes a per-region report. The layer always takes the report path here. Multi-way mask
-		/// layers are counted in managed code; every other layer is passed to the native
-		/// LayerGenerateReport.
+		/// The layer's classes as the map draws them, over its bounds on the cells of
+		/// resolutionLayer, as a new engine layer that the caller disposes.
 		/// </summary>
-		public bool RegionReport(string reportPath, IntPtr regionData, Hashtable regionNames, bool bCellCount) {
+		private IntPtr ClassesOnGrid(DataLayerItem resolutionLayer) {
+			int[] size;
+			double[] bounds = AdjustBoundsForResolution(GeoBounds(), out size, resolutionLayer);
+			IntPtr classes = LayerCreateCombination();
+			LayerRecreateBin(classes, Projection, BuildAffineTransform(bounds, size[0], size[1]), size[0], size[1]);
+			ClassifiedDataProvider src = ClassifiedData(bounds, size[0], size[1], null);
+			byte[] row = new byte[size[0]];
+			for (int y = 0; src != null && y < size[1]; y++) {
+				src.GetRow(y, row);
+				LayerSetBinRow(classes, y, row);
+			}
+			return classes;
+		}
+
+		/// <summary>
+		/// Writes a per-region report of the layer's classes on the cells of resolutionLayer.
+		/// Multi-way mask layers are counted in managed code; every other layer is passed to the
+		/// native LayerGenerateReport.
+		/// </summary>
+		public bool RegionReport(string reportPath, IntPtr regionData, Hashtable regionNames, bool bCellCount, DataLayerItem resolutionLayer) {
 			// Special handling for multiway binary evaluation
 			if (m_Type == DataLayerType.MultiWayLayer && m_MultiWayFunction == 0) {
-				return GenerateMultiWayBinaryReport(reportPath, regionData, regionNames, bCellCount);
+				return GenerateMultiWayBinaryReport(reportPath, regionData, regionNames, bCellCount, resolutionLayer);
 			}
 
 			string header = "Region";
 			string regions = "";
 			if (gMask) header += ",Mask";
-			int report_count;
-			if (m_Type == DataLayerType.MultiWayLayer) {
-				// Multi-way layers report 101 percentage columns, from 0% to 100% inclusive. That
-				// is why report_count is 101 rather than 100.
-				for (int i = 0; i <= 100; i++) header += "," + i.ToString() + "%";
-				report_count = 101;
-			} else {
-				for (int i = 1; i <= BinCount; i++) {
-					if (BinNames.ContainsKey(i)) header += "," + BinNames[i];
-					else header = header + ",Class " + i.ToString();
-				}
-				report_count = BinCount;
+			for (int i = 1; i <= BinCount; i++) {
+				if (BinNames.ContainsKey(i)) header += "," + BinNames[i];
+				else header = header + ",Class " + i.ToString();
 			}
 			// Region names 1 to 200 are packed into one string, each followed by a '\x1'
 			// separator, including empty ones. Position therefore encodes the region number, and
@@ -316,25 +325,29 @@ namespace PRITAVIO {
 				if (regionNames.ContainsKey(i)) regions += (string)regionNames[i];
 				regions += '\x1';
 			}
-			return LayerGenerateReport(m_DataPtr, reportPath, regionData, header, regions, report_count, bCellCount);
+			IntPtr classes = ClassesOnGrid(resolutionLayer);
+			bool done = LayerGenerateReport(classes, reportPath, regionData, header, regions, BinCount, bCellCount);
+			LayerDispose(classes);
+			return done;
 		}
 
 		/// <summary>
-		/// Counts, for each region value, how many mask cells are "in" (byte 233) and how many are
-		/// "in" or "out" (233 or 255). Other byte values are ignored. Only the overlap of the two
+		/// Counts, for each region value, how many mask cells are "in" (class 2) and how many are
+		/// "in" or "out" (class 2 or 1). Other classes are ignored. Only the overlap of the two
 		/// rasters is scanned when their sizes differ.
 		/// </summary>
-		private bool GenerateMultiWayBinaryReport(string reportPath, IntPtr regionData, Hashtable regionNames, bool bCellCount) {
+		private bool GenerateMultiWayBinaryReport(string reportPath, IntPtr regionData, Hashtable regionNames, bool bCellCount, DataLayerItem resolutionLayer) {
 			StreamWriter writer = File.CreateText(reportPath);
 			int w, h, rw, rh;
 			Hashtable results = new Hashtable();
 			float noData = LayerGetNoData(regionData);
-			GetLayerSize(m_DataPtr, out w, out h);
+			IntPtr classes = ClassesOnGrid(resolutionLayer);
+			GetLayerSize(classes, out w, out h);
 			GetLayerSize(regionData, out rw, out rh);
 			byte[] buffer = new byte[w];
 			float[] regions = new float[rw];
 			for (int y = 0; y < h && y < rh; y++) {
-				LayerGetByteRow(m_DataPtr, y, buffer);
+				LayerGetByteRow(classes, y, buffer);
 				LayerGetFloatRow(regionData, y, regions);
 				for (int x = 0; x < w && x < rw; x++) {
 					float region = regions[x];
@@ -347,15 +360,16 @@ namespace PRITAVIO {
 							current = new Data.ReportRegion();
 							results[region] = current;
 						}
-						if (value == 233) {
+						if (value == 2) {
 							current.OnCount++;
 							current.TotalCount++;
-						} else if (value == 255) {
+						} else if (value == 1) {
 							current.TotalCount++;
 						}
 					}
 				}
 			}
+			LayerDispose(classes);
 
 			writer.WriteLine("Region,In,Out");
 			// We need to sort the list first
@@ -369,7 +383,7 @@ namespace PRITAVIO {
 			foreach (float index in regionList) {
 				Data.ReportRegion current = (Data.ReportRegion)results[index];
 				if (bCellCount) {
-					// A region with no cells of value 233 or 255 is left out of the output. In
+					// A region with no cells of class 1 or 2 is left out of the output. In
 					// fraction mode this also prevents a division by zero.
 					if (current.TotalCount > 0) {
 						// The float region value is cast to int to look up its name. A region

@@ -2479,9 +2479,11 @@ namespace PRITAVIO
 				m_LiveReport.Owner = this;
 			}
 
-			m_LiveReport.Reload(layer, regionPath, bCellCount, resolutionLayer);
-
+			// Shown first: a new window scales its controls when first shown, and would scale the
+			// grid's header buttons that Reload makes away from their columns.
 			m_LiveReport.Show();
+
+			m_LiveReport.Reload(layer, regionPath, bCellCount, resolutionLayer);
 
 			if(m_LiveReport.WindowState == FormWindowState.Minimized)
 			{

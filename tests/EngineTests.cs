@@ -383,7 +383,7 @@ namespace PRITAVIO.Tests
 				DataLayerItem layer = new DataLayerItem(s_Project, DataLayerItem.OpenClassifiedLayer(path), path, DataLayerType.DiskClassifiedData);
 				layer.BinCount = 3;
 				layer.BinNames[2] = "Wet";
-				Assert.True(layer.RegionReport(report, DataLayerItem.OpenDataLayer(regionPath), new Hashtable { { 1, "North" }, { 2, "South, east" } }, cellCount));
+				Assert.True(layer.RegionReport(report, DataLayerItem.OpenDataLayer(regionPath), new Hashtable { { 1, "North" }, { 2, "South, east" } }, cellCount, layer));
 			});
 			Assert.Equal("Region,Class 1,Wet,Class 3|" + rows, string.Join("|", File.ReadAllLines(report)));
 		}

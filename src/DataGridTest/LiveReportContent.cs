@@ -294,8 +294,8 @@ namespace DataGridTest
 				SelectCellRange(trackRow, trackCell, row, cc);
 				trackTimer.Start();
 			}
-
-			ClearSelection();
+			else
+				ClearSelection();
 		}
 
 		/// <summary>

@@ -57,9 +57,9 @@ namespace DataGridTest
 					btn.Left = liveReportContent1.ColumnStart(i) - hScrollBar.Value;
 					btn.Top = 0;
 					btn.Width = liveReportContent1.ColumnWidth(i);
-					// 20 matches the content's top offset, so the headers sit directly above the
-					// rows.
-					btn.Height = 20;
+					// The content's top offset is 20; Mono draws no text on a button lower than 22, so
+					// the content covers the last 2 pixels.
+					btn.Height = 22;
 					btn.Text = (string) report.Columns[i];
 					btn.Enter += new EventHandler(btn_Enter);
 					btn.Click += new EventHandler(btn_Click);

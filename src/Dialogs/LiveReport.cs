@@ -12,8 +12,8 @@ namespace PRITAVIO.Dialogs
 	/// <summary>
 	/// Report of a layer's classes by region, as a grid and a bar graph. Reload runs the layer's
 	/// RegionReport into a temporary file and reads it back as CSV: a header line of column
-	/// names ("Region", then "Mask" when a mask is set, then one per class, or 0% to 100% for a
-	/// multi-way layer, or In and Out for a multi-way mask), then one line per region: its name
+	/// names ("Region", then "Mask" when a mask is set, then one per class, or In and Out for a
+	/// multi-way mask), then one line per region: its name
 	/// (quoted when it holds a comma or quote; its number when unnamed) and one value per
 	/// column. Class column k holds class k. Selecting cells highlights those regions and
 	/// classes on the maps until the window closes.
@@ -140,13 +140,13 @@ namespace PRITAVIO.Dialogs
 		/// <summary>
 		/// regionPath is a raster of region numbers; names come from ReportingCategoryNames.
 		/// bCellCount reports cell counts, otherwise areas (fractions for a multi-way mask).
-		/// resolutionLayer is not used: the report is taken on the layer's own cells.
+		/// The layer's classes are counted on the cells of resolutionLayer.
 		/// </summary>
 		public void Reload(DataLayerItem layer, string regionPath, bool bCellCount, DataLayerItem resolutionLayer)
 		{
 			ClearLiveReport();
+			VisualModel.MainWnd.LiveReportRefresh();
 			m_Layer = layer;
-			// Multi-way layers (other than masks) report percentages 0 to 100, not classes.
 			m_Gray = layer.Type == DataLayerType.MultiWayLayer && layer.MultiWayFunction != 0;
 			m_RegionData = DataLayerItem.OpenDataLayer(regionPath);
 			Dictionary<int, string> names = DataLayerItem.ReportingCategoryNames(m_RegionData, regionPath);
@@ -155,7 +155,7 @@ namespace PRITAVIO.Dialogs
 			m_Columns.Clear();
 			m_SortColumn = -1;
 			string reportPath = Path.GetTempFileName();
-			bool ok = layer.RegionReport(reportPath, m_RegionData, new Hashtable(names), bCellCount);
+			bool ok = layer.RegionReport(reportPath, m_RegionData, new Hashtable(names), bCellCount, resolutionLayer);
 			string[] lines = ok ? File.ReadAllLines(reportPath) : new string[0];
 			File.Delete(reportPath);
 			if (lines.Length == 0)
@@ -185,6 +185,7 @@ namespace PRITAVIO.Dialogs
 			m_ClassColumn = (m_Columns.Count > 2 && (string)m_Columns[1] == "Mask") ? 2 : 1;
 			this.Text = "Live Report - " + layer.Caption + " by " + Path.GetFileNameWithoutExtension(regionPath);
 			ctlGrid.Report = this;
+			ctlGrid.RefreshContent();
 			ctlGraph.Report = this;
 		}
 
