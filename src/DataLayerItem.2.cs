@@ -749,22 +749,13 @@ namespace PRITAVIO
 				return;
 			}
 
-			 // Relative offsets are stretched along the shorter axis so a square view maps onto
-			 // the layer's non-square extent. For example, with width 200 and height 100, dy 0.5
-			 // becomes (0.5 - 0.25) * 2 = 0.5 and dy 0.25 becomes 0.
-			 double wid = Math.Abs(b[2] - b[0]), hei = Math.Abs(b[3] - b[1]);
-			if (wid > hei) {
-				dy = (float) (dy - (1 - (hei / wid)) / 2.0);
-				dy *= (float)(wid / hei);
-				ddx = dx;
-				ddy = dy;
-			}
-			else {
-				dx = (float) (dx - (1 - (wid / hei)) / 2.0);
-				dx *= (float)(hei / wid);
-				ddx = dx;
-				ddy = dy;
-			}
+			// Offsets are relative to the box; DrawTo draws the map at the extent's shape, as
+			// large as fits, centred in the box.
+			double wid = Math.Abs(b[2] - b[0]), hei = Math.Abs(b[3] - b[1]);
+			double rat = Math.Min(Width / wid, Height / hei);
+			double fx = rat * wid / Width, fy = rat * hei / Height;
+			ddx = (float)((dx - (1 - fx) / 2) / fx);
+			ddy = (float)((dy - (1 - fy) / 2) / fy);
 		}
 		private static float FindNormalizedPosition(double v, double lb, double ub) {
 			return (float) ((v - lb) / (ub - lb));

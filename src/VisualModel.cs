@@ -774,6 +774,7 @@ namespace PRITAVIO
             this.menuItem3,
             this.menuFileExit});
             this.menuItem1.Text = "&File";
+            this.menuItem1.Popup += new System.EventHandler(this.VisualModel_MenuStart);
             // 
             // menuFileNew
             // 
@@ -1904,6 +1905,8 @@ namespace PRITAVIO
 			
 			DemandCreateMaskPopup();
 			m_Mask.LoadProject(m_Project);
+			DemandCreateOverlay();
+			m_Overlay.SetCurrentOverlays(m_Project.OverlaySet);
 
 			// Saved at once so the new project file exists on disk.
 			SaveFile(m_CurrentProject);

@@ -1339,21 +1339,22 @@ namespace PRITAVIO
                     f2 = (float)e.MarginBounds.Height / wr;
 
                     float f4 = Math.Min(f1, f2);
+                    float f = Math.Max(f3, f4);
 
-                    g.TranslateTransform(-left, -top, System.Drawing.Drawing2D.MatrixOrder.Append);
+                    // Drawn on a bitmap that is then printed whole, as a single layer is: a printer's
+                    // Graphics under Mono puts text and images drawn from a source rectangle at 100/72
+                    // of their place.
+                    Bitmap bitmap = f4 > f3 ? new Bitmap(e.MarginBounds.Height, e.MarginBounds.Width) : new Bitmap(e.MarginBounds.Width, e.MarginBounds.Height);
+                    Graphics bg = Graphics.FromImage(bitmap);
+                    bg.TranslateTransform(-left * f, -top * f);
+                    DrawProject(bg, f, true, 1, false, Rectangle.Empty);
                     if (f4 > f3)
                     {
                         g.RotateTransform(90, System.Drawing.Drawing2D.MatrixOrder.Append);
-                        g.TranslateTransform(hr, 0, System.Drawing.Drawing2D.MatrixOrder.Append);
-                        g.ScaleTransform(f4, f4, System.Drawing.Drawing2D.MatrixOrder.Append);
-                        g.TranslateTransform(e.MarginBounds.Left, e.MarginBounds.Top, System.Drawing.Drawing2D.MatrixOrder.Append);
-                        DrawProject(g, 1.0f, true, f4, false, Rectangle.Empty);
+                        g.TranslateTransform(hr * f4, 0, System.Drawing.Drawing2D.MatrixOrder.Append);
                     }
-                    else
-                    {
-                        g.TranslateTransform(e.MarginBounds.Left, e.MarginBounds.Top, System.Drawing.Drawing2D.MatrixOrder.Append);
-                        DrawProject(g, 1.0f, true, f3, false, Rectangle.Empty);
-                    }
+                    g.TranslateTransform(e.MarginBounds.Left, e.MarginBounds.Top, System.Drawing.Drawing2D.MatrixOrder.Append);
+                    g.DrawImage(bitmap, 0, 0, bitmap.Width, bitmap.Height);
                 }
             }
             else
@@ -2091,6 +2092,7 @@ namespace PRITAVIO
 
         private void VisualPane_MouseWheel(object sender, MouseEventArgs e)
         {
+            Zoom(e.X, e.Y, e.Delta < 0);
         }
 	}
 }

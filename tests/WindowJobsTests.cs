@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Drawing;
+using System.Drawing.Printing;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -19,7 +20,7 @@ namespace PRITAVIO.Tests
 {
 	/// <summary>
 	/// The main window's jobs: new, open and save projects, the data popups and drops, masks,
-	/// overlays, the view, the viewer, several layers at once and the Help menu.
+	/// overlays, the view, the viewer, several layers at once, layer housekeeping, printing and the Help menu.
 	/// </summary>
 	public class WindowJobsTests
 	{
@@ -182,6 +183,8 @@ namespace PRITAVIO.Tests
 			Assert.Equal(0, Ui.Run(() => W.Project.Layers.Count));
 			Assert.Equal(Path.Combine(folder, "Data"), Ui.Run(() => W.DataFolder));
 			Assert.StartsWith("Lake - ", Ui.Run(() => W.Text));
+			Assert.Empty(Ui.Run(() => ((OverlayPopup)Get(W, "m_Overlay")).OverlaySet));
+			Assert.Contains("<overlays />", File.ReadAllText(Path.Combine(folder, "Lake.mcas")));
 		}
 
 		[Fact]
@@ -211,8 +214,8 @@ namespace PRITAVIO.Tests
 			});
 		}
 
-		/// <summary>Answers the next file dialog with a path, as a user typing it and pressing Open.</summary>
-		static void AnswerFileDialog(string path)
+		/// <summary>Answers the next common dialog (file, print, page setup): fill sets it up, then button is pressed.</summary>
+		static void AnswerCommonDialog(string button, Action<CommonDialog> fill)
 		{
 			System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer { Interval = 50 };
 			timer.Tick += (s, e) =>
@@ -221,11 +224,17 @@ namespace PRITAVIO.Tests
 				if (form == null)
 					return;
 				timer.Stop();
-				FileDialog dialog = (FileDialog)Get(form, "owner");
-				((ComboBox)Get(dialog, "fileNameComboBox")).Text = path;
-				((Button)Get(dialog, "openSaveButton")).PerformClick();
+				CommonDialog dialog = (CommonDialog)Get(form, "owner");
+				fill(dialog);
+				((Button)Get(dialog, button)).PerformClick();
 			};
 			timer.Start();
+		}
+
+		/// <summary>Answers the next file dialog with a path, as a user typing it and pressing Open.</summary>
+		static void AnswerFileDialog(string path)
+		{
+			AnswerCommonDialog("openSaveButton", d => ((ComboBox)Get(d, "fileNameComboBox")).Text = path);
 		}
 
 		[Theory]
@@ -233,7 +242,7 @@ namespace PRITAVIO.Tests
 		[InlineData("Recent Projects")]
 		public void FileMenuOpensAnEarlierProject(string item)
 		{
-			string first = Data.SampleProject(), second = Data.SampleProject();
+			string first = Data.SampleProject(), second = Data.SampleProject(), path = first;
 			Open(first);
 			Open(second);
 			Ui.Run(() =>
@@ -245,11 +254,14 @@ namespace PRITAVIO.Tests
 				}
 				else
 				{
-					Call(W, "OnMenuStart", EventArgs.Empty);
-					Ui.Menu(W, "File", item, "2 " + first);
+					// The sample's entry is kept with a backslash before the file name.
+					path = Path.GetDirectoryName(first) + "\\" + Path.GetFileName(first);
+					Registry.CurrentUser.CreateSubKey("Software\\FENDABEX\\MCAS").SetValue("RecentProject2", path);
+					Call(W.Menu.MenuItems[0], "OnPopup", EventArgs.Empty);
+					Ui.Menu(W, "File", item, "2 " + path);
 				}
 			});
-			Assert.Equal(first, Ui.Run(() => (string)Get(W, "m_CurrentProject")));
+			Assert.Equal(path, Ui.Run(() => (string)Get(W, "m_CurrentProject")));
 			Assert.Equal(Path.Combine(Path.GetDirectoryName(first), "Data"), Ui.Run(() => W.DataFolder));
 			Assert.Equal(4, Ui.Run(() => W.Project.Layers.Count(l => !l.IsBroken)));
 		}
@@ -481,6 +493,25 @@ namespace PRITAVIO.Tests
 		}
 
 		[Fact]
+		public void TheWheelZoomsInAndOutAtTheCursor()
+		{
+			Open(Data.SampleProject());
+			Ui.Run(() =>
+			{
+				Func<PointF> underCursor = () => new PointF((float)Get(W.Pane, "PanLeft") + 300 / W.Pane.ZoomFactor, (float)Get(W.Pane, "PanTop") + 200 / W.Pane.ZoomFactor);
+				PointF at = underCursor();
+				foreach (int delta in new[] { 120, -120, -120 })
+				{
+					float zoom = W.Pane.ZoomFactor;
+					Call(W.Pane, "OnMouseWheel", new MouseEventArgs(MouseButtons.None, 0, 300, 200, delta));
+					Assert.Equal(delta > 0 ? zoom * 2 : zoom / 2, W.Pane.ZoomFactor);
+					Assert.Equal(at, underCursor());
+				}
+				Assert.Equal("50%", ((ComboBox)Get(W, "ctlZoom")).Text);
+			});
+		}
+
+		[Fact]
 		public void TheToolsHideAndShowAgainBesideThePane()
 		{
 			Open(Data.SampleProject());
@@ -515,8 +546,10 @@ namespace PRITAVIO.Tests
 
 				DataLayerItem composite = LayerNamed("Soils at risk");
 				Rectangle box = Box(composite);
-				Call(W.Pane, "OnMouseMove", new MouseEventArgs(MouseButtons.None, 0, box.X + 30, box.Y + 100, 0));
+				Point cursor = new Point(box.X + 30, box.Y + 10);
+				Call(W.Pane, "OnMouseMove", new MouseEventArgs(MouseButtons.None, 0, cursor.X, cursor.Y, 0));
 				Assert.Same(composite, Get(viewer, "m_Layer"));
+				Assert.Equal(Picture(W.Pane).GetPixel(cursor.X, cursor.Y).ToArgb(), composite.Colors[composite.GetPointClass((float)Get(viewer, "m_DX"), (float)Get(viewer, "m_DY")) - 1].ToArgb());
 
 				float dx = (float)Get(viewer, "m_DX"), dy = (float)Get(viewer, "m_DY");
 				Bitmap shown = Picture((Control)Get(viewer, "ctlView"));
@@ -555,6 +588,178 @@ namespace PRITAVIO.Tests
 				Assert.Equal(150f, LayerNamed("Soils").Height);
 			});
 			Assert.True(Dirty);
+		}
+
+		/// <summary>Picks an item of a layer's menu, as a right click on the layer and a click on the item do.</summary>
+		static void LayerMenu(DataLayerItem layer, string item)
+		{
+			Call(W.Pane, "SetSelectedLayer", layer);
+			((MenuItem)Get(W.Pane, item)).PerformClick();
+		}
+
+		[Fact]
+		public void FixSourceGivesALayerWhoseFileMovedItsNewFile()
+		{
+			string mcas = Data.SampleProject();
+			string primary = Path.Combine(Path.GetDirectoryName(mcas), "Data", "Primary");
+			File.Move(Path.Combine(primary, "rainfall.tif"), Path.Combine(primary, "moved.tif"));
+			Open(mcas);
+			Ui.Answer<ChooseSourceDlg>(d =>
+			{
+				((ListBox)Ui.Find(d, "lstSources")).SelectedItem = "moved.tif";
+				Ui.Click(d, "btnOK");
+			});
+			Ui.Run(() =>
+			{
+				DataLayerItem rainfall = LayerNamed("Rainfall"), composite = LayerNamed("Soils at risk");
+				Assert.True(rainfall.IsBroken);
+				Assert.Equal(0, composite.GetPointClass(0.5, 0.5));
+				LayerMenu(rainfall, "menuChangeSource");
+
+				Assert.Equal(Path.Combine(primary, "moved.tif"), rainfall.LayerPath);
+				Assert.False(rainfall.IsBroken);
+				Assert.NotEqual(0, composite.GetPointClass(0.5, 0.5));
+			});
+			Assert.True(Dirty);
+		}
+
+		[Fact]
+		public void RemoveTakesALayerOutAndItsDependantsFollow()
+		{
+			Open(Data.SampleProject());
+			Ui.Run(() =>
+			{
+				DataLayerItem composite = LayerNamed("Soils at risk"), slope = LayerNamed("Slope");
+				LayerMenu(LayerNamed("Rainfall"), "menuDelete");
+
+				Assert.Equal(new[] { "Slope", "Soils", "Soils at risk" }, W.Project.Layers.Select(l => l.Caption).OrderBy(c => c));
+				Assert.Equal(new[] { slope }, composite.Weighting.Select(w => w.Layer));
+				Assert.NotEqual(0, composite.GetPointClass(0.5, 0.5));
+			});
+			Assert.True(Dirty);
+		}
+
+		[Fact]
+		public void AnUnderlayShowsThroughTheMapsAsTheSliderSets()
+		{
+			Open(Data.SampleProject());
+			Ui.Run(() =>
+			{
+				DataLayerItem soils = LayerNamed("Soils");
+				Point map = Box(LayerNamed("Rainfall")).Location + new Size(20, 20), under = Box(soils).Location + new Size(20, 20);
+				Color before = Picture(W.Pane).GetPixel(map.X, map.Y);
+				LayerMenu(soils, "menuUseAsUnderlay");
+				Control slider = (Control)Get(W.Pane, "transparencySlider1");
+				Assert.True(slider.Visible);
+				TrackBar track = (TrackBar)Get(slider, "ctlTrack");
+				track.Value = 20;
+				Call(track, "OnScroll", EventArgs.Empty);
+
+				Bitmap picture = Picture(W.Pane);
+				Color blend = picture.GetPixel(map.X, map.Y), soil = picture.GetPixel(under.X, under.Y);
+				Assert.InRange(blend.R, 0.2 * before.R + 0.8 * soil.R - 2, 0.2 * before.R + 0.8 * soil.R + 2);
+				Assert.InRange(blend.B, 0.2 * before.B + 0.8 * soil.B - 2, 0.2 * before.B + 0.8 * soil.B + 2);
+				Ui.Click(slider, "btnClose");
+				Assert.False(slider.Visible);
+				Assert.Equal(before, Picture(W.Pane).GetPixel(map.X, map.Y));
+			});
+		}
+
+		[Fact]
+		public void ATemporalSeriesAddsALayerForEachTickedDate()
+		{
+			string mcas = Data.ProjectFolder();
+			string series = Path.Combine(Path.GetDirectoryName(mcas), "Data", "Primary", "rain");
+			foreach (string month in new[] { "01", "02", "03" })
+				Data.Raster(Path.Combine(series, "rain2007" + month + ".tif"), 8, 6, (x, y) => x + 8 * y + 0.5f);
+			Open(WriteProject(mcas, "<layers />"));
+			Ui.Answer<TemporalImportDlg>(d =>
+			{
+				((CheckedListBox)Ui.Find(d, "lstDates")).SetItemChecked(1, false);
+				Ui.Click(d, "btnOK");
+			});
+			Ui.Run(() =>
+			{
+				Toolbar("nPrimaryDropDownOffset");
+				Drop(new PrimaryItem(series), new Point(150, 150));
+
+				Assert.Equal(new[] { "rain January 2007", "rain March 2007" }, W.Project.Layers.Select(l => l.Caption).OrderBy(c => c));
+				Assert.Equal(new[] { "rain200701.tif", "rain200703.tif" }, W.Project.Layers.Select(l => Path.GetFileName(l.LayerPath)).OrderBy(c => c));
+			});
+		}
+
+		/// <summary>
+		/// A preview of a printed page on a bitmap of the page's size, with the page's margins (Mono's
+		/// PreviewPrintController makes every page upright, landscape or not).
+		/// </summary>
+		class PagePreview : PrintController
+		{
+			public Bitmap Page;
+			public Rectangle Margins;
+
+			public override Graphics OnStartPage(PrintDocument document, PrintPageEventArgs e)
+			{
+				Size paper = new Size(e.PageSettings.PaperSize.Width, e.PageSettings.PaperSize.Height);
+				Page = e.PageSettings.Landscape ? new Bitmap(paper.Height, paper.Width) : new Bitmap(paper.Width, paper.Height);
+				Margins = e.MarginBounds;
+				return Graphics.FromImage(Page);
+			}
+		}
+
+		/// <summary>Prints through print, answering the print dialog, to a preview that the test sets.</summary>
+		static PagePreview Printed(Action print)
+		{
+			PagePreview preview = new PagePreview();
+			((PrintDocument)Get(W.Pane, "ctlPrintLayer")).PrintController = preview;
+			AnswerCommonDialog("accept_button", d => { });
+			print();
+			return preview;
+		}
+
+		/// <summary>Where a page shows the colours.</summary>
+		static Rectangle Extent(Bitmap page, IEnumerable<Color> colours)
+		{
+			HashSet<int> argb = new HashSet<int>(colours.Select(c => c.ToArgb()));
+			int left = page.Width, top = page.Height, right = 0, bottom = 0;
+			for (int y = 0; y < page.Height; y++)
+				for (int x = 0; x < page.Width; x++)
+					if (argb.Contains(page.GetPixel(x, y).ToArgb()))
+					{
+						left = Math.Min(left, x); top = Math.Min(top, y);
+						right = Math.Max(right, x + 1); bottom = Math.Max(bottom, y + 1);
+					}
+			return Rectangle.FromLTRB(left, top, right, bottom);
+		}
+
+		/// <summary>
+		/// Page Setup's orientation, then File > Print and Print... on a layer: the maps fill the page's margins
+		/// along one side, turned a quarter where that makes them larger (the sample is wider than high).
+		/// </summary>
+		[Theory]
+		[InlineData(false)]
+		[InlineData(true)]
+		public void PrintingDrawsTheMapsInsideThePageMargins(bool landscape)
+		{
+			Open(Data.SampleProject());
+			Ui.Run(() =>
+			{
+				AnswerCommonDialog("button_ok", d => ((RadioButton)Get(d, landscape ? "radio_landscape" : "radio_portrait")).Checked = true);
+				Ui.Menu(W, "File", "Page Setup...");
+				PagePreview project = Printed(() => Ui.Menu(W, "File", "Print..."));
+				DataLayerItem soils = LayerNamed("Soils");
+				PagePreview layer = Printed(() => LayerMenu(soils, "menuPrint"));
+
+				Assert.Equal(landscape, project.Page.Width > project.Page.Height);
+				Rectangle margins = project.Margins;
+				Rectangle maps = Extent(project.Page, W.Project.Layers.SelectMany(l => l.Colors)), map = Extent(layer.Page, soils.Colors);
+				Assert.True(margins.Contains(maps) && margins.Contains(map), maps + " " + map + " in " + margins);
+				// The sample's maps span 640 x 350 and its boxes are 200 x 150.
+				int along = Math.Max(margins.Width, margins.Height), across = Math.Min(margins.Width, margins.Height);
+				Assert.InRange(Math.Max(maps.Width, maps.Height), along - 3, along);
+				Assert.InRange(Math.Min(maps.Width, maps.Height), 350 * along / 640 - 3, 350 * along / 640);
+				Assert.Equal(landscape, maps.Width > maps.Height);
+				Assert.InRange(Math.Min(map.Width, map.Height), across - 3, across);
+			});
 		}
 
 		[Fact]
