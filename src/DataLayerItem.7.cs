@@ -531,6 +531,7 @@ namespace PRITAVIO
 			}
 
 			if ((m_Type == DataLayerType.DiskData) ||
+			    (m_Type == DataLayerType.DiskClassifiedData) ||
 			    (m_Type == DataLayerType.DiskCategoricalData) ||
 			    (m_Type == DataLayerType.DiskNumericalCategorical) ||
 			    (m_Type == DataLayerType.UserLayer))

@@ -19,11 +19,6 @@ namespace PRITAVIO.Tests
 	/// </summary>
 	public class LayerJobsTests
 	{
-		static LayerJobsTests()
-		{
-			AppDomain.CurrentDomain.UnhandledException += (s, e) => File.AppendAllText("/tmp/t-layers/unhandled.txt", DateTime.Now + " " + e.ExceptionObject + "\n");
-			Application.ThreadException += (s, e) => File.AppendAllText("/tmp/t-layers/unhandled.txt", DateTime.Now + " T " + e.Exception + "\n");
-		}
 		[Fact]
 		public void CategoricalRasterIsAskedOnDropAndItsEditorNamesAndSwitchesCategories()
 		{
@@ -210,6 +205,122 @@ namespace PRITAVIO.Tests
 			Assert.Equal(CompositeMethod.Function, composite.CompositeMethod);
 			Assert.Equal(7.5f, Values(composite)[0][9], 3);
 			Assert.Equal(0.5f, Values(composite)[9][0], 3);
+		}
+
+		[Fact]
+		public void ReclassMapsTheClassesOfItsSourceToNewClassesInTheEditor()
+		{
+			string mcas = Project();
+			Drop(new ClassifiedItem(Classified(mcas, "soil.tif")));
+			DataLayerItem reclass = Drop(new DragCombinerFactory(new ReclassFactory()));
+			Assert.Equal(DataLayerType.ReclassLayer, reclass.Type);
+
+			CategoricalEditor editor = Editor<CategoricalEditor>();
+			Ui.Run(() => ((ComboBox)Ui.Find(editor, "cmbSource")).SelectedIndex = 0);
+			Ui.Run(() =>
+			{
+				PickClass(Ui.Find(editor, "binPalette1"), 3, reclass.BinCount);
+				Control panel = Ui.Find(editor, "ctlCategoryPanel");
+				Assert.Equal(new[] { "Sand", "Clay" }, panel.Controls.OfType<TextBox>().Select(t => t.Text).ToArray());
+				typeof(Control).GetMethod("OnClick", BindingFlags.Instance | BindingFlags.NonPublic)
+					.Invoke(panel.Controls.OfType<PictureBox>().Last(), new object[] { EventArgs.Empty });
+			});
+			byte[][] classes = Classes(reclass);
+			Assert.Equal(1, classes[0][0]);
+			Assert.Equal(3, classes[9][9]);
+		}
+
+		[Fact]
+		public void MultiWayMasksTheCellsWhoseLayersLieWithinTheirClassBounds()
+		{
+			string mcas = Project();
+			Drop(new PrimaryItem(Primary(mcas, "east.tif")));
+			Drop(new PrimaryItem(Primary(mcas, "north.tif")));
+			DataLayerItem multi = Drop(new DragCombinerFactory(new MultiWayFactory()));
+			MultiWayEditor editor = Editor<MultiWayEditor>();
+			Ui.Run(() =>
+			{
+				CheckedListBox inputs = (CheckedListBox)Ui.Find(editor, "ctlLayers");
+				inputs.SetItemChecked(0, true);
+				inputs.SetItemChecked(1, true);
+				Control chart = Ui.Find(editor, "ctlMultiWay");
+				chart.Refresh();
+				PointF outer = Private<PointF[]>(chart, "m_OuterPoints")[0];
+				Mouse(chart, "OnMouseDown", MouseButtons.Left, (int)outer.X, (int)outer.Y);
+				Mouse(chart, "OnMouseMove", MouseButtons.Left, chart.Width - 1, chart.Height / 2);
+				Mouse(chart, "OnMouseUp", MouseButtons.Left, chart.Width - 1, chart.Height / 2);
+			});
+			byte[][] all = Classes(multi);
+			Assert.Equal(new byte[] { 2, 1, 1, 1 }, new[] { all[5][9], all[5][1], all[0][9], all[0][0] });
+
+			Ui.Run(() => Mouse(Ui.Find(editor, "ctlMaskConjunction"), "OnMouseDown", MouseButtons.Left, 40, 10));
+			byte[][] any = Classes(multi);
+			Assert.Equal(new byte[] { 2, 2, 2, 1 }, new[] { any[5][9], any[5][1], any[0][9], any[0][0] });
+		}
+
+		[Fact]
+		public void OverlayDroppedOnThePaneWritesItsDistanceRasterAndAddsItAsALayer()
+		{
+			string mcas = Project();
+			string roads = Path.Combine(Path.GetDirectoryName(mcas), "Data", "Overlay", "roads");
+			Data.Shapefile(Path.Combine(roads, "roads.shp"), 1, new[] { 500000.0, 6000000.0 });
+			Drop(new ClassifiedItem(Classified(mcas, "soil.tif")));
+
+			Ui.Answer<DropOverlayDlg>(d => Ui.Click(d, "btnOK"));
+			Ui.Answer<SaveLayer>(d => Ui.Click(d, "btnOK"));
+			DataLayerItem range = Drop(new OverlayItem("roads", roads));
+			string tif = Primary(mcas, "roads range.tif");
+			Assert.Equal(tif, range.SourcePath);
+			Assert.True(File.Exists(Path.ChangeExtension(tif, ".tip")));
+			Assert.Equal(2, Ui.Run(() => Pane.Project.Layers.Count));
+			int width, height;
+			DataLayerItem.GetLayerSize(range.DataPtr, out width, out height);
+			Assert.Equal(new[] { 10, 10 }, new[] { width, height });
+			float[][] distances = Values(range);
+			Assert.Equal(0f, distances[0][0], 1);
+			Assert.Equal(500f, distances[4][3], 1);
+		}
+
+		[Fact]
+		public void UserLayerIsPaintedAndFilledFromRegionsAndKeepsItsClassesInTheProject()
+		{
+			string mcas = Project();
+			Drop(new ClassifiedItem(Classified(mcas, "soil.tif")));
+			Ui.Answer<NewPaintDlg>(d =>
+			{
+				Ui.Find(d, "txtFilename").Text = "painted";
+				Ui.Click(d, "btnOK");
+			});
+			ContextMenu("New User Layer...");
+			DataLayerItem user = Ui.Run(() => Pane.SingleSelectedLayer);
+			Assert.Equal(DataLayerType.UserLayer, user.Type);
+
+			Ui.Answer<RegionFiller>(f =>
+			{
+				((ComboBox)Ui.Find(f, "cmbMask")).SelectedIndex = 0;
+				((ComboBox)Ui.Find(f, "pnlRegions").Controls.OfType<ComboBox>().Last()).SelectedIndex = 1;
+				Ui.Click(f, "btnOK");
+			});
+			Ui.Answer<EditPaintDlg>(d => d.BeginInvoke((MethodInvoker)delegate
+			{
+				Control tools = Ui.Find(d, "paintToolPalette1"), picture = Ui.Find(d, "picLayer");
+				Ui.Click(tools, "btnFill");
+				PickClass(Ui.Find(d, "binPalette1"), 2, 2);
+				Mouse(tools, "OnMouseDown", MouseButtons.Left, 16, 16);
+				picture.Refresh();
+				int cell = (picture.Width - 2) / 20;
+				Mouse(picture, "OnMouseDown", MouseButtons.Left, cell, cell);
+				Mouse(picture, "OnMouseUp", MouseButtons.Left, cell, cell);
+				Ui.Click(d, "btnSave");
+			}));
+			Ui.Run(() => Ui.Click(Editor<PaintEditor>(), "btnEdit"));
+			byte[][] painted = Classes(user);
+			Assert.Equal(new byte[] { 2, 1, 1, 1, 1, 1, 1, 1, 1, 1 }, painted[0]);
+			Assert.Equal(new byte[] { 2, 2, 2, 2, 2, 1, 1, 1, 1, 1 }, painted[9]);
+
+			Ui.Run(() => Ui.Menu(Ui.Window, "File", "Save"));
+			Open(mcas);
+			Assert.Equal(painted, Classes(Ui.Run(() => Pane.Project.Layers.Single(l => l.Type == DataLayerType.UserLayer))));
 		}
 
 
@@ -414,6 +525,13 @@ namespace PRITAVIO.Tests
 		static byte[] BigEndian(double v)
 		{
 			return Enumerable.Reverse(BitConverter.GetBytes(v)).ToArray();
+		}
+
+		/// <summary>Clicks the swatch of the class on a palette of count classes.</summary>
+		static void PickClass(Control palette, int bin, int count)
+		{
+			int swatch = Math.Min(palette.Height - 4, (palette.Width - 4) / count);
+			Mouse(palette, "OnMouseDown", MouseButtons.Left, 2 + swatch * (bin - 1) + swatch / 2, palette.Height / 2);
 		}
 
 		/// <summary>Types the text into the box a key at a time.</summary>
