@@ -2300,17 +2300,29 @@ namespace PRITAVIO
 		/// </summary>
 		public static void ShowHelpFile(string helpFile)
 		{
-			string path = Path.Combine(Path.GetDirectoryName(Application.ExecutablePath), "Help\\" + helpFile);
+			string path = Path.Combine(Path.GetDirectoryName(Application.ExecutablePath), "Help", helpFile);
 
 			try
 			{
-				System.Diagnostics.Process.Start(path);
+				OpenWithDesktop(path);
 			}
 			catch(Exception)
 			{
 				MessageBox.Show(MainWnd, "An error occurred while launching the help file.", 
                     Application.ProductName, MessageBoxButtons.OK);
 			}
+		}
+
+		/// <summary>
+		/// Opens a file or URL in the desktop's program for it; on Unix through xdg-open, as Mono's
+		/// shell execute does not reach it.
+		/// </summary>
+		public static void OpenWithDesktop(string path)
+		{
+			if (Environment.OSVersion.Platform == PlatformID.Unix)
+				System.Diagnostics.Process.Start("xdg-open", "\"" + path + "\"");
+			else
+				System.Diagnostics.Process.Start(path);
 		}
 
 		private void VisualModel_Paint(object sender, System.Windows.Forms.PaintEventArgs e)
@@ -2326,14 +2338,14 @@ namespace PRITAVIO
         {
             try
             {
-                System.Diagnostics.Process.Start(VisualModel.WebsiteURL);
+                OpenWithDesktop(VisualModel.WebsiteURL);
             }
             catch { }
         }
 
 		private void menuHelpRunning_Click(object sender, System.EventArgs e)
 		{
-			ShowHelpFile("partners\\partners.html");
+			ShowHelpFile(Path.Combine("partners", "partners.html"));
 		}
 
 		private void menuEditViewer_Click(object sender, System.EventArgs e)

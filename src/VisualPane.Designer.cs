@@ -1520,7 +1520,7 @@ namespace PRITAVIO
 				{
 					c = n + 1;
 				}
-				string s = layer.BinNames[c];
+				string s = layer.BinNames.ContainsKey(c) ? layer.BinNames[c] : null;
 				// bins start at 1
 
 				if (s == null || s == "") s = "class " + c;
@@ -1576,7 +1576,7 @@ namespace PRITAVIO
 
 		private void LaunchFile(string path)
 		{
-			System.Diagnostics.Process.Start(path);
+			VisualModel.OpenWithDesktop(path);
 		}
 
 		private void menuSaveImage_Click(object sender, EventArgs e)
@@ -1633,7 +1633,7 @@ namespace PRITAVIO
 			if (SingleSelectedLayer != null)
 			{
 				string basisLayerProjection = SingleSelectedLayer.Projection;
-				if (basisLayerProjection != "")
+				if (basisLayerProjection != null && basisLayerProjection != "")
 				{
 					DataLayerItem.EstablishTransformProjection(basisLayerProjection);
 					double[] leastBounds = SingleSelectedLayer.GeoBounds();
@@ -1787,7 +1787,7 @@ namespace PRITAVIO
 					try
 					{
 
-					System.Diagnostics.Process.Start(KMLPath);
+					VisualModel.OpenWithDesktop(KMLPath);
 					}
 					catch{
 						MessageBox.Show(this, "Unable to display generated map. Is Google Earth installed?",System.Windows.Forms.Application.ProductName);

@@ -201,7 +201,7 @@ namespace PRITAVIO.Dialogs
         {
             // Setting DocumentText causes one navigation that must proceed, and the flag lets only
             // that one through. Every later navigation is cancelled and its URL handed to
-            // Process.Start, so links open outside the dialog.
+            // the desktop's opener, so links open outside the dialog.
             if (initWebContent)
             {
                 initWebContent = false;
@@ -216,7 +216,7 @@ namespace PRITAVIO.Dialogs
             // Launch failures are swallowed.
             try
             {
-                System.Diagnostics.Process.Start(url);
+                VisualModel.OpenWithDesktop(url);
             }
             catch (Exception)
             {
