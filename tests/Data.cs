@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Text;
 
 namespace PRITAVIO.Tests
@@ -57,6 +58,13 @@ namespace PRITAVIO.Tests
 			foreach (string sub in new[] { "Primary", "Classified", "Mask", "Overlay" })
 				Directory.CreateDirectory(Path.Combine(folder, "Data", sub));
 			return Path.Combine(folder, name + ".mcas");
+		}
+
+		/// <summary>Writes the project file with the layers (by default none); returns its path.</summary>
+		public static string Project(string mcas, string layers = "<layers />")
+		{
+			File.WriteAllText(mcas, "<?xml version=\"1.0\" encoding=\"utf-8\"?><project version=\"3.2.0\">" + layers + "</project>");
+			return mcas;
 		}
 
 		/// <summary>
@@ -169,13 +177,16 @@ namespace PRITAVIO.Tests
 			w.Write(new byte[32]);
 		}
 
-		static byte[] BigEndian(int v)
+		/// <summary>The bytes of v, most significant first.</summary>
+		public static byte[] BigEndian(int v)
 		{
-			byte[] b = BitConverter.GetBytes(v);
-			Array.Reverse(b);
-			return b;
+			return Enumerable.Reverse(BitConverter.GetBytes(v)).ToArray();
 		}
-	
+
+		public static byte[] BigEndian(double v)
+		{
+			return Enumerable.Reverse(BitConverter.GetBytes(v)).ToArray();
+		}
 
 		/// <summary>A copy of the sample project beside the program, in a new folder; returns the path of its .mcas file.</summary>
 		public static string SampleProject()

@@ -123,7 +123,7 @@ namespace PRITAVIO.Tests
 		public void MarkingClassifiedDataTurnsValuesIntoClasses()
 		{
 			string path = Data.Raster(Path.Combine(Ui.TempFolder(), "soils.tif"), 8, 1, (x, y) => new[] { 1, 2.4f, 2.6f, -9999, -9998, -1, 300, -3 }[x], -1);
-			MethodInfo mark = typeof(DataLayerItem).GetMethod("LayerMarkClassifiedData", BindingFlags.NonPublic | BindingFlags.Static);
+			MethodInfo mark = typeof(DataLayerItem).GetMethod("LayerMarkClassifiedData", Ui.Any);
 			Ui.Run(() =>
 			{
 				IntPtr layer = DataLayerItem.OpenDataLayer(path);

@@ -2,7 +2,6 @@ using System;
 using System.Drawing;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Windows.Forms;
 using System.Xml;
 using PRITAVIO.Dialogs;
@@ -24,7 +23,7 @@ namespace PRITAVIO.Tests
 			Data.Classes(Path.Combine(data, "Mask", "zones.tif"), 4, 3, (x, y) => x < 2 ? 1 : 2);
 			File.WriteAllText(Path.Combine(data, "Mask", "zones.txt"), "1=West\n2=East\n");
 			Data.Shapefile(Path.Combine(data, "Overlay", "roads", "roads"), 3, new double[] { 500050, 5999950, 500350, 5999750 });
-			Open(mcas);
+			Ui.Open(Data.Project(mcas));
 			string export = Ui.TempFolder();
 
 			Ui.Answer<ExportDataSetDlg>(d => { Ui.Find(d, "txtFolder").Text = export; Ui.Click(d, "btnOK"); });
@@ -44,14 +43,8 @@ namespace PRITAVIO.Tests
 		{
 			string mcas = Data.ProjectFolder();
 			string east = Data.Raster(Path.Combine(Path.GetDirectoryName(mcas), "Data", "Primary", "east.tif"), 10, 10, (x, y) => x + 0.5f);
-			Open(mcas);
-			Ui.Run(() =>
-			{
-				VisualPane pane = Ui.Window.Pane;
-				Point at = pane.PointToScreen(new Point(120, 120));
-				typeof(Control).GetMethod("OnDragDrop", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(pane, new object[] {
-					new DragEventArgs(new DataObject(new PrimaryItem(east)), 0, at.X, at.Y, DragDropEffects.Copy, DragDropEffects.Copy) });
-			});
+			Ui.Open(Data.Project(mcas));
+			Ui.Drop(new PrimaryItem(east), new Point(120, 120));
 			string folder = Ui.TempFolder();
 
 			float[] classes = Export(Path.Combine(folder, "classes.tif"), "radClasses", "export-class-count", "5");
@@ -72,8 +65,7 @@ namespace PRITAVIO.Tests
 				((RadioButton)Ui.Find(d, choice)).Checked = true;
 				Ui.Click(d, "btnOK");
 			});
-			Ui.Run(() => ((ContextMenu)typeof(VisualPane).GetField("ctlItemContextMenu", BindingFlags.Instance | BindingFlags.NonPublic)
-				.GetValue(Ui.Window.Pane)).MenuItems.Cast<MenuItem>().First(m => m.Text == "Export...").PerformClick());
+			Ui.LayerMenu("Export...");
 
 			XmlDocument log = new XmlDocument();
 			log.Load(Path.ChangeExtension(path, ".xml"));
@@ -96,15 +88,6 @@ namespace PRITAVIO.Tests
 			}
 			DataLayerItem.LayerDispose(file);
 			return cells;
-		}
-
-		/// <summary>Opens a project as File > Open does once its file is chosen.</summary>
-		static void Open(string mcas)
-		{
-			File.WriteAllText(mcas, "<?xml version=\"1.0\" encoding=\"utf-8\"?><project version=\"3.2.0\"><layers /></project>");
-			VisualModel window = Ui.Window;
-			MethodInfo open = typeof(VisualModel).GetMethod("OpenFile", BindingFlags.Instance | BindingFlags.NonPublic);
-			Assert.True(Ui.Run(() => (bool)open.Invoke(window, new object[] { mcas })));
 		}
 
 		/// <summary>The cells of an .mcb file as the engine's LayerSaveFast writes it, after its width and height.</summary>

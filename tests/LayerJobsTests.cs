@@ -1,10 +1,8 @@
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Windows.Forms;
 using PRITAVIO.Dialogs;
 using PRITAVIO.Popups;
@@ -50,7 +48,7 @@ namespace PRITAVIO.Tests
 			{
 				foreach (KeyValuePair<int, string> row in new Dictionary<int, string> { { 1, "Wheat" }, { 2, "Barley" } })
 				{
-					vat.Write(BigEndian(row.Key));
+					vat.Write(Data.BigEndian(row.Key));
 					vat.Write(BitConverter.GetBytes(50));
 					vat.Write(System.Text.Encoding.ASCII.GetBytes(row.Value.PadRight(40)));
 				}
@@ -87,10 +85,7 @@ namespace PRITAVIO.Tests
 		[InlineData(3, 2f)]
 		public void CompositeFunctionCombinesTheWeightedInputs(int function, float top)
 		{
-			string mcas = Project();
-			Drop(new PrimaryItem(Primary(mcas, "east.tif")));
-			Drop(new PrimaryItem(Primary(mcas, "north.tif")));
-			DataLayerItem composite = Drop(new DragCombinerFactory(new CompositeFactory(Pane)));
+			DataLayerItem composite = Composite("east.tif", "north.tif");
 			CompositeEditor editor = Editor<CompositeEditor>();
 			Weigh(editor, 1, 2);
 
@@ -104,10 +99,7 @@ namespace PRITAVIO.Tests
 		[InlineData("chkFillNoData", 1)]
 		public void CompositeFillsMissingDataOfAnInputWhenTicked(string fill, int column)
 		{
-			string mcas = Project();
-			Drop(new PrimaryItem(Primary(mcas, "east.tif")));
-			Drop(new PrimaryItem(Primary(mcas, "gaps.tif")));
-			DataLayerItem composite = Drop(new DragCombinerFactory(new CompositeFactory(Pane)));
+			DataLayerItem composite = Composite("east.tif", "gaps.tif");
 			CompositeEditor editor = Editor<CompositeEditor>();
 			Weigh(editor, 1, 1);
 			Assert.False(Values(composite)[0][column] >= 0);
@@ -119,9 +111,7 @@ namespace PRITAVIO.Tests
 		[Fact]
 		public void CompositeClassCountSpreadsCustomSplitsOverTheLayersRange()
 		{
-			string mcas = Project();
-			Drop(new PrimaryItem(Primary(mcas, "height.tif")));
-			DataLayerItem composite = Drop(new DragCombinerFactory(new CompositeFactory(Pane)));
+			DataLayerItem composite = Composite("height.tif");
 			CompositeEditor editor = Editor<CompositeEditor>();
 			Ui.Run(() => Ui.Find(editor, "ctlWeightingPanel").Controls.OfType<CheckBox>().First().Checked = true);
 			Weigh(editor, 1);
@@ -135,10 +125,7 @@ namespace PRITAVIO.Tests
 		[Fact]
 		public void DraggingAClassSplitOnTheHistogramMovesTheNearestSplit()
 		{
-			string mcas = Project();
-			Drop(new PrimaryItem(Primary(mcas, "east.tif")));
-			Drop(new PrimaryItem(Primary(mcas, "north.tif")));
-			DataLayerItem composite = Drop(new DragCombinerFactory(new CompositeFactory(Pane)));
+			DataLayerItem composite = Composite("east.tif", "north.tif");
 			CompositeEditor editor = Editor<CompositeEditor>();
 			Weigh(editor, 1, 2);
 			Ui.Run(() =>
@@ -152,8 +139,8 @@ namespace PRITAVIO.Tests
 			{
 				Control histogram = Ui.Find(editor, "binContinuous1");
 				histogram.Capture = true;
-				Mouse(histogram, "OnMouseDown", MouseButtons.Left, histogram.Width / 2, 10);
-				Mouse(histogram, "OnMouseMove", MouseButtons.Left, histogram.Width / 5, 10);
+				Ui.Mouse(histogram, "OnMouseDown", histogram.Width / 2, 10);
+				Ui.Mouse(histogram, "OnMouseMove", histogram.Width / 5, 10);
 				histogram.Capture = false;
 			});
 			Assert.Equal(0.6f, composite.ClassSplits[0], 1);
@@ -177,7 +164,7 @@ namespace PRITAVIO.Tests
 
 			Ui.Answer<AHPEditorDlg>(d =>
 			{
-				Mouse(Ui.Find(d, "ahpGrid1"), "OnMouseDown", MouseButtons.Left, 80 + 24 + 12, 80 + 12);
+				Ui.Mouse(Ui.Find(d, "ahpGrid1"), "OnMouseDown", 80 + 24 + 12, 80 + 12);
 				((ComboBox)Ui.Find(d, "cmbWeighting")).SelectedIndex = 10;
 				Ui.Click(d, "btnOK");
 			});
@@ -189,10 +176,7 @@ namespace PRITAVIO.Tests
 		[Fact]
 		public void CompositeFunctionFromTheFunctionEditorGivesItsValues()
 		{
-			string mcas = Project();
-			Drop(new PrimaryItem(Primary(mcas, "east.tif")));
-			Drop(new PrimaryItem(Primary(mcas, "north.tif")));
-			DataLayerItem composite = Drop(new DragCombinerFactory(new CompositeFactory(Pane)));
+			DataLayerItem composite = Composite("east.tif", "north.tif");
 			CompositeEditor editor = Editor<CompositeEditor>();
 			Ui.Run(() => ((RadioButton)Ui.Find(editor, "radioFunctionWeighting")).Checked = true);
 
@@ -222,8 +206,7 @@ namespace PRITAVIO.Tests
 				PickClass(Ui.Find(editor, "binPalette1"), 3, reclass.BinCount);
 				Control panel = Ui.Find(editor, "ctlCategoryPanel");
 				Assert.Equal(new[] { "Sand", "Clay" }, panel.Controls.OfType<TextBox>().Select(t => t.Text).ToArray());
-				typeof(Control).GetMethod("OnClick", BindingFlags.Instance | BindingFlags.NonPublic)
-					.Invoke(panel.Controls.OfType<PictureBox>().Last(), new object[] { EventArgs.Empty });
+				Ui.Call(panel.Controls.OfType<PictureBox>().Last(), "OnClick", EventArgs.Empty);
 			});
 			byte[][] classes = Classes(reclass);
 			Assert.Equal(1, classes[0][0]);
@@ -245,15 +228,15 @@ namespace PRITAVIO.Tests
 				inputs.SetItemChecked(1, true);
 				Control chart = Ui.Find(editor, "ctlMultiWay");
 				chart.Refresh();
-				PointF outer = Private<PointF[]>(chart, "m_OuterPoints")[0];
-				Mouse(chart, "OnMouseDown", MouseButtons.Left, (int)outer.X, (int)outer.Y);
-				Mouse(chart, "OnMouseMove", MouseButtons.Left, chart.Width - 1, chart.Height / 2);
-				Mouse(chart, "OnMouseUp", MouseButtons.Left, chart.Width - 1, chart.Height / 2);
+				PointF outer = ((PointF[])Ui.Get(chart, "m_OuterPoints"))[0];
+				Ui.Mouse(chart, "OnMouseDown", (int)outer.X, (int)outer.Y);
+				Ui.Mouse(chart, "OnMouseMove", chart.Width - 1, chart.Height / 2);
+				Ui.Mouse(chart, "OnMouseUp", chart.Width - 1, chart.Height / 2);
 			});
 			byte[][] all = Classes(multi);
 			Assert.Equal(new byte[] { 2, 1, 1, 1 }, new[] { all[5][9], all[5][1], all[0][9], all[0][0] });
 
-			Ui.Run(() => Mouse(Ui.Find(editor, "ctlMaskConjunction"), "OnMouseDown", MouseButtons.Left, 40, 10));
+			Ui.Run(() => Ui.Mouse(Ui.Find(editor, "ctlMaskConjunction"), "OnMouseDown", 40, 10));
 			byte[][] any = Classes(multi);
 			Assert.Equal(new byte[] { 2, 2, 2, 1 }, new[] { any[5][9], any[5][1], any[0][9], any[0][0] });
 		}
@@ -291,7 +274,7 @@ namespace PRITAVIO.Tests
 				Ui.Find(d, "txtFilename").Text = "painted";
 				Ui.Click(d, "btnOK");
 			});
-			ContextMenu("New User Layer...");
+			Ui.LayerMenu("New User Layer...");
 			DataLayerItem user = Ui.Run(() => Pane.SingleSelectedLayer);
 			Assert.Equal(DataLayerType.UserLayer, user.Type);
 
@@ -306,11 +289,11 @@ namespace PRITAVIO.Tests
 				Control tools = Ui.Find(d, "paintToolPalette1"), picture = Ui.Find(d, "picLayer");
 				Ui.Click(tools, "btnFill");
 				PickClass(Ui.Find(d, "binPalette1"), 2, 2);
-				Mouse(tools, "OnMouseDown", MouseButtons.Left, 16, 16);
+				Ui.Mouse(tools, "OnMouseDown", 16, 16);
 				picture.Refresh();
 				int cell = (picture.Width - 2) / 20;
-				Mouse(picture, "OnMouseDown", MouseButtons.Left, cell, cell);
-				Mouse(picture, "OnMouseUp", MouseButtons.Left, cell, cell);
+				Ui.Mouse(picture, "OnMouseDown", cell, cell);
+				Ui.Mouse(picture, "OnMouseUp", cell, cell);
 				Ui.Click(d, "btnSave");
 			}));
 			Ui.Run(() => Ui.Click(Editor<PaintEditor>(), "btnEdit"));
@@ -319,7 +302,7 @@ namespace PRITAVIO.Tests
 			Assert.Equal(new byte[] { 2, 2, 2, 2, 2, 1, 1, 1, 1, 1 }, painted[9]);
 
 			Ui.Run(() => Ui.Menu(Ui.Window, "File", "Save"));
-			Open(mcas);
+			Ui.Open(mcas);
 			Assert.Equal(painted, Classes(Ui.Run(() => Pane.Project.Layers.Single(l => l.Type == DataLayerType.UserLayer))));
 		}
 
@@ -347,9 +330,17 @@ namespace PRITAVIO.Tests
 				"<class name=\"Sand\" color=\"230,200,120\" /><class name=\"Clay\" color=\"120,80,40\" /></classified-data>");
 			Data.Classes(Path.Combine(data, "Mask", "regions.tif"), 10, 10, (x, y) => x < 5 ? 1 : 2);
 			File.WriteAllText(Path.Combine(data, "Mask", "regions.txt"), "1=West\n2=East\n");
-			File.WriteAllText(mcas, "<?xml version=\"1.0\" encoding=\"utf-8\"?><project version=\"3.2.0\"><layers /></project>");
-			Open(mcas);
+			Ui.Open(Data.Project(mcas));
 			return mcas;
+		}
+
+		/// <summary>Opens a new project, drops the primaries named and then a composite; returns the composite.</summary>
+		static DataLayerItem Composite(params string[] primaries)
+		{
+			string mcas = Project();
+			foreach (string name in primaries)
+				Drop(new PrimaryItem(Primary(mcas, name)));
+			return Drop(new DragCombinerFactory(new CompositeFactory(Pane)));
 		}
 
 		static string Primary(string mcas, string name)
@@ -362,22 +353,9 @@ namespace PRITAVIO.Tests
 			return Path.Combine(Path.GetDirectoryName(mcas), "Data", "Classified", name);
 		}
 
-		/// <summary>Opens a project as File > Open does once its file is chosen.</summary>
-		static void Open(string mcas)
-		{
-			VisualModel window = Ui.Window;
-			MethodInfo open = typeof(VisualModel).GetMethod("OpenFile", BindingFlags.Instance | BindingFlags.NonPublic);
-			Assert.True(Ui.Run(() => (bool)open.Invoke(window, new object[] { mcas })));
-		}
-
 		static VisualPane Pane
 		{
 			get { return Ui.Window.Pane; }
-		}
-
-		static Model.Project CurrentProject
-		{
-			get { return Ui.Run(() => Ui.Window.Project); }
 		}
 
 		/// <summary>
@@ -386,47 +364,7 @@ namespace PRITAVIO.Tests
 		/// </summary>
 		static DataLayerItem Drop(object item)
 		{
-			return Ui.Run(() =>
-			{
-				VisualPane pane = Pane;
-				Point at = pane.PointToScreen(new Point(120 + 220 * pane.Project.Layers.Count, 120));
-				MethodInfo onDrop = typeof(Control).GetMethod("OnDragDrop", BindingFlags.Instance | BindingFlags.NonPublic);
-				onDrop.Invoke(pane, new object[] { new DragEventArgs(new DataObject(item), 0, at.X, at.Y,
-					DragDropEffects.Copy, DragDropEffects.Copy) });
-				return pane.SingleSelectedLayer;
-			});
-		}
-
-		/// <summary>Clicks the middle of the layer's box on the pane, which selects it.</summary>
-		static void Select(DataLayerItem layer)
-		{
-			Ui.Run(() =>
-			{
-				VisualPane pane = Pane;
-				Point at = new Point((int)((layer.X + layer.Width / 2) * pane.ZoomFactor) - Private<int>(pane, "leftPos"),
-					(int)((layer.Y + layer.Height / 2) * pane.ZoomFactor) - Private<int>(pane, "topPos"));
-				Mouse(pane, "OnMouseDown", MouseButtons.Left, at.X, at.Y);
-				Mouse(pane, "OnMouseUp", MouseButtons.Left, at.X, at.Y);
-			});
-		}
-
-		/// <summary>Selects these layers together, as shift-clicks do.</summary>
-		static void SelectAll(params DataLayerItem[] layers)
-		{
-			Ui.Run(() =>
-			{
-				ArrayList selection = Private<ArrayList>(Pane, "m_Selection");
-				selection.Clear();
-				selection.AddRange(layers);
-				Pane.SelectionChanged();
-			});
-		}
-
-		/// <summary>Clicks an item of the pane's context menu (shown by a right click on a layer).</summary>
-		static void ContextMenu(string text)
-		{
-			Ui.Run(() => Private<ContextMenu>(Pane, "ctlItemContextMenu").MenuItems.Cast<MenuItem>()
-				.First(m => m.Text == text).PerformClick());
+			return Ui.Drop(item, new Point(120 + 220 * Ui.Run(() => Pane.Project.Layers.Count), 120));
 		}
 
 		/// <summary>The editor the property panel shows for the selected layer.</summary>
@@ -458,7 +396,7 @@ namespace PRITAVIO.Tests
 				for (int i = 0; i < weights.Length; i++)
 					boxes[i].Text = weights[i].ToString();
 			});
-			Ui.WaitFor(() => Private<TextBox>(editor, "reweightBox") == null);
+			Ui.WaitFor(() => Ui.Get(editor, "reweightBox") == null);
 		}
 
 		/// <summary>The layer's classes on the 10 x 10 grid of the project's rasters, by row.</summary>
@@ -497,41 +435,31 @@ namespace PRITAVIO.Tests
 			System.Text.Encoding.ASCII.GetBytes("GRID1.2").CopyTo(header, 0);
 			int[] words = { 16, 1, 20, 1, 288, 1, 292, 1, 296, 10, 300, 1, 304, 10 };
 			for (int i = 0; i < words.Length; i += 2)
-				BigEndian(words[i + 1]).CopyTo(header, words[i]);
-			BigEndian(100.0).CopyTo(header, 256);
-			BigEndian(100.0).CopyTo(header, 264);
+				Data.BigEndian(words[i + 1]).CopyTo(header, words[i]);
+			Data.BigEndian(100.0).CopyTo(header, 256);
+			Data.BigEndian(100.0).CopyTo(header, 264);
 			File.WriteAllBytes(Path.Combine(folder, "hdr.adf"), header);
 			File.WriteAllBytes(Path.Combine(folder, "dblbnd.adf"),
-				new[] { 500000.0, 5999000.0, 501000.0, 6000000.0 }.SelectMany(BigEndian).ToArray());
+				new[] { 500000.0, 5999000.0, 501000.0, 6000000.0 }.SelectMany(Data.BigEndian).ToArray());
 			int[] values = Enumerable.Range(0, 100).Select(i => value(i % 10, i / 10)).ToArray();
 			File.WriteAllBytes(Path.Combine(folder, "sta.adf"),
-				new double[] { values.Min(), values.Max(), values.Average(), 0 }.SelectMany(BigEndian).ToArray());
-			byte[] tile = values.SelectMany(BigEndian).ToArray();
+				new double[] { values.Min(), values.Max(), values.Average(), 0 }.SelectMany(Data.BigEndian).ToArray());
+			byte[] tile = values.SelectMany(Data.BigEndian).ToArray();
 			byte[] magic = { 0, 0, 0x27, 0x0A, 0xFF, 0xFF, 0xFC, 0x14 };
 			byte[] cells = magic.Concat(new byte[92]).Concat(new[] { (byte)0, (byte)(tile.Length / 2) }).Concat(tile).ToArray();
-			BigEndian(cells.Length / 2).CopyTo(cells, 24);
+			Data.BigEndian(cells.Length / 2).CopyTo(cells, 24);
 			File.WriteAllBytes(Path.Combine(folder, "w001001.adf"), cells);
-			byte[] index = magic.Concat(new byte[92]).Concat(BigEndian(50)).Concat(BigEndian(tile.Length / 2)).ToArray();
-			BigEndian(index.Length / 2).CopyTo(index, 24);
+			byte[] index = magic.Concat(new byte[92]).Concat(Data.BigEndian(50)).Concat(Data.BigEndian(tile.Length / 2)).ToArray();
+			Data.BigEndian(index.Length / 2).CopyTo(index, 24);
 			File.WriteAllBytes(Path.Combine(folder, "w001001x.adf"), index);
 			return folder;
-		}
-
-		static byte[] BigEndian(int v)
-		{
-			return Enumerable.Reverse(BitConverter.GetBytes(v)).ToArray();
-		}
-
-		static byte[] BigEndian(double v)
-		{
-			return Enumerable.Reverse(BitConverter.GetBytes(v)).ToArray();
 		}
 
 		/// <summary>Clicks the swatch of the class on a palette of count classes.</summary>
 		static void PickClass(Control palette, int bin, int count)
 		{
 			int swatch = Math.Min(palette.Height - 4, (palette.Width - 4) / count);
-			Mouse(palette, "OnMouseDown", MouseButtons.Left, 2 + swatch * (bin - 1) + swatch / 2, palette.Height / 2);
+			Ui.Mouse(palette, "OnMouseDown", 2 + swatch * (bin - 1) + swatch / 2, palette.Height / 2);
 		}
 
 		/// <summary>Types the text into the box a key at a time.</summary>
@@ -539,17 +467,6 @@ namespace PRITAVIO.Tests
 		{
 			for (int i = 1; i <= text.Length; i++)
 				box.Text = text.Substring(0, i);
-		}
-
-		static void Mouse(Control control, string handler, MouseButtons button, int x, int y)
-		{
-			typeof(Control).GetMethod(handler, BindingFlags.Instance | BindingFlags.NonPublic)
-				.Invoke(control, new object[] { new MouseEventArgs(button, 1, x, y, 0) });
-		}
-
-		static T Private<T>(object owner, string field)
-		{
-			return (T)owner.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(owner);
 		}
 	}
 }

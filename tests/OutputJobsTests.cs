@@ -4,7 +4,6 @@ using System.Drawing;
 using System.Globalization;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Windows.Forms;
 using System.Xml;
 using PRITAVIO.Dialogs;
@@ -18,8 +17,6 @@ namespace PRITAVIO.Tests
 	/// </summary>
 	public class OutputJobsTests : IDisposable
 	{
-		const BindingFlags Any = BindingFlags.Instance | BindingFlags.NonPublic;
-
 		readonly string m_Path = Environment.GetEnvironmentVariable("PATH");
 		readonly string m_Opened;
 		string m_Folder;
@@ -67,7 +64,8 @@ namespace PRITAVIO.Tests
 		{
 			DataLayerItem east = Project();
 			Ui.Run(() => Clipboard.Clear());
-			Click(east, "Copy Log As Text");
+			Ui.Select(east);
+			Ui.LayerMenu("Copy Log As Text", true);
 			Ui.WaitFor(() => Clipboard.ContainsText());
 			Assert.Equal("Layer 'East' is generated from primary data 'east.tif'\nSplit into 5 classes\n1 - from 0.5\n2 - from 2.3\n" +
 				"3 - from 4.1\n4 - from 5.9\n5 - from 7.7\n\n", Ui.Run(() => Clipboard.GetText()).Replace("\r", ""));
@@ -78,7 +76,8 @@ namespace PRITAVIO.Tests
 		{
 			DataLayerItem east = Project();
 			string kml = Path.Combine(m_Folder, "KML", "image.kml");
-			Click(east, "Show in Google Earth");
+			Ui.Select(east);
+			Ui.LayerMenu("Show in Google Earth", true);
 			Assert.Equal(kml, Opened(1)[0]);
 			XmlDocument doc = new XmlDocument();
 			doc.Load(kml);
@@ -90,7 +89,8 @@ namespace PRITAVIO.Tests
 			string message = null;
 			File.Delete(kml);
 			Ui.AnswerMessage(DialogResult.OK, m => message = m);
-			Click(Ui.Run(() => Ui.Window.Project.Layers.First(l => l.Caption == "Bare")), "Show in Google Earth");
+			Ui.Select(Ui.Run(() => Ui.Window.Project.Layers.First(l => l.Caption == "Bare")));
+			Ui.LayerMenu("Show in Google Earth", true);
 			Ui.WaitFor(() => message != null);
 			Assert.StartsWith("Unable to export to Google Earth as layer is missing projection information", message);
 			Assert.False(File.Exists(kml));
@@ -110,43 +110,20 @@ namespace PRITAVIO.Tests
 			File.WriteAllBytes(Path.Combine(primary, "bare.flt"), Enumerable.Range(0, 100).SelectMany(i => BitConverter.GetBytes(i % 10 + 0.5f)).ToArray());
 			File.WriteAllText(Path.Combine(primary, "bare.hdr"), "ncols 10\nnrows 10\nxllcorner 500000\nyllcorner 5999000\ncellsize 100\nnodata_value -9999\nbyteorder LSBFIRST\n");
 			string colors = "<colors>" + string.Concat(Enumerable.Range(1, 5).Select(i => "<color red=\"" + 50 * i + "\" green=\"0\" blue=\"0\" />")) + "</colors>";
-			File.WriteAllText(mcas, "<?xml version=\"1.0\" encoding=\"utf-8\"?><project version=\"3.2.0\"><layers>" +
+			Ui.Open(Data.Project(mcas, "<layers>" +
 				"<layer layer-id=\"1\" type=\"continuous\" caption=\"East\" path=\"Data\\Primary\\east.tif\" X=\"0\" Y=\"0\" Width=\"200\" Height=\"200\">" + colors + "</layer>" +
 				"<layer layer-id=\"2\" type=\"continuous\" caption=\"Bare\" path=\"Data\\Primary\\bare.flt\" X=\"220\" Y=\"0\" Width=\"200\" Height=\"200\">" + colors + "</layer>" +
-				"</layers></project>");
-			VisualModel window = Ui.Window;
-			Assert.True(Ui.Run(() => (bool)typeof(VisualModel).GetMethod("OpenFile", Any).Invoke(window, new object[] { mcas })));
-			return Ui.Run(() => window.Project.Layers.First(l => l.Caption == "East"));
-		}
-
-		/// <summary>
-		/// Selects the layer and clicks the item of the pane's context menu, as a right click on the layer
-		/// offers it; what the item opens runs on while the test goes on.
-		/// </summary>
-		static void Click(DataLayerItem layer, string text)
-		{
-			Ui.Run(() =>
-			{
-				VisualPane pane = Ui.Window.Pane;
-				typeof(VisualPane).GetMethod("SetSelectedLayer", Any).Invoke(pane, new object[] { layer });
-				ContextMenu menu = (ContextMenu)typeof(VisualPane).GetField("ctlItemContextMenu", Any).GetValue(pane);
-				pane.BeginInvoke((MethodInvoker)menu.MenuItems.Cast<MenuItem>().First(m => m.Text == text).PerformClick);
-			});
+				"</layers>"));
+			return Ui.Run(() => Ui.Window.Project.Layers.First(l => l.Caption == "East"));
 		}
 
 		/// <summary>Save Image... with the dialog's choice ticked, saved under path in the file dialog that follows.</summary>
 		static void SaveImage(DataLayerItem layer, string choice, string path)
 		{
 			Ui.Answer<SaveImageDlg>(d => { ((RadioButton)Ui.Find(d, choice)).Checked = true; Ui.Click(d, "btnOK"); });
-			Click(layer, "Save Image...");
-			Ui.WaitFor(() => Application.OpenForms.Cast<Form>().Any(f => f.Visible && f.GetType().Name == "DialogForm"));
-			Ui.Run(() =>
-			{
-				Form form = Application.OpenForms.Cast<Form>().First(f => f.Visible && f.GetType().Name == "DialogForm");
-				FileDialog dialog = (FileDialog)form.GetType().GetField("owner", Any).GetValue(form);
-				((ComboBox)dialog.GetType().BaseType.GetField("fileNameComboBox", Any).GetValue(dialog)).Text = path;
-				((Button)dialog.GetType().BaseType.GetField("openSaveButton", Any).GetValue(dialog)).PerformClick();
-			});
+			Ui.AnswerFileDialog(path);
+			Ui.Select(layer);
+			Ui.LayerMenu("Save Image...", true);
 		}
 
 		/// <summary>What the opener was handed so far, one a line, once it holds count lines.</summary>

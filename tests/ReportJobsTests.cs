@@ -3,7 +3,6 @@ using System.Collections;
 using System.Drawing;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Windows.Forms;
 using PRITAVIO.Dialogs;
 using Xunit;
@@ -22,19 +21,19 @@ namespace PRITAVIO.Tests
 			Open();
 			DataLayerItem alpha = Layer("Alpha");
 			LiveReport report = Report(alpha, "radCells", null);
-			Assert.Equal(new[] { "West,3,3,2,2,2", "East,2,2,2,3,3" }, Rows(report));
+			Assert.Equal(new[] { "West,3,3,2,2,2", "East,2,2,2,3,3" }, Ui.Run(() => Rows(report.ListItems)));
 			Color plain = Ui.Run(() => alpha.GetBitmap(60, 40).GetPixel(0, 0));
 			Ui.Run(() =>
 			{
 				Control rows = Ui.Find(report, "liveReportContent1");
 				rows.Refresh();
-				Mouse(rows, "OnMouseDown", 30, rows.Font.Height * 3 / 2);
-				Mouse(rows, "OnMouseUp", 30, rows.Font.Height * 3 / 2);
+				Ui.Mouse(rows, "OnMouseDown", 30, rows.Font.Height * 3 / 2);
+				Ui.Mouse(rows, "OnMouseUp", 30, rows.Font.Height * 3 / 2);
 			});
 			Assert.NotEqual(plain, Ui.Run(() => alpha.GetBitmap(60, 40).GetPixel(0, 0)));
 
 			report = Report(Layer("Combo"), "radArea", alpha);
-			Assert.Equal(new[] { "West,0,0,0,0,120000", "East,0,0,0,0,120000" }, Rows(report));
+			Assert.Equal(new[] { "West,0,0,0,0,120000", "East,0,0,0,0,120000" }, Ui.Run(() => Rows(report.ListItems)));
 			Assert.Equal(plain, Ui.Run(() => alpha.GetBitmap(60, 40).GetPixel(0, 0)));
 			Ui.Run(() => report.Close());
 		}
@@ -44,15 +43,7 @@ namespace PRITAVIO.Tests
 		{
 			Open();
 			DataLayerItem alpha = Layer("Alpha"), soil = Layer("Soil");
-			DataLayerItem twoWay = Ui.Run(() =>
-			{
-				VisualPane pane = Ui.Window.Pane;
-				Point at = pane.PointToScreen(new Point(300, 400));
-				typeof(Control).GetMethod("OnDragDrop", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(pane, new object[] {
-					new DragEventArgs(new DataObject(new DragCombinerFactory(new TwoWayFactory())), 0, at.X, at.Y,
-					DragDropEffects.Copy, DragDropEffects.Copy) });
-				return pane.SingleSelectedLayer;
-			});
+			DataLayerItem twoWay = Ui.Drop(new DragCombinerFactory(new TwoWayFactory()), new Point(300, 400));
 			TwoWayEditor editor = Ui.Run(() => (TwoWayEditor)Ui.Find(Ui.Window, "TwoWayEditor"));
 			Ui.Run(() =>
 			{
@@ -64,11 +55,11 @@ namespace PRITAVIO.Tests
 			{
 				Control palette = Ui.Find(d, "ctlPalette"), map = Ui.Find(d, "ctlMap");
 				int swatch = Math.Max(4, Math.Min(palette.Height - 4, (palette.Width - 4) / 5));
-				Mouse(palette, "OnMouseDown", 2 + 2 * swatch + swatch / 2, 5);
+				Ui.Mouse(palette, "OnMouseDown", 2 + 2 * swatch + swatch / 2, 5);
 				object[] metrics = new object[5];
-				map.GetType().GetMethod("CalculateMetrics", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(map, metrics);
+				map.GetType().GetMethod("CalculateMetrics", Ui.Any).Invoke(map, metrics);
 				int ratio = (int)metrics[0];
-				Mouse(map, "OnMouseDown", (int)metrics[1] + 4 * ratio + ratio / 2, (int)metrics[2] + ratio / 2);
+				Ui.Mouse(map, "OnMouseDown", (int)metrics[1] + 4 * ratio + ratio / 2, (int)metrics[2] + ratio / 2);
 				Ui.Click(d, "ctlOK");
 			});
 			Ui.Run(() => Ui.Click(editor, "btnEdit"));
@@ -81,12 +72,11 @@ namespace PRITAVIO.Tests
 			string[] rows = null;
 			Ui.Answer<TwoWayReport>(d =>
 			{
-				rows = ((ListView)Ui.Find(d, "lstReport")).Items.Cast<ListViewItem>()
-					.Select(i => string.Join(",", i.SubItems.Cast<ListViewItem.ListViewSubItem>().Select(s => s.Text))).ToArray();
+				rows = Rows(((ListView)Ui.Find(d, "lstReport")).Items);
 				d.Close();
 			});
-			Choose(alpha, soil);
-			Menu();
+			Ui.Select(alpha, soil);
+			Ui.LayerMenu("Reporting...");
 			Assert.Equal(new[] { "Class 1,5,0,5", "Class 2,5,0,5", "Class 3,2,2,4", "Class 4,0,5,5", "Class 5,0,5,5", "Total,12,12,24" }, rows);
 		}
 
@@ -105,41 +95,18 @@ namespace PRITAVIO.Tests
 			Data.Classes(Path.Combine(data, "Mask", "zones.tif"), 6, 4, (x, y) => x < 3 ? 1 : 2);
 			File.WriteAllText(Path.Combine(data, "Mask", "zones.txt"), "1=West\n2=East\n");
 			string colors = "<colors>" + string.Concat(Enumerable.Repeat("<color red=\"9\" green=\"99\" blue=\"199\" />", 5)) + "</colors>";
-			File.WriteAllText(mcas, "<?xml version=\"1.0\" encoding=\"utf-8\"?><project version=\"3.2.0\"><layers>" +
+			Ui.Open(Data.Project(mcas, "<layers>" +
 				"<layer layer-id=\"1\" type=\"continuous\" caption=\"Alpha\" path=\"Data\\Primary\\alpha.tif\" X=\"20\" Y=\"20\" Width=\"200\" Height=\"150\">" + colors + "</layer>" +
 				"<layer layer-id=\"2\" type=\"continuous\" caption=\"Beta\" path=\"Data\\Primary\\beta.tif\" X=\"240\" Y=\"20\" Width=\"200\" Height=\"150\">" + colors + "</layer>" +
 				"<layer layer-id=\"3\" type=\"classified\" caption=\"Soil\" path=\"Data\\Classified\\soil.tif\" X=\"460\" Y=\"20\" Width=\"200\" Height=\"150\">" +
 				"<colors><color red=\"230\" green=\"200\" blue=\"120\" /><color red=\"120\" green=\"80\" blue=\"40\" /></colors></layer>" +
 				"<layer layer-id=\"4\" type=\"multi-criteria\" method=\"Standard\" manual-function=\"Addition\" caption=\"Combo\" X=\"20\" Y=\"220\" Width=\"200\" Height=\"150\">" + colors +
-				"<weighting><layer layer-id=\"1\" weight=\"1\" /><layer layer-id=\"2\" weight=\"1\" /></weighting></layer></layers></project>");
-			VisualModel window = Ui.Window;
-			MethodInfo open = typeof(VisualModel).GetMethod("OpenFile", BindingFlags.Instance | BindingFlags.NonPublic);
-			Assert.True(Ui.Run(() => (bool)open.Invoke(window, new object[] { mcas })));
+				"<weighting><layer layer-id=\"1\" weight=\"1\" /><layer layer-id=\"2\" weight=\"1\" /></weighting></layer></layers>"));
 		}
 
 		static DataLayerItem Layer(string caption)
 		{
 			return Ui.Run(() => Ui.Window.Project.Layers.Single(l => l.Caption == caption));
-		}
-
-		/// <summary>Selects these layers together, as shift-clicks do.</summary>
-		static void Choose(params DataLayerItem[] layers)
-		{
-			Ui.Run(() =>
-			{
-				VisualPane pane = Ui.Window.Pane;
-				ArrayList selection = (ArrayList)typeof(VisualPane).GetField("m_Selection", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(pane);
-				selection.Clear();
-				selection.AddRange(layers);
-				pane.SelectionChanged();
-			});
-		}
-
-		/// <summary>Clicks Reporting... in the pane's context menu.</summary>
-		static void Menu()
-		{
-			Ui.Run(() => ((ContextMenu)typeof(VisualPane).GetField("ctlItemContextMenu", BindingFlags.Instance | BindingFlags.NonPublic)
-				.GetValue(Ui.Window.Pane)).MenuItems.Cast<MenuItem>().First(m => m.Text == "Reporting...").PerformClick());
 		}
 
 		/// <summary>
@@ -148,7 +115,7 @@ namespace PRITAVIO.Tests
 		/// </summary>
 		static LiveReport Report(DataLayerItem layer, string measure, DataLayerItem grid)
 		{
-			Choose(layer);
+			Ui.Select(layer);
 			bool asked = false;
 			Ui.Answer<ReportingDlg>(d =>
 			{
@@ -159,21 +126,15 @@ namespace PRITAVIO.Tests
 				((RadioButton)Ui.Find(d, measure)).Checked = true;
 				Ui.Click(d, "btnOK");
 			});
-			Menu();
+			Ui.LayerMenu("Reporting...");
 			Assert.Equal(grid != null, asked);
 			return Ui.Run(() => Application.OpenForms.OfType<LiveReport>().Single());
 		}
 
-		static string[] Rows(LiveReport report)
+		/// <summary>The rows of a report, the texts of a row joined by commas.</summary>
+		static string[] Rows(IEnumerable items)
 		{
-			return Ui.Run(() => report.ListItems.Cast<ListViewItem>()
-				.Select(i => string.Join(",", i.SubItems.Cast<ListViewItem.ListViewSubItem>().Select(s => s.Text))).ToArray());
-		}
-
-		static void Mouse(Control control, string handler, int x, int y)
-		{
-			typeof(Control).GetMethod(handler, BindingFlags.Instance | BindingFlags.NonPublic)
-				.Invoke(control, new object[] { new MouseEventArgs(MouseButtons.Left, 1, x, y, 0) });
+			return items.Cast<ListViewItem>().Select(i => string.Join(",", i.SubItems.Cast<ListViewItem.ListViewSubItem>().Select(s => s.Text))).ToArray();
 		}
 	}
 }

@@ -375,7 +375,7 @@ namespace PRITAVIO.Tests
 			foreach (string name in names.Split(' '))
 				File.WriteAllText(Path.Combine(folder, name), "");
 			object item = new DataSetScanner().ScanFolder(root)[0];
-			Assert.Equal(dates == null, (bool)item.GetType().GetProperty("IsFolder").GetValue(item));
+			Assert.Equal(dates == null, (bool)Ui.Get(item, "IsFolder"));
 			string xml = Path.Combine(folder, "temporalData.xml");
 			Assert.Equal(dates != null, File.Exists(xml));
 			if (dates != null)

@@ -1,5 +1,4 @@
 using System.Reflection;
-using System.Windows.Forms;
 using Microsoft.Win32;
 using PRITAVIO.Dialogs;
 using Xunit;
@@ -25,7 +24,7 @@ namespace PRITAVIO.Tests
 		[Fact]
 		public void DecliningRegistrationClosesTheProgramAndAsksAgainNextTime()
 		{
-			FieldInfo autoClose = typeof(VisualModel).GetField("gAutoClose", BindingFlags.Static | BindingFlags.NonPublic);
+			FieldInfo autoClose = typeof(VisualModel).GetField("gAutoClose", Ui.Any);
 			VisualModel running = VisualModel.MainWnd;
 			Ui.Run(() => { if (running != null) running.Hide(); });
 			Ui.FirstRun();

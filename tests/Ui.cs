@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -8,6 +9,7 @@ using System.Threading;
 using System.Windows.Forms;
 using Microsoft.Win32;
 using PRITAVIO.Dialogs;
+using Xunit;
 
 [assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
 
@@ -19,6 +21,9 @@ namespace PRITAVIO.Tests
 	/// </summary>
 	public static class Ui
 	{
+		/// <summary>Members of any access, instance or static, declared on the type itself.</summary>
+		public const BindingFlags Any = BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
+
 		static Control s_Marshal;
 		static readonly List<Func<Form, bool>> s_Answers = new List<Func<Form, bool>>();
 		static VisualModel s_Window;
@@ -87,12 +92,33 @@ namespace PRITAVIO.Tests
 				{
 					if (f.GetType().Name != "MessageBoxForm" || !f.Visible)
 						return false;
-					FieldInfo text = f.GetType().GetField("msgbox_text", BindingFlags.Instance | BindingFlags.NonPublic);
+					FieldInfo text = f.GetType().GetField("msgbox_text", Any);
 					if (seen != null)
 						seen(text != null ? (string)text.GetValue(f) : f.Text);
 					f.DialogResult = result;
 					return true;
 				});
+		}
+
+		/// <summary>Answers the next common dialog (file, print, page setup): fill sets it up, then button is pressed.</summary>
+		public static void AnswerCommonDialog(string button, Action<CommonDialog> fill)
+		{
+			lock (s_Answers)
+				s_Answers.Add(f =>
+				{
+					if (f.GetType().Name != "DialogForm" || !f.Visible)
+						return false;
+					CommonDialog dialog = (CommonDialog)Get(f, "owner");
+					fill(dialog);
+					((Button)Get(dialog, button)).PerformClick();
+					return true;
+				});
+		}
+
+		/// <summary>Answers the next file dialog with a path, as a user typing it and pressing Open or Save.</summary>
+		public static void AnswerFileDialog(string path)
+		{
+			AnswerCommonDialog("openSaveButton", d => ((ComboBox)Get(d, "fileNameComboBox")).Text = path);
 		}
 
 		public static int PendingAnswers
@@ -147,6 +173,86 @@ namespace PRITAVIO.Tests
 			item.PerformClick();
 		}
 
+		/// <summary>The value of the field or property of o of that name, of any access, on its type or a base type.</summary>
+		public static object Get(object o, string name)
+		{
+			for (Type t = o.GetType(); t != null; t = t.BaseType)
+			{
+				FieldInfo f = t.GetField(name, Any);
+				if (f != null)
+					return f.GetValue(o);
+				PropertyInfo p = t.GetProperty(name, Any);
+				if (p != null)
+					return p.GetValue(o);
+			}
+			throw new MissingMemberException(o.GetType().Name, name);
+		}
+
+		/// <summary>Calls the method of that name of o that takes args, of any access; throws what the method throws.</summary>
+		public static object Call(object o, string name, params object[] args)
+		{
+			for (Type t = o.GetType(); t != null; t = t.BaseType)
+			{
+				MethodInfo m = t.GetMethod(name, Any, null, args.Select(a => a.GetType()).ToArray(), null);
+				if (m == null)
+					continue;
+				try { return m.Invoke(o, args); }
+				catch (TargetInvocationException e) { ExceptionDispatchInfo.Capture(e.InnerException).Throw(); }
+			}
+			throw new MissingMethodException(o.GetType().Name, name);
+		}
+
+		/// <summary>Raises the mouse handler (OnMouseDown, OnMouseMove...) of the control with the left button at (x, y).</summary>
+		public static void Mouse(object control, string handler, int x, int y)
+		{
+			Call(control, handler, new MouseEventArgs(MouseButtons.Left, 1, x, y, 0));
+		}
+
+		/// <summary>Opens a project as File > Open does once its file is chosen.</summary>
+		public static void Open(string mcas)
+		{
+			VisualModel window = Window;
+			Assert.True(Run(() => (bool)Call(window, "OpenFile", mcas)));
+		}
+
+		/// <summary>Drops what a popup or toolbar button drags at a point of the pane; returns the layer the drop selected.</summary>
+		public static DataLayerItem Drop(object item, Point at)
+		{
+			return Run(() =>
+			{
+				Point screen = Window.Pane.PointToScreen(at);
+				Call(Window.Pane, "OnDragDrop", new DragEventArgs(new DataObject(item), 0, screen.X, screen.Y, DragDropEffects.Copy, DragDropEffects.Copy));
+				return Window.Pane.SingleSelectedLayer;
+			});
+		}
+
+		/// <summary>Selects the layers on the pane, as a click on the first and shift-clicks on the others do.</summary>
+		public static void Select(params DataLayerItem[] layers)
+		{
+			Run(() =>
+			{
+				Call(Window.Pane, "SetSelectedLayer", layers[0]);
+				foreach (DataLayerItem layer in layers.Skip(1))
+					Call(Window.Pane, "ToggleSelection", layer);
+			});
+		}
+
+		/// <summary>
+		/// Clicks the item of the pane's context menu (shown by a right click on a layer) for the selected layers.
+		/// Posted, the click runs after this returns, so that what it opens (a message box) can't hold the test up.
+		/// </summary>
+		public static void LayerMenu(string text, bool posted = false)
+		{
+			Run(() =>
+			{
+				MenuItem item = ((ContextMenu)Get(Window.Pane, "ctlItemContextMenu")).MenuItems.Cast<MenuItem>().First(m => m.Text == text);
+				if (posted)
+					Window.Pane.BeginInvoke((MethodInvoker)item.PerformClick);
+				else
+					item.PerformClick();
+			});
+		}
+
 		/// <summary>
 		/// Clears what the program keeps of earlier runs, so that it starts as on a new machine:
 		/// the disclaimer and the registration prompt come up again.
@@ -160,7 +266,7 @@ namespace PRITAVIO.Tests
 		public static void Start(params string[] args)
 		{
 			VisualModel.MainWnd = null;
-			MethodInfo main = typeof(VisualModel).GetMethod("Main", BindingFlags.Static | BindingFlags.NonPublic);
+			MethodInfo main = typeof(VisualModel).GetMethod("Main", Any);
 			s_Marshal.BeginInvoke((MethodInvoker)delegate { main.Invoke(null, new object[] { args }); });
 		}
 

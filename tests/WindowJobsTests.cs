@@ -1,12 +1,9 @@
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Drawing.Printing;
 using System.IO;
 using System.Linq;
-using System.Reflection;
-using System.Runtime.ExceptionServices;
 using System.Windows.Forms;
 using System.Xml;
 using Microsoft.Win32;
@@ -24,52 +21,11 @@ namespace PRITAVIO.Tests
 	/// </summary>
 	public class WindowJobsTests
 	{
-		const BindingFlags Any = BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
-
 		static VisualModel W;
 
 		public WindowJobsTests()
 		{
 			W = Ui.Window;
-		}
-
-		static object Get(object o, string name)
-		{
-			for (Type t = o.GetType(); t != null; t = t.BaseType)
-			{
-				FieldInfo f = t.GetField(name, Any);
-				if (f != null)
-					return f.GetValue(o);
-				PropertyInfo p = t.GetProperty(name, Any);
-				if (p != null)
-					return p.GetValue(o);
-			}
-			throw new MissingMemberException(o.GetType().Name, name);
-		}
-
-		static object Call(object o, string name, params object[] args)
-		{
-			for (Type t = o.GetType(); t != null; t = t.BaseType)
-			{
-				MethodInfo m = t.GetMethod(name, Any, null, args.Select(a => a.GetType()).ToArray(), null);
-				if (m == null)
-					continue;
-				try { return m.Invoke(o, args); }
-				catch (TargetInvocationException e) { ExceptionDispatchInfo.Capture(e.InnerException).Throw(); }
-			}
-			throw new MissingMethodException(o.GetType().Name, name);
-		}
-
-		/// <summary>Opens a project as Main does with a path on the command line.</summary>
-		static void Open(string mcas)
-		{
-			Assert.True(Ui.Run(() => (bool)Call(W, "OpenFile", mcas)));
-		}
-
-		static string WriteProject(string mcas, string body)
-		{
-			File.WriteAllText(mcas, "<?xml version=\"1.0\" encoding=\"utf-8\"?>\n<project version=\"3.2.0\">" + body + "</project>");
-			return mcas;
 		}
 
 		static string Layer(int id, string caption, string path, int x, int y)
@@ -85,26 +41,19 @@ namespace PRITAVIO.Tests
 		/// <summary>A press on a toolbar button, at the offset the toolbar keeps for it.</summary>
 		static void Toolbar(string offset)
 		{
-			Call(Get(W, "ctlMapToolbar"), "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, (int)Get(W, offset) + 20, 20, 0));
+			Ui.Mouse(Ui.Get(W, "ctlMapToolbar"), "OnMouseDown", (int)Ui.Get(W, offset) + 20, 20);
 		}
 
 		static ListBox List(object popup)
 		{
-			return (ListBox)Get(popup, "ctlList");
+			return (ListBox)Ui.Get(popup, "ctlList");
 		}
 
 		/// <summary>A press on a row of a popup's list, x pixels from the row's left edge.</summary>
 		static void PressRow(ListBox list, int index, int x)
 		{
 			Rectangle r = list.GetItemRectangle(index);
-			Call(list, "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, r.X + x, r.Y + r.Height / 2, 0));
-		}
-
-		/// <summary>Drops what a popup drags at a point of the pane.</summary>
-		static void Drop(object item, Point at)
-		{
-			Point screen = W.Pane.PointToScreen(at);
-			Call(W.Pane, "OnDragDrop", new DragEventArgs(new DataObject(item), 0, screen.X, screen.Y, DragDropEffects.Copy, DragDropEffects.Copy));
+			Ui.Mouse(list, "OnMouseDown", r.X + x, r.Y + r.Height / 2);
 		}
 
 		/// <summary>The control as its Paint handlers draw it, on white.</summary>
@@ -114,7 +63,7 @@ namespace PRITAVIO.Tests
 			using (Graphics g = Graphics.FromImage(b))
 			{
 				g.Clear(Color.White);
-				Call(c, "OnPaint", new PaintEventArgs(g, new Rectangle(0, 0, c.Width, c.Height)));
+				Ui.Call(c, "OnPaint", new PaintEventArgs(g, new Rectangle(0, 0, c.Width, c.Height)));
 			}
 			return b;
 		}
@@ -123,7 +72,7 @@ namespace PRITAVIO.Tests
 		static Rectangle Box(DataLayerItem l)
 		{
 			float z = W.Pane.ZoomFactor;
-			return new Rectangle((int)(l.X * z) - (int)Get(W.Pane, "leftPos"), (int)(l.Y * z) - (int)Get(W.Pane, "topPos"),
+			return new Rectangle((int)(l.X * z) - (int)Ui.Get(W.Pane, "leftPos"), (int)(l.Y * z) - (int)Ui.Get(W.Pane, "topPos"),
 				(int)(l.Width * z), (int)(l.Height * z));
 		}
 
@@ -139,21 +88,21 @@ namespace PRITAVIO.Tests
 
 		static bool Dirty
 		{
-			get { return Ui.Run(() => (bool)Get(W, "m_Dirty")); }
+			get { return Ui.Run(() => (bool)Ui.Get(W, "m_Dirty")); }
 		}
 
 		/// <summary>The class a layer shows at cell (x, y) of the grid that Data.Raster writes.</summary>
 		static int ClassAt(DataLayerItem layer, int x, int y)
 		{
-			double[] b = (double[])Call(layer, "GetRenderBounds");
+			double[] b = (double[])Ui.Call(layer, "GetRenderBounds");
 			double gx = Data.Transform()[0] + (x + 0.5) * 100, gy = Data.Transform()[3] - (y + 0.5) * 100;
 			return layer.GetPointClass((gx - b[0]) / (b[2] - b[0]), (gy - b[1]) / (b[3] - b[1]));
 		}
 
 		static string Describe(object row)
 		{
-			string name = Path.GetFileName((string)Get(row, "Name"));
-			return new string(' ', (int)Get(row, "Indent")) + name + ((bool)Get(row, "IsFolder") ? "/" : (bool)Get(row, "IsTemporal") ? "~" : "");
+			string name = Path.GetFileName((string)Ui.Get(row, "Name"));
+			return new string(' ', (int)Ui.Get(row, "Indent")) + name + ((bool)Ui.Get(row, "IsFolder") ? "/" : (bool)Ui.Get(row, "IsTemporal") ? "~" : "");
 		}
 
 		static string Sample(Func<string, string> edit)
@@ -166,7 +115,7 @@ namespace PRITAVIO.Tests
 		[Fact]
 		public void NewProjectMakesItsFolderWithTheDataFoldersAndSavesAtOnce()
 		{
-			Open(Data.SampleProject());
+			Ui.Open(Data.SampleProject());
 			string parent = Ui.TempFolder();
 			Ui.Answer<NewProjectDlg>(d =>
 			{
@@ -183,7 +132,7 @@ namespace PRITAVIO.Tests
 			Assert.Equal(0, Ui.Run(() => W.Project.Layers.Count));
 			Assert.Equal(Path.Combine(folder, "Data"), Ui.Run(() => W.DataFolder));
 			Assert.StartsWith("Lake - ", Ui.Run(() => W.Text));
-			Assert.Empty(Ui.Run(() => ((OverlayPopup)Get(W, "m_Overlay")).OverlaySet));
+			Assert.Empty(Ui.Run(() => ((OverlayPopup)Ui.Get(W, "m_Overlay")).OverlaySet));
 			Assert.Contains("<overlays />", File.ReadAllText(Path.Combine(folder, "Lake.mcas")));
 		}
 
@@ -193,7 +142,7 @@ namespace PRITAVIO.Tests
 			string mcas = Sample(x => x.Replace("<view zoom=\"1\" left=\"0\" top=\"0\" />", "<view zoom=\"2\" left=\"30\" top=\"40\" />")
 				.Replace("</layers>", "</layers><masks intersect=\"false\" mode=\"1\"><mask path=\"Data\\Mask\\landuse.tif\" index=\"2\" caption=\"Cropping\" /></masks>"));
 			string roads = Path.Combine(Path.GetDirectoryName(mcas), "Data", "Overlay", "roads");
-			Open(mcas);
+			Ui.Open(mcas);
 
 			Ui.Run(() =>
 			{
@@ -201,40 +150,17 @@ namespace PRITAVIO.Tests
 				Assert.DoesNotContain(W.Project.Layers, l => l.IsBroken);
 				Assert.Equal(new PointF(240, 20), new PointF(LayerNamed("Slope").X, LayerNamed("Slope").Y));
 				Assert.Equal(2f, W.Pane.ZoomFactor);
-				Assert.Equal("200%", ((ComboBox)Get(W, "ctlZoom")).Text);
-				Assert.Equal(30f, (float)Get(W.Pane, "PanLeft"));
-				Assert.Equal(40f, (float)Get(W.Pane, "PanTop"));
+				Assert.Equal("200%", ((ComboBox)Ui.Get(W, "ctlZoom")).Text);
+				Assert.Equal(30f, (float)Ui.Get(W.Pane, "PanLeft"));
+				Assert.Equal(40f, (float)Ui.Get(W.Pane, "PanTop"));
 				Assert.Equal("Cropping", W.CurrentMasks.Single().Caption);
 				Assert.False(W.MaskIntersect);
 				Assert.Equal(1, W.CurrentMaskMode);
 				Assert.Contains("(landuse: Cropping)", W.Text);
-				OverlayPopup overlays = (OverlayPopup)Get(W, "m_Overlay");
+				OverlayPopup overlays = (OverlayPopup)Ui.Get(W, "m_Overlay");
 				Assert.Equal(new[] { roads }, overlays.OverlaySet);
 				Assert.Equal(Color.FromArgb(200, 0, 0).ToArgb(), overlays.GetPathColorCol(roads).ToArgb());
 			});
-		}
-
-		/// <summary>Answers the next common dialog (file, print, page setup): fill sets it up, then button is pressed.</summary>
-		static void AnswerCommonDialog(string button, Action<CommonDialog> fill)
-		{
-			System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer { Interval = 50 };
-			timer.Tick += (s, e) =>
-			{
-				Form form = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Visible && f.GetType().Name == "DialogForm");
-				if (form == null)
-					return;
-				timer.Stop();
-				CommonDialog dialog = (CommonDialog)Get(form, "owner");
-				fill(dialog);
-				((Button)Get(dialog, button)).PerformClick();
-			};
-			timer.Start();
-		}
-
-		/// <summary>Answers the next file dialog with a path, as a user typing it and pressing Open.</summary>
-		static void AnswerFileDialog(string path)
-		{
-			AnswerCommonDialog("openSaveButton", d => ((ComboBox)Get(d, "fileNameComboBox")).Text = path);
 		}
 
 		[Theory]
@@ -243,13 +169,13 @@ namespace PRITAVIO.Tests
 		public void FileMenuOpensAnEarlierProject(string item)
 		{
 			string first = Data.SampleProject(), second = Data.SampleProject(), path = first;
-			Open(first);
-			Open(second);
+			Ui.Open(first);
+			Ui.Open(second);
 			Ui.Run(() =>
 			{
 				if (item == "Open...")
 				{
-					AnswerFileDialog(first);
+					Ui.AnswerFileDialog(first);
 					Ui.Menu(W, "File", item);
 				}
 				else
@@ -257,11 +183,11 @@ namespace PRITAVIO.Tests
 					// The sample's entry is kept with a backslash before the file name.
 					path = Path.GetDirectoryName(first) + "\\" + Path.GetFileName(first);
 					Registry.CurrentUser.CreateSubKey("Software\\FENDABEX\\MCAS").SetValue("RecentProject2", path);
-					Call(W.Menu.MenuItems[0], "OnPopup", EventArgs.Empty);
+					Ui.Call(W.Menu.MenuItems[0], "OnPopup", EventArgs.Empty);
 					Ui.Menu(W, "File", item, "2 " + path);
 				}
 			});
-			Assert.Equal(path, Ui.Run(() => (string)Get(W, "m_CurrentProject")));
+			Assert.Equal(path, Ui.Run(() => (string)Ui.Get(W, "m_CurrentProject")));
 			Assert.Equal(Path.Combine(Path.GetDirectoryName(first), "Data"), Ui.Run(() => W.DataFolder));
 			Assert.Equal(4, Ui.Run(() => W.Project.Layers.Count(l => !l.IsBroken)));
 		}
@@ -274,7 +200,7 @@ namespace PRITAVIO.Tests
 			string mcas = Data.SampleProject();
 			string primary = Path.Combine(Path.GetDirectoryName(mcas), "Data", "Primary");
 			File.Copy(Path.Combine(primary, "slope.tif"), Path.Combine(primary, "unused.tif"));
-			Open(mcas);
+			Ui.Open(mcas);
 			string parent = Ui.TempFolder();
 			Ui.Answer<SaveAsProjectDlg>(d =>
 			{
@@ -287,7 +213,7 @@ namespace PRITAVIO.Tests
 			Ui.Run(() => Ui.Menu(W, "File", "Save As..."));
 
 			string folder = Path.Combine(parent, "Copy");
-			Assert.Equal(Path.Combine(folder, "Copy.mcas"), Ui.Run(() => (string)Get(W, "m_CurrentProject")));
+			Assert.Equal(Path.Combine(folder, "Copy.mcas"), Ui.Run(() => (string)Ui.Get(W, "m_CurrentProject")));
 			Assert.True(File.Exists(Path.Combine(folder, "Data", "Classified", "soils.xml")));
 			Assert.True(File.Exists(Path.Combine(folder, "Data", "Overlay", "roads", "roads.shp")));
 			Assert.Equal(!onlyRequired, File.Exists(Path.Combine(folder, "Data", "Primary", "unused.tif")));
@@ -305,12 +231,12 @@ namespace PRITAVIO.Tests
 			string primary = Path.Combine(Path.GetDirectoryName(mcas), "Data", "Primary");
 			foreach (string name in new[] { "a.tif", "b.tif", "sub/c.tif", "series/rain200701.tif", "series/rain200702.tif" })
 				Data.Raster(Path.Combine(primary, name), 8, 6, (x, y) => x + 8 * y + 0.5f);
-			Open(WriteProject(mcas, "<layers />"));
+			Ui.Open(Data.Project(mcas));
 
 			Ui.Run(() =>
 			{
 				Toolbar("nPrimaryDropDownOffset");
-				PrimaryIndicatorPopup popup = (PrimaryIndicatorPopup)Get(W, "m_Primary");
+				PrimaryIndicatorPopup popup = (PrimaryIndicatorPopup)Ui.Get(W, "m_Primary");
 				Assert.True(popup.Visible);
 				List<string> rows = List(popup).Items.Cast<object>().Select(Describe).ToList();
 				Assert.Equal(new[] { " c.tif", "a.tif", "b.tif", "series~", "sub/" }, rows.OrderBy(r => r, StringComparer.Ordinal));
@@ -319,7 +245,7 @@ namespace PRITAVIO.Tests
 				PrimaryItemGroup group = new PrimaryItemGroup();
 				group.Items.Add(new PrimaryItem(Path.Combine(primary, "a.tif")));
 				group.Items.Add(new PrimaryItem(Path.Combine(primary, "b.tif")));
-				Drop(group, new Point(150, 150));
+				Ui.Drop(group, new Point(150, 150));
 
 				DataLayerItem a = LayerNamed("a"), b = LayerNamed("b");
 				Assert.Equal(DataLayerType.PrimaryLayer, a.Type);
@@ -351,13 +277,13 @@ namespace PRITAVIO.Tests
 			string mcas = Data.ProjectFolder();
 			string path = Data.Raster(Path.Combine(Path.GetDirectoryName(mcas), "Data", "Primary", "p.tif"), 10, 10,
 				(x, y) => (y * 10 + x) * (y * 10 + x) / 100f + 0.25f);
-			Open(WriteProject(mcas, "<layers />"));
+			Ui.Open(Data.Project(mcas));
 			Ui.Run(() =>
 			{
-				Drop(new PrimaryItem(path), new Point(150, 150));
-				PrimaryEditor editor = (PrimaryEditor)Get(W, "m_CurrentEditor");
+				Ui.Drop(new PrimaryItem(path), new Point(150, 150));
+				PrimaryEditor editor = (PrimaryEditor)Ui.Get(W, "m_CurrentEditor");
 				((ComboBox)Ui.Find(editor, "ctlBinCount")).SelectedIndex = classes - 2;
-				((ComboBox)Get(Ui.Find(editor, "ctlDistribution"), "cmbDistribution")).SelectedIndex = distribution;
+				((ComboBox)Ui.Get(Ui.Find(editor, "ctlDistribution"), "cmbDistribution")).SelectedIndex = distribution;
 				if (bound != "")
 				{
 					((ComboBox)Ui.Find(editor, "ctlBoundsFunction")).SelectedIndex = bound == "discard" ? 0 : 1;
@@ -376,19 +302,19 @@ namespace PRITAVIO.Tests
 		{
 			string mcas = Data.SampleProject();
 			string soils = Path.Combine(Path.GetDirectoryName(mcas), "Data", "Classified", "soils.tif");
-			Open(mcas);
+			Ui.Open(mcas);
 			Ui.Run(() =>
 			{
 				Toolbar("nClassifiedDropDownOffset");
-				ClassifiedPopup popup = (ClassifiedPopup)Get(W, "m_Classified");
+				ClassifiedPopup popup = (ClassifiedPopup)Ui.Get(W, "m_Classified");
 				Assert.True(popup.Visible);
 				Assert.Equal(new[] { "soils.tif" }, List(popup).Items.Cast<object>().Select(Describe));
 
-				Drop(new ClassifiedItem(soils), new Point(300, 300));
+				Ui.Drop(new ClassifiedItem(soils), new Point(300, 300));
 				DataLayerItem layer = W.Pane.SingleSelectedLayer;
 				Assert.Equal(5, W.Project.Layers.Count);
 				Assert.Equal(DataLayerType.DiskClassifiedData, layer.Type);
-				Assert.IsType<ClassifiedEditor>(Get(W, "m_CurrentEditor"));
+				Assert.IsType<ClassifiedEditor>(Ui.Get(W, "m_CurrentEditor"));
 				Assert.Equal(4, layer.BinCount);
 				Assert.Equal("Sand", layer.BinNames[1]);
 				Assert.Equal(new[] { 1, 4 }, new[] { ClassAt(layer, 0, 0), ClassAt(layer, 35, 0) });
@@ -400,13 +326,13 @@ namespace PRITAVIO.Tests
 		{
 			string mcas = Sample(x => x.Replace(" visible=\"true\" red=\"200\" green=\"0\" blue=\"0\"", " red=\"200\" green=\"0\" blue=\"200\""));
 			string roads = Path.Combine(Path.GetDirectoryName(mcas), "Data", "Overlay", "roads");
-			Open(WriteProject(Data.ProjectFolder(), "<layers />"));
-			Open(mcas);
+			Ui.Open(Data.Project(Data.ProjectFolder()));
+			Ui.Open(mcas);
 			Ui.Run(() =>
 			{
 				Bitmap before = Picture(W.Pane);
 				Toolbar("nOverlayDropDownOffset");
-				OverlayPopup popup = (OverlayPopup)Get(W, "m_Overlay");
+				OverlayPopup popup = (OverlayPopup)Ui.Get(W, "m_Overlay");
 				Assert.True(popup.Visible);
 				Assert.Equal(new[] { roads }, popup.AllOverlays);
 				PressRow(List(popup), 0, 7);
@@ -449,16 +375,16 @@ namespace PRITAVIO.Tests
 			File.WriteAllText(Path.Combine(data, "Mask", "a.txt"), "1=West\n2=East\n");
 			Data.Classes(Path.Combine(data, "Mask", "b.tif"), 8, 8, (x, y) => y < 4 ? 1 : 2);
 			File.WriteAllText(Path.Combine(data, "Mask", "b.txt"), "1=North\n2=South\n");
-			Open(WriteProject(mcas, "<layers>" + Layer(1, "p", "Data\\Primary\\p.tif", 0, 0) + Layer(2, "q", "Data\\Primary\\q.tif", 220, 0) + "</layers>"));
+			Ui.Open(Data.Project(mcas, "<layers>" + Layer(1, "p", "Data\\Primary\\p.tif", 0, 0) + Layer(2, "q", "Data\\Primary\\q.tif", 220, 0) + "</layers>"));
 
 			Ui.Run(() =>
 			{
 				Toolbar("nMaskDropDownOffset");
-				MaskPopup popup = (MaskPopup)Get(W, "m_Mask");
+				MaskPopup popup = (MaskPopup)Ui.Get(W, "m_Mask");
 				Assert.True(popup.Visible);
 				ListBox list = List(popup);
 				Assert.Equal(new[] { "a.tif", "East", "West", "b.tif", "North", "South" }, list.Items.Cast<MaskListItem>().Select(i => i.Caption));
-				Call(Get(popup, "ctlConjunction"), "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, intersect ? 10 : 35, 10, 0));
+				Ui.Mouse(Ui.Get(popup, "ctlConjunction"), "OnMouseDown", intersect ? 10 : 35, 10);
 				foreach (string tick in ticks.Split(','))
 					PressRow(list, list.Items.Cast<MaskListItem>().ToList().FindIndex(i => i.Caption == tick), 20);
 
@@ -472,20 +398,20 @@ namespace PRITAVIO.Tests
 		public void ZoomAndPanAreSavedWithTheProject()
 		{
 			string mcas = Data.SampleProject();
-			Open(mcas);
+			Ui.Open(mcas);
 			float left = 0, top = 0;
 			Ui.Run(() =>
 			{
-				((ComboBox)Get(W, "ctlZoom")).SelectedIndex = 4;
+				((ComboBox)Ui.Get(W, "ctlZoom")).SelectedIndex = 4;
 				Assert.Equal(2f, W.Pane.ZoomFactor);
-				left = (float)Get(W.Pane, "PanLeft");
-				top = (float)Get(W.Pane, "PanTop");
-				Call(W.Pane, "OnMouseDown", new MouseEventArgs(MouseButtons.Middle, 1, 300, 200, 0));
+				left = (float)Ui.Get(W.Pane, "PanLeft");
+				top = (float)Ui.Get(W.Pane, "PanTop");
+				Ui.Call(W.Pane, "OnMouseDown", new MouseEventArgs(MouseButtons.Middle, 1, 300, 200, 0));
 				W.Pane.Capture = true;
-				Call(W.Pane, "OnMouseMove", new MouseEventArgs(MouseButtons.Middle, 0, 240, 160, 0));
-				Call(W.Pane, "OnMouseUp", new MouseEventArgs(MouseButtons.Middle, 1, 240, 160, 0));
+				Ui.Call(W.Pane, "OnMouseMove", new MouseEventArgs(MouseButtons.Middle, 0, 240, 160, 0));
+				Ui.Call(W.Pane, "OnMouseUp", new MouseEventArgs(MouseButtons.Middle, 1, 240, 160, 0));
 				W.Pane.Capture = false;
-				Assert.Equal(new PointF(left + 30, top + 20), new PointF((float)Get(W.Pane, "PanLeft"), (float)Get(W.Pane, "PanTop")));
+				Assert.Equal(new PointF(left + 30, top + 20), new PointF((float)Ui.Get(W.Pane, "PanLeft"), (float)Ui.Get(W.Pane, "PanTop")));
 				Ui.Menu(W, "File", "Save");
 			});
 			Project saved = Ui.Run(() => { Project p = new Project(mcas); p.Load(new ProjectLoading()); p.Close(); return p; });
@@ -495,31 +421,31 @@ namespace PRITAVIO.Tests
 		[Fact]
 		public void TheWheelZoomsInAndOutAtTheCursor()
 		{
-			Open(Data.SampleProject());
+			Ui.Open(Data.SampleProject());
 			Ui.Run(() =>
 			{
-				Func<PointF> underCursor = () => new PointF((float)Get(W.Pane, "PanLeft") + 300 / W.Pane.ZoomFactor, (float)Get(W.Pane, "PanTop") + 200 / W.Pane.ZoomFactor);
+				Func<PointF> underCursor = () => new PointF((float)Ui.Get(W.Pane, "PanLeft") + 300 / W.Pane.ZoomFactor, (float)Ui.Get(W.Pane, "PanTop") + 200 / W.Pane.ZoomFactor);
 				PointF at = underCursor();
 				foreach (int delta in new[] { 120, -120, -120 })
 				{
 					float zoom = W.Pane.ZoomFactor;
-					Call(W.Pane, "OnMouseWheel", new MouseEventArgs(MouseButtons.None, 0, 300, 200, delta));
+					Ui.Call(W.Pane, "OnMouseWheel", new MouseEventArgs(MouseButtons.None, 0, 300, 200, delta));
 					Assert.Equal(delta > 0 ? zoom * 2 : zoom / 2, W.Pane.ZoomFactor);
 					Assert.Equal(at, underCursor());
 				}
-				Assert.Equal("50%", ((ComboBox)Get(W, "ctlZoom")).Text);
+				Assert.Equal("50%", ((ComboBox)Ui.Get(W, "ctlZoom")).Text);
 			});
 		}
 
 		[Fact]
 		public void TheToolsHideAndShowAgainBesideThePane()
 		{
-			Open(Data.SampleProject());
+			Ui.Open(Data.SampleProject());
 			Ui.Run(() =>
 			{
 				VisualPane pane = W.Pane;
-				Control toolbar = (Control)Get(W, "ctlMapToolbar"), panel = (Control)Get(W, "infoPanel");
-				Action press = () => Call(pane, "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, ((Control)Get(pane, "ctlVertScroller")).Left - 20, 20, 0));
+				Control toolbar = (Control)Ui.Get(W, "ctlMapToolbar"), panel = (Control)Ui.Get(W, "infoPanel");
+				Action press = () => Ui.Mouse(pane, "OnMouseDown", ((Control)Ui.Get(pane, "ctlVertScroller")).Left - 20, 20);
 
 				press();
 				Assert.False(toolbar.Visible || panel.Visible);
@@ -534,25 +460,25 @@ namespace PRITAVIO.Tests
 		[Fact]
 		public void TheViewerShowsTheClassOfEveryLayerUnderTheCursor()
 		{
-			Open(Data.SampleProject());
+			Ui.Open(Data.SampleProject());
 			Ui.Run(() =>
 			{
-				Form old = (Form)Get(W, "m_Floater");
+				Form old = (Form)Ui.Get(W, "m_Floater");
 				if (old != null)
 					old.Close();
 				Ui.Menu(W, "Edit", "Show Viewer");
-				MultiWayFloat viewer = (MultiWayFloat)Get(W, "m_Floater");
+				MultiWayFloat viewer = (MultiWayFloat)Ui.Get(W, "m_Floater");
 				Assert.True(viewer.Visible);
 
 				DataLayerItem composite = LayerNamed("Soils at risk");
 				Rectangle box = Box(composite);
 				Point cursor = new Point(box.X + 30, box.Y + 10);
-				Call(W.Pane, "OnMouseMove", new MouseEventArgs(MouseButtons.None, 0, cursor.X, cursor.Y, 0));
-				Assert.Same(composite, Get(viewer, "m_Layer"));
-				Assert.Equal(Picture(W.Pane).GetPixel(cursor.X, cursor.Y).ToArgb(), composite.Colors[composite.GetPointClass((float)Get(viewer, "m_DX"), (float)Get(viewer, "m_DY")) - 1].ToArgb());
+				Ui.Call(W.Pane, "OnMouseMove", new MouseEventArgs(MouseButtons.None, 0, cursor.X, cursor.Y, 0));
+				Assert.Same(composite, Ui.Get(viewer, "m_Layer"));
+				Assert.Equal(Picture(W.Pane).GetPixel(cursor.X, cursor.Y).ToArgb(), composite.Colors[composite.GetPointClass((float)Ui.Get(viewer, "m_DX"), (float)Ui.Get(viewer, "m_DY")) - 1].ToArgb());
 
-				float dx = (float)Get(viewer, "m_DX"), dy = (float)Get(viewer, "m_DY");
-				Bitmap shown = Picture((Control)Get(viewer, "ctlView"));
+				float dx = (float)Ui.Get(viewer, "m_DX"), dy = (float)Ui.Get(viewer, "m_DY");
+				Bitmap shown = Picture((Control)Ui.Get(viewer, "ctlView"));
 				foreach (DataLayerItem layer in new[] { composite, LayerNamed("Rainfall"), LayerNamed("Slope") })
 				{
 					Color swatch = layer.Colors[layer.GetPointClass(dx, dy) - 1];
@@ -564,7 +490,7 @@ namespace PRITAVIO.Tests
 		[Fact]
 		public void TheMultiEditorAlignsSizesAndColoursTheSelectedLayers()
 		{
-			Open(Data.SampleProject());
+			Ui.Open(Data.SampleProject());
 			Ui.Run(() =>
 			{
 				DataLayerItem rainfall = LayerNamed("Rainfall"), slope = LayerNamed("Slope");
@@ -572,10 +498,10 @@ namespace PRITAVIO.Tests
 				slope.Width = 100;
 				slope.Height = 75;
 				Rectangle box = Box(rainfall);
-				Call(W.Pane, "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, box.X + 10, box.Y + 10, 0));
-				Call(W.Pane, "OnMouseUp", new MouseEventArgs(MouseButtons.Left, 1, box.X + 10, box.Y + 10, 0));
-				Call(W.Pane, "ToggleSelection", slope);
-				MultiEditor editor = Assert.IsType<MultiEditor>(Get(W, "m_CurrentEditor"));
+				Ui.Mouse(W.Pane, "OnMouseDown", box.X + 10, box.Y + 10);
+				Ui.Mouse(W.Pane, "OnMouseUp", box.X + 10, box.Y + 10);
+				Ui.Call(W.Pane, "ToggleSelection", slope);
+				MultiEditor editor = Assert.IsType<MultiEditor>(Ui.Get(W, "m_CurrentEditor"));
 
 				Ui.Click(editor, "btnAlignTop");
 				Ui.Click(editor, "btnGrow");
@@ -590,20 +516,13 @@ namespace PRITAVIO.Tests
 			Assert.True(Dirty);
 		}
 
-		/// <summary>Picks an item of a layer's menu, as a right click on the layer and a click on the item do.</summary>
-		static void LayerMenu(DataLayerItem layer, string item)
-		{
-			Call(W.Pane, "SetSelectedLayer", layer);
-			((MenuItem)Get(W.Pane, item)).PerformClick();
-		}
-
 		[Fact]
 		public void FixSourceGivesALayerWhoseFileMovedItsNewFile()
 		{
 			string mcas = Data.SampleProject();
 			string primary = Path.Combine(Path.GetDirectoryName(mcas), "Data", "Primary");
 			File.Move(Path.Combine(primary, "rainfall.tif"), Path.Combine(primary, "moved.tif"));
-			Open(mcas);
+			Ui.Open(mcas);
 			Ui.Answer<ChooseSourceDlg>(d =>
 			{
 				((ListBox)Ui.Find(d, "lstSources")).SelectedItem = "moved.tif";
@@ -614,7 +533,8 @@ namespace PRITAVIO.Tests
 				DataLayerItem rainfall = LayerNamed("Rainfall"), composite = LayerNamed("Soils at risk");
 				Assert.True(rainfall.IsBroken);
 				Assert.Equal(0, composite.GetPointClass(0.5, 0.5));
-				LayerMenu(rainfall, "menuChangeSource");
+				Ui.Select(rainfall);
+				Ui.LayerMenu("Fix Source...");
 
 				Assert.Equal(Path.Combine(primary, "moved.tif"), rainfall.LayerPath);
 				Assert.False(rainfall.IsBroken);
@@ -626,11 +546,12 @@ namespace PRITAVIO.Tests
 		[Fact]
 		public void RemoveTakesALayerOutAndItsDependantsFollow()
 		{
-			Open(Data.SampleProject());
+			Ui.Open(Data.SampleProject());
 			Ui.Run(() =>
 			{
 				DataLayerItem composite = LayerNamed("Soils at risk"), slope = LayerNamed("Slope");
-				LayerMenu(LayerNamed("Rainfall"), "menuDelete");
+				Ui.Select(LayerNamed("Rainfall"));
+				Ui.LayerMenu("Remove");
 
 				Assert.Equal(new[] { "Slope", "Soils", "Soils at risk" }, W.Project.Layers.Select(l => l.Caption).OrderBy(c => c));
 				Assert.Equal(new[] { slope }, composite.Weighting.Select(w => w.Layer));
@@ -642,18 +563,19 @@ namespace PRITAVIO.Tests
 		[Fact]
 		public void AnUnderlayShowsThroughTheMapsAsTheSliderSets()
 		{
-			Open(Data.SampleProject());
+			Ui.Open(Data.SampleProject());
 			Ui.Run(() =>
 			{
 				DataLayerItem soils = LayerNamed("Soils");
 				Point map = Box(LayerNamed("Rainfall")).Location + new Size(20, 20), under = Box(soils).Location + new Size(20, 20);
 				Color before = Picture(W.Pane).GetPixel(map.X, map.Y);
-				LayerMenu(soils, "menuUseAsUnderlay");
-				Control slider = (Control)Get(W.Pane, "transparencySlider1");
+				Ui.Select(soils);
+				Ui.LayerMenu("Use as underlay");
+				Control slider = (Control)Ui.Get(W.Pane, "transparencySlider1");
 				Assert.True(slider.Visible);
-				TrackBar track = (TrackBar)Get(slider, "ctlTrack");
+				TrackBar track = (TrackBar)Ui.Get(slider, "ctlTrack");
 				track.Value = 20;
-				Call(track, "OnScroll", EventArgs.Empty);
+				Ui.Call(track, "OnScroll", EventArgs.Empty);
 
 				Bitmap picture = Picture(W.Pane);
 				Color blend = picture.GetPixel(map.X, map.Y), soil = picture.GetPixel(under.X, under.Y);
@@ -672,7 +594,7 @@ namespace PRITAVIO.Tests
 			string series = Path.Combine(Path.GetDirectoryName(mcas), "Data", "Primary", "rain");
 			foreach (string month in new[] { "01", "02", "03" })
 				Data.Raster(Path.Combine(series, "rain2007" + month + ".tif"), 8, 6, (x, y) => x + 8 * y + 0.5f);
-			Open(WriteProject(mcas, "<layers />"));
+			Ui.Open(Data.Project(mcas));
 			Ui.Answer<TemporalImportDlg>(d =>
 			{
 				((CheckedListBox)Ui.Find(d, "lstDates")).SetItemChecked(1, false);
@@ -681,7 +603,7 @@ namespace PRITAVIO.Tests
 			Ui.Run(() =>
 			{
 				Toolbar("nPrimaryDropDownOffset");
-				Drop(new PrimaryItem(series), new Point(150, 150));
+				Ui.Drop(new PrimaryItem(series), new Point(150, 150));
 
 				Assert.Equal(new[] { "rain January 2007", "rain March 2007" }, W.Project.Layers.Select(l => l.Caption).OrderBy(c => c));
 				Assert.Equal(new[] { "rain200701.tif", "rain200703.tif" }, W.Project.Layers.Select(l => Path.GetFileName(l.LayerPath)).OrderBy(c => c));
@@ -710,8 +632,8 @@ namespace PRITAVIO.Tests
 		static PagePreview Printed(Action print)
 		{
 			PagePreview preview = new PagePreview();
-			((PrintDocument)Get(W.Pane, "ctlPrintLayer")).PrintController = preview;
-			AnswerCommonDialog("accept_button", d => { });
+			((PrintDocument)Ui.Get(W.Pane, "ctlPrintLayer")).PrintController = preview;
+			Ui.AnswerCommonDialog("accept_button", d => { });
 			print();
 			return preview;
 		}
@@ -740,14 +662,15 @@ namespace PRITAVIO.Tests
 		[InlineData(true)]
 		public void PrintingDrawsTheMapsInsideThePageMargins(bool landscape)
 		{
-			Open(Data.SampleProject());
+			Ui.Open(Data.SampleProject());
 			Ui.Run(() =>
 			{
-				AnswerCommonDialog("button_ok", d => ((RadioButton)Get(d, landscape ? "radio_landscape" : "radio_portrait")).Checked = true);
+				Ui.AnswerCommonDialog("button_ok", d => ((RadioButton)Ui.Get(d, landscape ? "radio_landscape" : "radio_portrait")).Checked = true);
 				Ui.Menu(W, "File", "Page Setup...");
 				PagePreview project = Printed(() => Ui.Menu(W, "File", "Print..."));
 				DataLayerItem soils = LayerNamed("Soils");
-				PagePreview layer = Printed(() => LayerMenu(soils, "menuPrint"));
+				Ui.Select(soils);
+				PagePreview layer = Printed(() => Ui.LayerMenu("Print..."));
 
 				Assert.Equal(landscape, project.Page.Width > project.Page.Height);
 				Rectangle margins = project.Margins;
@@ -782,7 +705,7 @@ namespace PRITAVIO.Tests
 		[Fact]
 		public void MapsFillBoxesThatAreNotSquare()
 		{
-			Open(Data.SampleProject());
+			Ui.Open(Data.SampleProject());
 			Ui.Run(() =>
 			{
 				Bitmap picture = Picture(W.Pane);
@@ -805,15 +728,15 @@ namespace PRITAVIO.Tests
 			string mcas = Data.ProjectFolder();
 			string path = Data.Classes(Path.Combine(Path.GetDirectoryName(mcas), "Data", "Primary", "landuse.tif"), 6, 6, (x, y) => 1 + x / 2);
 			File.WriteAllText(Path.ChangeExtension(path, ".txt"), "1=Forest\n2=Cropping\n3=Grazing\n");
-			Open(WriteProject(mcas, "<layers />"));
+			Ui.Open(Data.Project(mcas));
 			Ui.Run(() =>
 			{
-				Drop(new PrimaryItem(path), new Point(150, 150));
-				CategoricalEditor editor = Assert.IsType<CategoricalEditor>(Get(W, "m_CurrentEditor"));
+				Ui.Drop(new PrimaryItem(path), new Point(150, 150));
+				CategoricalEditor editor = Assert.IsType<CategoricalEditor>(Ui.Get(W, "m_CurrentEditor"));
 				Ui.Menu(W, "File", "Save");
-				Assert.False((bool)Get(W, "m_Dirty"));
-				Call(((List<PictureBox>)Get(editor, "categoryColorControls"))[0], "OnClick", EventArgs.Empty);
-				Assert.True((bool)Get(W, "m_Dirty"));
+				Assert.False((bool)Ui.Get(W, "m_Dirty"));
+				Ui.Call(((List<PictureBox>)Ui.Get(editor, "categoryColorControls"))[0], "OnClick", EventArgs.Empty);
+				Assert.True((bool)Ui.Get(W, "m_Dirty"));
 			});
 		}
 
@@ -827,7 +750,7 @@ namespace PRITAVIO.Tests
 		public void ANameIsDatedByItsFirstRunOfSixOrEightDigits(string name, string date)
 		{
 			object[] args = { null, name };
-			bool dated = (bool)typeof(DataSetScanner).GetMethod("IsApparentTemporalMember", Any).Invoke(new DataSetScanner(), args);
+			bool dated = (bool)typeof(DataSetScanner).GetMethod("IsApparentTemporalMember", Ui.Any).Invoke(new DataSetScanner(), args);
 			Assert.Equal(date, dated ? ((DateTime)args[0]).ToString("yyyy-MM-dd") : null);
 		}
 
@@ -866,7 +789,7 @@ namespace PRITAVIO.Tests
 			}
 
 			IEnumerable<string> rows = new OverlayScanner().ScanFolder(root).Cast<object>()
-				.Select(i => new string(' ', (int)Get(i, "m_Indent")) + Path.GetFileName((string)Get(i, "Path")) + ((bool)Get(i, "IsFolder") ? "/" : ""));
+				.Select(i => new string(' ', (int)Ui.Get(i, "m_Indent")) + Path.GetFileName((string)Ui.Get(i, "Path")) + ((bool)Ui.Get(i, "IsFolder") ? "/" : ""));
 
 			Assert.Equal(new[] { " rivers", "empty/", "roads", "soils", "water/" }, rows.OrderBy(r => r, StringComparer.Ordinal));
 		}
