@@ -192,6 +192,34 @@ namespace PRITAVIO.Tests
 		}
 
 		[Fact]
+		public void SensitivityTestAddsAVariantWithItsWeightShiftedAndTheLayersFunction()
+		{
+			DataLayerItem composite = Composite("east.tif", "north.tif");
+			CompositeEditor editor = Editor<CompositeEditor>();
+			Weigh(editor, 2, 4);
+			Ui.Run(() => ((ComboBox)Ui.Find(editor, "ctlManualFunction")).SelectedIndex = (int)Evaluate.CompositeFunction.Multiplication);
+
+			Ui.Answer<SensitivityTestDlg>(d =>
+			{
+				foreach (CheckBox input in Ui.Find(d, "panel1").Controls.OfType<CheckBox>())
+					input.Checked = true;
+				d.BeginInvoke((MethodInvoker)(() => Ui.Click(d, "btnOK")));
+			});
+			Ui.Answer<SensitivityTestResultDlg>(d => d.BeginInvoke((MethodInvoker)delegate
+			{
+				Control maps = Ui.Find(d, "pic");
+				Ui.Mouse(maps, "OnMouseDown", 30 + 2 * ((maps.Width - 30) / 3) + 6, (maps.Height - 30) / 3 + 6);
+			}));
+			Ui.AnswerMessage(DialogResult.Yes);
+			Ui.Run(() => Ui.Click(editor, "btnAHPEdit"));
+
+			DataLayerItem copy = Ui.Run(() => Pane.Project.Layers.Last());
+			Assert.NotSame(composite, copy);
+			Assert.Equal(Evaluate.CompositeFunction.Multiplication, copy.ManualCompositeFunction);
+			Assert.Equal(3f * 4f, Values(copy)[0][9], 3);
+		}
+
+		[Fact]
 		public void ReclassMapsTheClassesOfItsSourceToNewClassesInTheEditor()
 		{
 			string mcas = Project();

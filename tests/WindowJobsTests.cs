@@ -263,7 +263,8 @@ namespace PRITAVIO.Tests
 		/// <summary>
 		/// Cells 5, 40, 65 and 95 of a raster whose cell i holds i * i / 100 + 0.25, classed as the Primary
 		/// editor sets the layer: class count, distribution (0 even interval, 1 equal area), a bound
-		/// (discard or truncate values above 50) and reverse.
+		/// (discard or truncate values above 50) and reverse. The name given to class 1 stays on class 1's row
+		/// when the count changes.
 		/// </summary>
 		[Theory]
 		[InlineData(4, 0, "", false, "1124")]
@@ -282,7 +283,11 @@ namespace PRITAVIO.Tests
 			{
 				Ui.Drop(new PrimaryItem(path), new Point(150, 150));
 				PrimaryEditor editor = (PrimaryEditor)Ui.Get(W, "m_CurrentEditor");
+				((CheckBox)Ui.Find(editor, "ctlBinReverse")).Checked = reverse;
+				System.Collections.IList names = (System.Collections.IList)Ui.Get(editor, "binDescriptionControls");
+				((TextBox)names[reverse ? names.Count - 1 : 0]).Text = "Low";
 				((ComboBox)Ui.Find(editor, "ctlBinCount")).SelectedIndex = classes - 2;
+				Assert.Equal("Low", ((TextBox)names[reverse ? names.Count - 1 : 0]).Text);
 				((ComboBox)Ui.Get(Ui.Find(editor, "ctlDistribution"), "cmbDistribution")).SelectedIndex = distribution;
 				if (bound != "")
 				{
@@ -290,7 +295,6 @@ namespace PRITAVIO.Tests
 					Ui.Find(editor, "ctlCropUpperValue").Text = "50";
 					((CheckBox)Ui.Find(editor, "ctlCropUpper")).Checked = true;
 				}
-				((CheckBox)Ui.Find(editor, "ctlBinReverse")).Checked = reverse;
 
 				DataLayerItem layer = editor.Layer;
 				Assert.Equal(expected, string.Concat(new[] { 5, 40, 65, 95 }.Select(i => ClassAt(layer, i % 10, i / 10))));

@@ -131,6 +131,12 @@ namespace PRITAVIO.Dialogs
 
 						newLayer.BinCount			= layer.BinCount;
 						newLayer.Colors				= layer.Colors;
+						newLayer.ManualCompositeFunction	= layer.ManualCompositeFunction;
+						newLayer.Reverse			= layer.Reverse;
+						newLayer.CustomMinimum		= layer.CustomMinimum;
+						newLayer.HasCustomMinimum	= layer.HasCustomMinimum;
+						newLayer.CustomMaximum		= layer.CustomMaximum;
+						newLayer.HasCustomMaximum	= layer.HasCustomMaximum;
 						newLayer.Weighting			= weightings;
 						newLayer.DistributionMode	= layer.DistributionMode;
 						newLayer.ClassSplits		= layer.ClassSplits;

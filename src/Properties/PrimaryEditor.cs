@@ -1070,6 +1070,7 @@ namespace PRITAVIO.Properties
         }
 
         m_Initializing = false;
+        UpdateDescriptions();
 
         // Fills the split boxes and deviation labels of any newly added rows from the layer.
         LayerChanged(m_Layer);
