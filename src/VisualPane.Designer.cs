@@ -454,6 +454,7 @@ namespace PRITAVIO
 		private bool m_GrabMode = false;
 		private bool m_ZoomMode = false;
 		private bool m_PrintEntire = false;
+		private Font m_CaptionFont = new Font("Times New Roman", 12);
 		private Image m_SplashImage;
 		private Image m_HideTools;
 		private Image m_ShowTools;
@@ -628,7 +629,7 @@ namespace PRITAVIO
 
 		private void DrawProject(Graphics g, float zoom, bool bForPrint, float resolutionZoom, bool hasClip, Rectangle clipRect)
 		{
-			Font f = new System.Drawing.Font("Times New Roman", 12);
+			Font f = m_CaptionFont;
 
 			// Move the display down and right the desired amounts
 			if (!bForPrint)
@@ -1332,11 +1333,13 @@ namespace PRITAVIO
                 float wr = (right - left); float hr = (bottom - top);
                 if (wr > 0 && hr > 0)
                 {
-                    float f1 = (float)e.MarginBounds.Width / wr;
-                    float f2 = (float)e.MarginBounds.Height / hr;
+                    // Room right of the span for the frames' right lines and under it for the lowest captions.
+                    int line = m_CaptionFont.Height;
+                    float f1 = (float)(e.MarginBounds.Width - 1) / wr;
+                    float f2 = (float)(e.MarginBounds.Height - line) / hr;
                     float f3 = Math.Min(f1, f2);
-                    f1 = (float)e.MarginBounds.Width / hr;
-                    f2 = (float)e.MarginBounds.Height / wr;
+                    f1 = (float)(e.MarginBounds.Width - line) / hr;
+                    f2 = (float)(e.MarginBounds.Height - 1) / wr;
 
                     float f4 = Math.Min(f1, f2);
                     float f = Math.Max(f3, f4);
@@ -1346,12 +1349,12 @@ namespace PRITAVIO
                     // of their place.
                     Bitmap bitmap = f4 > f3 ? new Bitmap(e.MarginBounds.Height, e.MarginBounds.Width) : new Bitmap(e.MarginBounds.Width, e.MarginBounds.Height);
                     Graphics bg = Graphics.FromImage(bitmap);
-                    bg.TranslateTransform(-left * f, -top * f);
+                    bg.TranslateTransform(-(int)(left * f), -(int)(top * f));
                     DrawProject(bg, f, true, 1, false, Rectangle.Empty);
                     if (f4 > f3)
                     {
                         g.RotateTransform(90, System.Drawing.Drawing2D.MatrixOrder.Append);
-                        g.TranslateTransform(hr * f4, 0, System.Drawing.Drawing2D.MatrixOrder.Append);
+                        g.TranslateTransform(bitmap.Height, 0, System.Drawing.Drawing2D.MatrixOrder.Append);
                     }
                     g.TranslateTransform(e.MarginBounds.Left, e.MarginBounds.Top, System.Drawing.Drawing2D.MatrixOrder.Append);
                     g.DrawImage(bitmap, 0, 0, bitmap.Width, bitmap.Height);

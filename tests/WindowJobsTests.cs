@@ -655,7 +655,8 @@ namespace PRITAVIO.Tests
 
 		/// <summary>
 		/// Page Setup's orientation, then File > Print and Print... on a layer: the maps fill the page's margins
-		/// along one side, turned a quarter where that makes them larger (the sample is wider than high).
+		/// along one side, turned a quarter where that makes them larger (the sample is wider than high); stacked
+		/// higher than wide, every frame and caption is inside the margins too.
 		/// </summary>
 		[Theory]
 		[InlineData(false)]
@@ -676,12 +677,26 @@ namespace PRITAVIO.Tests
 				Rectangle margins = project.Margins;
 				Rectangle maps = Extent(project.Page, W.Project.Layers.SelectMany(l => l.Colors)), map = Extent(layer.Page, soils.Colors);
 				Assert.True(margins.Contains(maps) && margins.Contains(map), maps + " " + map + " in " + margins);
-				// The sample's maps span 640 x 350 and its boxes are 200 x 150.
+				// The sample's maps span 640 x 350 and its boxes are 200 x 150; their frames are drawn over their outer pixels.
 				int along = Math.Max(margins.Width, margins.Height), across = Math.Min(margins.Width, margins.Height);
-				Assert.InRange(Math.Max(maps.Width, maps.Height), along - 3, along);
+				Assert.InRange(Math.Max(maps.Width, maps.Height), along - 5, along);
 				Assert.InRange(Math.Min(maps.Width, maps.Height), 350 * along / 640 - 3, 350 * along / 640);
 				Assert.Equal(landscape, maps.Width > maps.Height);
 				Assert.InRange(Math.Min(map.Width, map.Height), across - 3, across);
+
+				// The maps stacked, spanning 200 x 675 from (20, 20): the page's height sets the fit, at a scale off whole pixels.
+				foreach (DataLayerItem l in W.Project.Layers)
+				{
+					l.X = 20;
+					l.Y = 20 + 175 * W.Project.Layers.IndexOf(l);
+				}
+				PagePreview stack = Printed(() => Ui.Menu(W, "File", "Print..."));
+				maps = Extent(stack.Page, W.Project.Layers.SelectMany(l => l.Colors));
+				Rectangle drawn = Extent(stack.Page, W.Project.Layers.SelectMany(l => l.Colors).Concat(new[] { Color.Black }));
+				Assert.True(margins.Contains(drawn), drawn + " in " + margins);
+				// The top map's frame at its top left corner (top right, turned), the lowest map's caption under it (left of it, turned).
+				Assert.Equal(Color.Black.ToArgb(), stack.Page.GetPixel(landscape ? margins.Right - 1 : margins.Left, margins.Top).ToArgb());
+				Assert.True(landscape ? drawn.Left < maps.Left - 3 : drawn.Bottom > maps.Bottom + 3, drawn + " and " + maps);
 			});
 		}
 
