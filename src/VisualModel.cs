@@ -145,15 +145,9 @@ namespace PRITAVIO
             // Localise the new window.
             I18n.Localise(this);
 
-            Logger.Log("Loading window position");
-            LoadWindowPosition();
-            Logger.Log("Window position loaded");
-
             // Set before the dialogs below run, so static code such as ShowHelpFile has an owner
             // window.
             MainWnd = this;
-
-			infoPanel.Visible = false;
 
 			Logger.Log("Loading icons");
 			magnifyIcon = new Icon(GetType(), "magnifyIcon.ico");
@@ -191,11 +185,6 @@ namespace PRITAVIO
 
 			ResetCaption();
             splash1.Dock = DockStyle.Fill;
-
-            ctlMapToolbar.Hide();
-            ctlVisualPane.Hide();
-            infoPanel.Hide();
-            ctlZoom.Hide();
 
             // The window is shown before the disclaimer, registration and sample prompts so they
             // have a visible owner.
@@ -1117,6 +1106,17 @@ namespace PRITAVIO
 		/// </summary>
 		private void VisualModel_Load(object sender, System.EventArgs e)
 		{
+			// The saved size is given here, after the form's scaling (which would widen a size
+			// given earlier), and while the tools are shown, so that they follow it.
+			Logger.Log("Loading window position");
+			LoadWindowPosition();
+			Logger.Log("Window position loaded");
+
+			ctlMapToolbar.Hide();
+			ctlVisualPane.Hide();
+			infoPanel.Hide();
+			ctlZoom.Hide();
+
 			ctlVisualPane.SelectionChanged += new LayerSelectionEvent(ctlVisualPane_SelectedLayerChanged);
 			ctlVisualPane.LayersChanged += new LayersChangedEvent(ctlVisualPane_LayersChanged);
 
@@ -2539,8 +2539,8 @@ namespace PRITAVIO
 			}
 			else
 			{
-				ctlVisualPane.Left = 336;
-				ctlVisualPane.Top = 68;
+				ctlVisualPane.Left = infoPanel.Width;
+				ctlVisualPane.Top = ctlMapToolbar.Height;
 			} 
 			
 			// The pane fills the rest of the client area from its new corner.

@@ -985,7 +985,7 @@ namespace PRITAVIO
 					if (e.Clicks == 2 && clickedLayer != null && m_Selection.Contains(clickedLayer))
 					{
 						PRITAVIO.Dialogs.ZoomDlg dlg = new PRITAVIO.Dialogs.ZoomDlg(clickedLayer);
-						dlg.Bounds = System.Windows.Forms.Screen.PrimaryScreen.Bounds;
+						dlg.Load += delegate { dlg.Bounds = System.Windows.Forms.Screen.PrimaryScreen.Bounds; };
 						dlg.ShowDialog(this);
 						Capture = false;
 					}

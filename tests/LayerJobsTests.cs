@@ -66,10 +66,22 @@ namespace PRITAVIO.Tests
 			string mcas = Project();
 			DataLayerItem east = Drop(new PrimaryItem(Primary(mcas, "east.tif")));
 			DataLayerItem north = Drop(new PrimaryItem(Primary(mcas, "north.tif")));
+			// Three inputs left unweighed fill the weight list, whose rows go by name, past its height.
+			Drop(new PrimaryItem(Primary(mcas, "gaps.tif")));
+			Drop(new PrimaryItem(Primary(mcas, "height.tif")));
+			Drop(new ClassifiedItem(Classified(mcas, "soil.tif")));
 			DataLayerItem composite = Drop(new DragCombinerFactory(new CompositeFactory(Pane)));
 			Assert.Equal(DataLayerType.CompositeLayer, composite.Type);
 
-			Weigh(Editor<CompositeEditor>(), 1, 2);
+			CompositeEditor editor = Editor<CompositeEditor>();
+			Ui.Run(() =>
+			{
+				Panel list = (Panel)Ui.Find(editor, "ctlWeightingPanel");
+				Control last = list.Controls[list.Controls.Count - 1];
+				list.ScrollControlIntoView(last);
+				Assert.True(last.Bottom <= list.ClientSize.Height);
+			});
+			Weigh(editor, 1, 0, 0, 2);
 			Assert.Equal(new[] { 1f, 2f }, Ui.Run(() => composite.Weighting.Select(w => w.Weight).ToArray()));
 			Assert.Equal(new[] { east, north }, Ui.Run(() => composite.Weighting.Select(w => w.Layer).ToArray()));
 			byte[][] classes = Classes(composite);

@@ -1,3 +1,5 @@
+using System.ComponentModel;
+using System.Drawing;
 using System.Reflection;
 using Microsoft.Win32;
 using PRITAVIO.Dialogs;
@@ -22,22 +24,32 @@ namespace PRITAVIO.Tests
 		}
 
 		[Fact]
-		public void DecliningRegistrationClosesTheProgramAndAsksAgainNextTime()
+		public void TheWindowStartsWhereItClosedAndDecliningRegistrationClosesTheProgram()
 		{
 			FieldInfo autoClose = typeof(VisualModel).GetField("gAutoClose", Ui.Any);
-			VisualModel running = VisualModel.MainWnd;
-			Ui.Run(() => { if (running != null) running.Hide(); });
+			VisualModel running = Ui.Window;
 			Ui.FirstRun();
+			// Closing, on a project without changes (so nothing is asked), saves the window's size and
+			// place, and the next start puts its window there.
+			Ui.Open(Data.Project(Data.ProjectFolder()));
+			Rectangle place = new Rectangle(20, 10, 1200, 700);
+			Ui.Run(() => { running.Hide(); running.Bounds = place; Ui.Call(running, "OnClosing", new CancelEventArgs()); });
 			bool asked = false;
 			Ui.Answer<Disclaimer>(d => Ui.Click(d, "ctlOK"));
 			Ui.Answer<Registration>(r => { asked = true; Ui.Click(r, "btnCancel"); });
 			Ui.Start();
 			Ui.WaitFor(() => asked && VisualModel.MainWnd != null && (bool)autoClose.GetValue(null));
 			Assert.False(Registered());
-			Ui.Run(() => VisualModel.MainWnd.Dispose());
+			Ui.Run(() =>
+			{
+				VisualModel restarted = VisualModel.MainWnd;
+				Assert.Equal(place, restarted.Bounds);
+				Assert.Equal(restarted.ClientSize, new Size(restarted.Pane.Right, restarted.Pane.Bottom));
+				restarted.Dispose();
+			});
 			autoClose.SetValue(null, false);
 			VisualModel.MainWnd = running;
-			Ui.Run(() => { if (running != null) running.Show(); });
+			Ui.Run(() => running.Show());
 		}
 	}
 }

@@ -453,7 +453,7 @@ namespace PRITAVIO.Tests
 
 				press();
 				Assert.True(toolbar.Visible && panel.Visible);
-				Assert.Equal(new Point(336, toolbar.Bottom), pane.Location);
+				Assert.Equal(new Point(panel.Right, toolbar.Bottom), pane.Location);
 			});
 		}
 

@@ -224,7 +224,7 @@ namespace PRITAVIO.Dialogs
 		{
 			SensitivityTestResultDlg dlg = new SensitivityTestResultDlg(this);
 			// The result grid fills the whole primary screen.
-			dlg.Bounds = System.Windows.Forms.Screen.PrimaryScreen.Bounds;
+			dlg.Load += delegate { dlg.Bounds = System.Windows.Forms.Screen.PrimaryScreen.Bounds; };
 			// OK from the result dialog means a variant was added to the project, so this dialog
 			// closes with OK as well.
 			if(DialogResult.OK == dlg.ShowDialog(this))

@@ -110,7 +110,6 @@ namespace PRITAVIO.Properties
             // ctlBinCount
             // 
             this.ctlBinCount.DropDownStyle = System.Windows.Forms.ComboBoxStyle.DropDownList;
-            this.ctlBinCount.ItemHeight = 13;
             this.ctlBinCount.Items.AddRange(new object[] {
             "2",
             "3",

@@ -239,7 +239,6 @@ namespace PRITAVIO.Properties
 			// ctlBinCount
 			// 
 			this.ctlBinCount.DropDownStyle = System.Windows.Forms.ComboBoxStyle.DropDownList;
-			this.ctlBinCount.ItemHeight = 13;
 			this.ctlBinCount.Items.AddRange(new object[] {
             "2",
             "3",
@@ -1297,7 +1296,9 @@ namespace PRITAVIO.Properties
 
 		private void CompositeEditor_Load(object sender, EventArgs e)
 		{
-
+			// Under Mono the rows built in the constructor, before the panel had a window, get
+			// their scrollbar only from a layout made now.
+			ctlWeightingPanel.PerformLayout();
 		}
 
 		private void chkNormalizeResult_CheckedChanged(object sender, EventArgs e)
