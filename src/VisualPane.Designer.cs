@@ -1376,13 +1376,13 @@ namespace PRITAVIO
                     g.TranslateTransform((item.Height) * f4, 0, System.Drawing.Drawing2D.MatrixOrder.Append);
                     g.TranslateTransform(e.MarginBounds.Left, e.MarginBounds.Top, System.Drawing.Drawing2D.MatrixOrder.Append);
                     g.DrawRectangle(Pens.Black, 0, 0, (int)(item.Width * f4), (int)(item.Height * f4));
-                    if (bitmap != null) g.DrawImage(bitmap, 0, 0, (int)(item.Width * f4), (int)(item.Height * f4));
+                    if (bitmap != null) g.DrawImage(bitmap, ((int)(item.Width * f4) - bitmap.Width) / 2, ((int)(item.Height * f4) - bitmap.Height) / 2, bitmap.Width, bitmap.Height);
                 }
                 else
                 {
                     Bitmap bitmap = (Bitmap)item.GetBitmap((int)(item.Width * f3), (int)(item.Height * f3));
                     if (bitmap != null)
-                        g.DrawImage(bitmap, e.MarginBounds.Left, e.MarginBounds.Top, (int)(item.Width * f3), (int)(item.Height * f3));
+                        g.DrawImage(bitmap, e.MarginBounds.Left + ((int)(item.Width * f3) - bitmap.Width) / 2, e.MarginBounds.Top + ((int)(item.Height * f3) - bitmap.Height) / 2, bitmap.Width, bitmap.Height);
                 }
             }
         }

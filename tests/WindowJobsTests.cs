@@ -701,6 +701,14 @@ namespace PRITAVIO.Tests
 				// The top map's frame at its top left corner (top right, turned), the lowest map's caption under it (left of it, turned).
 				Assert.Equal(Color.Black.ToArgb(), stack.Page.GetPixel(landscape ? margins.Right - 1 : margins.Left, margins.Top).ToArgb());
 				Assert.True(landscape ? drawn.Left < maps.Left - 3 : drawn.Bottom > maps.Bottom + 3, drawn + " and " + maps);
+
+				// In a box of another shape than its data, the layer prints in its data's shape (turned on a landscape page).
+				int cells, rows;
+				soils.LayerSize(out cells, out rows);
+				soils.Width = 150;
+				soils.Height = 250;
+				Rectangle shaped = Extent(Printed(() => Ui.LayerMenu("Print...")).Page, soils.Colors);
+				Assert.InRange((landscape ? shaped.Height : shaped.Width) * rows / (double)((landscape ? shaped.Width : shaped.Height) * cells), 0.98, 1.02);
 			});
 		}
 
