@@ -2086,8 +2086,8 @@ namespace PRITAVIO
 		}
 
 		/// <summary>
-		/// Prompts only for a dirty open project. Yes saves and continues, No discards and
-		/// continues, and Cancel returns false to abort.
+		/// Prompts only for a dirty open project. Yes saves and continues, or returns false to
+		/// abort when the save fails; No discards and continues, and Cancel returns false to abort.
 		/// </summary>
 		private bool CanClose()
 		{
@@ -2100,6 +2100,8 @@ namespace PRITAVIO
 				if(dlog == DialogResult.Yes)
 				{
 					SaveFile(m_CurrentProject);
+					// SaveFile clears m_Dirty only when the save succeeded.
+					return !m_Dirty;
 				}
 				else if(dlog == DialogResult.No)
 				{

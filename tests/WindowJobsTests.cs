@@ -224,6 +224,29 @@ namespace PRITAVIO.Tests
 			});
 		}
 
+		/// <summary>Issue 28, find 23: Yes to the save question on closing goes on only if the save succeeds.</summary>
+		[Fact]
+		public void ClosingGoesOnOnlyWhenTheAskedSaveSucceeds()
+		{
+			string mcas = Data.SampleProject();
+			Ui.Open(mcas);
+			File.Delete(mcas);
+			Directory.CreateDirectory(mcas);
+			foreach (bool fails in new[] { true, false })
+			{
+				Ui.AnswerMessage(DialogResult.Yes);
+				if (fails)
+					Ui.AnswerMessage(DialogResult.OK);
+				System.ComponentModel.CancelEventArgs closing = new System.ComponentModel.CancelEventArgs();
+				Ui.Run(() => { W.MarkDirty(); Ui.Call(W, "OnClosing", closing); });
+				Assert.Equal(fails, closing.Cancel);
+				Assert.Equal(fails, Dirty);
+				if (fails)
+					Directory.Delete(mcas);
+			}
+			Assert.True(File.Exists(mcas));
+		}
+
 		[Fact]
 		public void PrimaryPopupListsTheRastersAndDroppedOnesAreDrawnAsMaps()
 		{
