@@ -684,6 +684,7 @@ namespace PRITAVIO
 					}
 				}
 			}
+			p.Dispose();
 			g.SmoothingMode = System.Drawing.Drawing2D.SmoothingMode.Default;
 
 			int lineHeight = (int)Math.Ceiling((double)g.MeasureString("Xj", f).Height);
@@ -1024,6 +1025,9 @@ namespace PRITAVIO
 				(int)(m_ZoomFactor * layer.Width) + 1,
 				(int)(m_ZoomFactor * layer.Height) + 1);
 			r.Inflate(4, 4);
+			// The selection's resize handle reaches 12 pixels past the box's right and bottom edges.
+			r.Width += 8;
+			r.Height += 8;
 			Invalidate(r);
 		}
 
@@ -1549,10 +1553,10 @@ namespace PRITAVIO
 
         private void ResetView()
         {
+            ResetScrollers();
             ZoomFactor = m_Project.ZoomFactor;
             m_Model.ChangeZoom(ZoomFactor);
             SetTopLeft(m_Project.PanLeft, m_Project.PanTop);
-            ResetScrollers();
         }
 
         private void RenderHistogram(DataLayerItem layer, bool includeMinMax, string path)
