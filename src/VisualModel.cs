@@ -1455,6 +1455,8 @@ namespace PRITAVIO
 			SolidBrush bg = new SolidBrush(Color.FromArgb(200, 217, 237));
 			g.FillRectangle(bg, r);
 			g.FillRectangle(border, 0, ctlMapToolbar.Height-1, ctlMapToolbar.Width, 1);
+			bg.Dispose();
+			border.Dispose();
 
 			
 			// The button offsets are recomputed on every paint, and HitTestToolbar and the mouse
@@ -1889,6 +1891,10 @@ namespace PRITAVIO
 
             // Add the mcas extension.
 			m_CurrentProject = Path.Combine(dlog.ProjectPath, dlog.ProjectName + ".mcas");
+			if(m_Project != null)
+			{
+				m_Project.Close();
+			}
 			m_Project = new Project(m_CurrentProject);
 
 			DismissSplash();
@@ -2181,7 +2187,11 @@ namespace PRITAVIO
 		{
 			// Recent projects are kept under a different registry key from the flags read through
 			// RegistryFlag.
-			ArrayList projects = GetRecentProjects(Registry.CurrentUser.CreateSubKey("Software\\FENDABEX\\MCAS"));
+			ArrayList projects;
+			using(RegistryKey key = Registry.CurrentUser.CreateSubKey("Software\\FENDABEX\\MCAS"))
+			{
+				projects = GetRecentProjects(key);
+			}
 
             if (projects.Count > 0)
             {
