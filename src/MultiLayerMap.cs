@@ -157,12 +157,12 @@ namespace PRITAVIO
         private void MultiLayerMap_Paint(object sender, PaintEventArgs e)
         {
             Graphics g = e.Graphics;
-            Font axFont = new Font("Calibri", 10);
 
             int axisMargin = 40; // pixels
             int labelMargin = 40; // pixels
 
             if (m_Layer == null) return; // layer is not yet initialised
+            Font axFont = new Font("Calibri", 10);
 
             int nDeltaX, nDeltaY, nWidth, nHeight;
             int nRatio;
@@ -180,7 +180,8 @@ namespace PRITAVIO
                         {
                             // A bin value must not exceed Colors.Count, or the index is out of
                             // range.
-                            g.FillRectangle(new SolidBrush(m_Colors[nBin - 1]), nDeltaX + col * nRatio, nDeltaY + row * nRatio, nRatio, nRatio);
+                            using (SolidBrush b = new SolidBrush(m_Colors[nBin - 1]))
+                                g.FillRectangle(b, nDeltaX + col * nRatio, nDeltaY + row * nRatio, nRatio, nRatio);
                         }
                     }
                 }
@@ -207,7 +208,8 @@ namespace PRITAVIO
                 {
                     // Y colours are reversed so bin 1 sits in the bottom row. The strip is 8 px
                     // wide, 16 px left of the grid.
-                    g.FillRectangle(new SolidBrush(m_Layer.YAxis.Colors[RowCount - 1 - row]), nDeltaX - 16, nDeltaY + row * nRatio, 8, nRatio);
+                    using (SolidBrush b = new SolidBrush(m_Layer.YAxis.Colors[RowCount - 1 - row]))
+                        g.FillRectangle(b, nDeltaX - 16, nDeltaY + row * nRatio, 8, nRatio);
                     g.DrawRectangle(Pens.Black, nDeltaX - 16, nDeltaY + row * nRatio, 8, nRatio);
                 }
             }
@@ -217,7 +219,8 @@ namespace PRITAVIO
             {
                 for (int col = 0; col < ColumnCount; ++col)
                 {
-                    g.FillRectangle(new SolidBrush(m_Layer.XAxis.Colors[col]), nDeltaX + col * nRatio, nDeltaY + nHeight + 8, nRatio, 8);
+                    using (SolidBrush b = new SolidBrush(m_Layer.XAxis.Colors[col]))
+                        g.FillRectangle(b, nDeltaX + col * nRatio, nDeltaY + nHeight + 8, nRatio, 8);
                     g.DrawRectangle(Pens.Black, nDeltaX + col * nRatio, nDeltaY + nHeight + 8, nRatio, 8);
                 }
             }
@@ -237,6 +240,7 @@ namespace PRITAVIO
                 g.DrawString(m_Layer.YAxis.Caption, axFont, Brushes.Black, 0, 0);
                 g.Restore(savedState);
             }
+            axFont.Dispose();
         }
 
         private void MultiLayerMap_Resize(object sender, System.EventArgs e)
@@ -253,8 +257,8 @@ namespace PRITAVIO
 
             int x = e.X;
             int y = e.Y;
-            // Clicks outside the grid, or with no palette, change nothing.
-            if (m_Palette == null || x < nDeltaX || x >= nDeltaX + nWidth || y < nDeltaY || y >= nDeltaY + nHeight)
+            // Clicks outside the grid, or with no palette or layer, change nothing.
+            if (m_Palette == null || m_Layer == null || x < nDeltaX || x >= nDeltaX + nWidth || y < nDeltaY || y >= nDeltaY + nHeight)
             {
                 this.Capture = false;
                 return;

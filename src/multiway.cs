@@ -192,6 +192,7 @@ namespace PRITAVIO
                     g.FillPolygon(SystemBrushes.Control, tickTopPoints, FillMode.Alternate);
                 }
             }
+            midColor.Dispose();
 
             /// Now draw the bins for each layer
             for (iLayer = 0; iLayer < nLayers; iLayer++)
@@ -229,7 +230,8 @@ namespace PRITAVIO
                     float fBinPos = iBin * fBinUnits;
                     if (layer != null)
                     {
-                        g.FillRectangle(new SolidBrush(layer.Colors[iBin]), fBinOffset + fBinPos, -3, fBinUnits, 6);
+                        using (SolidBrush b = new SolidBrush(layer.Colors[iBin]))
+                            g.FillRectangle(b, fBinOffset + fBinPos, -3, fBinUnits, 6);
                     }
                     else
                     {
@@ -284,6 +286,8 @@ namespace PRITAVIO
                 }
                 g.Restore(layerState);
             }
+            fontMore.Dispose();
+            fontLess.Dispose();
 
             /// Draw the figures
             if (m_Layer != null && m_Layer.MultiWayFunction != MultiWayFunctionEnum.SelectRandom)
