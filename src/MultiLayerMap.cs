@@ -257,8 +257,8 @@ namespace PRITAVIO
 
             int x = e.X;
             int y = e.Y;
-            // Clicks outside the grid, or with no palette or layer, change nothing.
-            if (m_Palette == null || m_Layer == null || x < nDeltaX || x >= nDeltaX + nWidth || y < nDeltaY || y >= nDeltaY + nHeight)
+            // Clicks outside the grid, or with no palette, layer or axes (no grid drawn), change nothing.
+            if (m_Palette == null || m_Layer == null || m_Layer.XAxis == null || m_Layer.YAxis == null || x < nDeltaX || x >= nDeltaX + nWidth || y < nDeltaY || y >= nDeltaY + nHeight)
             {
                 this.Capture = false;
                 return;
