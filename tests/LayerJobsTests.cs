@@ -61,6 +61,20 @@ namespace PRITAVIO.Tests
 		}
 
 		[Fact]
+		public void CategoricalEditorSortedByLabelKeepsARowForEachCategoryOfASharedLabel()
+		{
+			string mcas = Project();
+			string landcover = Primary(mcas, "landcover.tif");
+			File.WriteAllText(Path.ChangeExtension(landcover, ".txt"), "10=Forest\n20=Forest\n");
+			File.WriteAllText(Path.ChangeExtension(landcover, ".tip"), "landcover\nCategorySort: true\n");
+			Ui.Answer<AskCategoricalDlg>(d => Ui.Click(d, "ctlCategorical"));
+			DataLayerItem layer = Drop(new PrimaryItem(landcover));
+
+			Ui.Run(() => Ui.Call(Ui.Find(Editor<CategoricalEditor>(), "ctlCategoryPanel").Controls.OfType<PictureBox>().First(), "OnClick", EventArgs.Empty));
+			Assert.Equal(new[] { 10, 20 }, Ui.Run(() => layer.CategoricalMap.Keys.OrderBy(k => k).ToArray()));
+		}
+
+		[Fact]
 		public void CompositeDraggedOntoThePaneWeighsItsInputsInTheEditor()
 		{
 			string mcas = Project();

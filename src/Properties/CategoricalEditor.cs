@@ -4,6 +4,7 @@ using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
 using System.IO;
+using System.Linq;
 using PRITAVIO.Colours;
 
 using static PRITAVIO.VisualModel;
@@ -979,19 +980,14 @@ namespace PRITAVIO.Properties
             // When sorting is requested and default labels exist, rows follow the default labels
             // in natural order, not GetCategorySet.
             if (("true" == this.m_Layer.GetTipValue("CategorySort")) && (defaultCats != null)) {
-                Dictionary<string, int> labelToID = new Dictionary<string, int>();
-                foreach (int categoryKey in defaultCats.Keys) {
-                    // Inverts the label table so each sorted label can be traced back to its
-                    // category id.
-                    labelToID[defaultCats[categoryKey]] = categoryKey;
-                }
-                List<string> labels = new List<string>(defaultCats.Values);
-                labels.Sort(new StringNumericComparer());
+                // The category ids are sorted by their labels, so categories that share a label
+                // each keep their own row.
+                List<int> ids = defaultCats.Keys.OrderBy(id => defaultCats[id], new StringNumericComparer()).ToList();
 
                 // Rows start at y = 2 and step by 24. For example, the fourth row sits at y = 74.
                 int y = 2;
-                for (int i = 0; i < labels.Count; i++) {
-                    int idx = labelToID[labels[i]];
+                for (int i = 0; i < ids.Count; i++) {
+                    int idx = ids[i];
                     CreateCategoryRow(y, idx, m_Layer.CategoryNames, defaultCats);
                     y += kCategoryRowHeight;
                 }
