@@ -309,13 +309,13 @@ namespace PRITAVIO {
 
 
 		private void recategorize() {
-			// Indexed by category value, so category values must be 0–255. Example: row 0 with
-			// category 7 in bin 3 sets palette[7] = 3.
-			byte[] palette = new byte[256];
+			// Keyed by category value. Example: row 0 with category 7 in bin 3 sets palette[7] = 3.
+			Dictionary<int, byte> palette = new Dictionary<int, byte>();
 			foreach (int i in m_CategoryColors.Keys) {
                 int assignedBin = (int)categoryMap[i];
                 palette[assignedBin] = (byte)(int)m_CategoryColors[i];
 			} 
+			m_Layer.CategoricalMap = palette;
 
 			// Forces the preview to repaint with the new assignment.
 			m_View.Invalidate(); // force invalidate layer

@@ -31,6 +31,15 @@ namespace PRITAVIO.Tests
 			Assert.Equal(new[] { 10, 20 }, layer.GetCategorySet());
 			Ui.Run(() => Ui.Find(editor, "ctlCategoryPanel").Controls.OfType<TextBox>().First().Text = "Forest");
 			Assert.Equal("Forest", layer.CategoryNames[10]);
+			Ui.Run(() =>
+			{
+				using (EditCategoricalDlg dialog = new EditCategoricalDlg(layer, new PictureBox()))
+				{
+					PickClass(Ui.Find(dialog, "binPalette1"), 2, layer.Colors.Count);
+					Ui.Call(Ui.Find(dialog, "ctlCategoryPanel").Controls.OfType<PictureBox>().Last(), "OnClick", EventArgs.Empty);
+				}
+			});
+			Assert.Equal(new Dictionary<int, byte> { { 10, 1 }, { 20, 2 } }, layer.CategoricalMap);
 
 			Ui.Run(() => ((ComboBox)Ui.Find(editor, "cmbType")).SelectedIndex = 1);
 			Assert.Equal(DataLayerType.DiskNumericalCategorical, layer.Type);
