@@ -248,7 +248,8 @@ namespace PRITAVIO {
 		private void colorBox_Paint(object sender, PaintEventArgs e) {	
 			PictureBox box = sender as PictureBox;
 			int idx = binColorControls.IndexOf( box );
-			e.Graphics.FillRectangle( new SolidBrush( binColors[idx] ), 0,0, box.Width, box.Height );
+			using (SolidBrush brush = new SolidBrush( binColors[idx] ))
+				e.Graphics.FillRectangle( brush, 0,0, box.Width, box.Height );
 		}
 
 		private void colorBox_Click(object sender, System.EventArgs e) {
@@ -285,7 +286,8 @@ namespace PRITAVIO {
 			if (m_CategoryColors.ContainsKey( idx )) {
 				int assignedBin = (int)m_CategoryColors[idx];
 				// The stored bin is 1-based. Example: bin 3 paints binColors[2].
-				e.Graphics.FillRectangle( new SolidBrush( binColors[assignedBin - 1] ), 0,0, box.Width, box.Height );
+				using (SolidBrush brush = new SolidBrush( binColors[assignedBin - 1] ))
+					e.Graphics.FillRectangle( brush, 0,0, box.Width, box.Height );
 			}
 		}
  
@@ -302,7 +304,7 @@ namespace PRITAVIO {
 			int idx = categoryDescriptionControls.IndexOf( tb );
 			if (tb.Text.Length == 0) {
 				tb.ForeColor = Color.Gray;
-				tb.Text = "category " + (idx + 1);
+				tb.Text = "category " + categoryMap[idx];
 			}
 		}
 
@@ -339,7 +341,8 @@ namespace PRITAVIO {
 		private void binSelector_Paint(object sender, PaintEventArgs e) {	
 			PictureBox box = sender as PictureBox;
 			int idx = categorySelectorControls.IndexOf( sender );
-			e.Graphics.FillRectangle( new SolidBrush( binColors[idx] ), 0,0, box.Width, box.Height );
+			using (SolidBrush brush = new SolidBrush( binColors[idx] ))
+				e.Graphics.FillRectangle( brush, 0,0, box.Width, box.Height );
 		}
 
 		private void ctlOK_Click(object sender, System.EventArgs e) {
