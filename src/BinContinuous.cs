@@ -42,6 +42,9 @@ namespace PRITAVIO.Properties
 			}
 			set
 			{
+				if (m_ChangedEvent != null)
+					m_LayerItem.Changed  -= m_ChangedEvent;
+				m_ChangedEvent = null;
 				m_LayerItem = value;
 				if (m_LayerItem != null)
 				{

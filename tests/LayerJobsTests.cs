@@ -180,6 +180,14 @@ namespace PRITAVIO.Tests
 			});
 			Assert.Equal(0.6f, composite.ClassSplits[0], 1);
 			Assert.Equal(1.51f, composite.ClassSplits[1], 3);
+
+			Ui.Run(() =>
+			{
+				BinContinuous histogram = new BinContinuous();
+				histogram.LayerItem = composite;
+				histogram.LayerItem = null;
+				histogram.Dispose();
+			});
 		}
 
 		[Fact]
@@ -325,6 +333,16 @@ namespace PRITAVIO.Tests
 			float[][] distances = Values(range);
 			Assert.Equal(0f, distances[0][0], 1);
 			Assert.Equal(500f, distances[4][3], 1);
+
+			Ui.Run(() =>
+			{
+				PRITAVIO.Controls.ClassSplitter rows = new PRITAVIO.Controls.ClassSplitter();
+				rows.Layer = range;
+				rows.Layer = range;
+				Assert.Equal(5 * range.BinCount, rows.Controls.Count);
+				rows.Layer = null;
+				rows.Dispose();
+			});
 		}
 
 		[Fact]

@@ -127,6 +127,12 @@ namespace PRITAVIO.Controls
             get { return m_Layer; }
             set
             {
+                // The previous layer's handler and rows go before the new layer's are added.
+                if (m_ChangedEvent != null)
+                    m_Layer.Changed -= m_ChangedEvent;
+                m_ChangedEvent = null;
+                while (binColorControls.Count > 0)
+                    RemoveBinEditRow();
                 m_Layer = value;
                 if (m_Layer != null)
                 {
