@@ -264,8 +264,8 @@ namespace PRITAVIO.Controls
             List<Color> colors = m_Layer.Colors;
             PictureBox box = sender as PictureBox;
             int idx = binColorControls.IndexOf(box);
-            e.Graphics.FillRectangle(new SolidBrush(colors[IndexToColorIndex(idx)]),
-                0, 0, box.Width, box.Height);
+            using (SolidBrush brush = new SolidBrush(colors[IndexToColorIndex(idx)]))
+                e.Graphics.FillRectangle(brush, 0, 0, box.Width, box.Height);
 
         }
 
@@ -366,16 +366,18 @@ namespace PRITAVIO.Controls
         private bool EditBinColor(int idx)
         {
             List<Color> colors = m_Layer.Colors;
-            ColorDialog dlg = new ColorDialog();
-            dlg.Color = colors[IndexToColorIndex(idx)];
-            ColourManager.InitColorPicker(dlg);
-            if (DialogResult.OK == dlg.ShowDialog())
+            using (ColorDialog dlg = new ColorDialog())
             {
-                ColourManager.CommitColorPicker(dlg);
-                colors[IndexToColorIndex(idx)] = dlg.Color;
-                return true;
+                dlg.Color = colors[IndexToColorIndex(idx)];
+                ColourManager.InitColorPicker(dlg);
+                if (DialogResult.OK == dlg.ShowDialog())
+                {
+                    ColourManager.CommitColorPicker(dlg);
+                    colors[IndexToColorIndex(idx)] = dlg.Color;
+                    return true;
+                }
+                return false;
             }
-            return false;
         }
 
         #endregion

@@ -572,26 +572,27 @@ namespace PRITAVIO.Properties
 
         private bool EditBinColor(int idx)
         {
-            ColorDialog d = new ColorDialog();
-            d.Color = binColors[idx];
-            ColourManager.InitColorPicker(d);
+            using (ColorDialog d = new ColorDialog()) {
+                d.Color = binColors[idx];
+                ColourManager.InitColorPicker(d);
 
-            if (DialogResult.OK == d.ShowDialog()) {
-                ColourManager.CommitColorPicker(d);
-                binColorControls[idx].Invalidate();
-                this.binPalette1.Invalidate();
-                foreach (PictureBox p in this.categoryColorControls) {
-                    p.Invalidate();
+                if (DialogResult.OK == d.ShowDialog()) {
+                    ColourManager.CommitColorPicker(d);
+                    binColorControls[idx].Invalidate();
+                    this.binPalette1.Invalidate();
+                    foreach (PictureBox p in this.categoryColorControls) {
+                        p.Invalidate();
+                    }
+                    // The Invalidate calls above only queue repaints. The paint handlers run later
+                    // and read binColors, so they see this new colour.
+                    binColors[idx] = d.Color;
+                    m_Layer.Colors = binColors;
+                    m_Layer.UpdateLayer();
+                    this.FireChanged();
+                    return true;
                 }
-                // The Invalidate calls above only queue repaints. The paint handlers run later and
-                // read binColors, so they see this new colour.
-                binColors[idx] = d.Color;
-                m_Layer.Colors = binColors;
-                m_Layer.UpdateLayer();
-                this.FireChanged();
-                return true;
+                return false;
             }
-            return false;
         }
 
         private void colorBox_Paint(object sender, PaintEventArgs e)
@@ -600,7 +601,9 @@ namespace PRITAVIO.Properties
             int idx = this.binColorControls.IndexOf(p);
 
             if ((idx >= 0) && (idx < this.binColors.Count)) {
-                e.Graphics.FillRectangle(new SolidBrush(this.binColors[idx]), 0, 0, p.Width, p.Height);
+                using (SolidBrush brush = new SolidBrush(this.binColors[idx])) {
+                    e.Graphics.FillRectangle(brush, 0, 0, p.Width, p.Height);
+                }
             }
         }
 
@@ -646,7 +649,9 @@ namespace PRITAVIO.Properties
                 // The bin number is 1-based. A category mapped to a bin beyond the current count
                 // is left unpainted. For example, bin 7 after the count drops to 5 shows no fill.
                 if ((colorIdx >= 1) && (colorIdx <= this.binColors.Count)) {
-                    e.Graphics.FillRectangle(new SolidBrush(this.binColors[colorIdx - 1]), 0, 0, p.Width, p.Height);
+                    using (SolidBrush brush = new SolidBrush(this.binColors[colorIdx - 1])) {
+                        e.Graphics.FillRectangle(brush, 0, 0, p.Width, p.Height);
+                    }
                 }
             }
         }
@@ -1076,6 +1081,7 @@ namespace PRITAVIO.Properties
                 this.FireChanged();
                 this.m_Layer.UpdateLayer();
             }
+            dlg.Dispose();
         }
 
         private void ctlMaximum_Click(object sender, EventArgs e)
@@ -1095,6 +1101,7 @@ namespace PRITAVIO.Properties
                 this.FireChanged();
                 this.m_Layer.UpdateLayer();
             }
+            dlg.Dispose();
         }
 
         #endregion

@@ -129,7 +129,8 @@ namespace PRITAVIO.Properties
 				index = child+1;
 
 			// Class numbers start at 1, so the colour table is read one slot lower.
-			e.Graphics.FillRectangle( new SolidBrush(layer.Colors[index-1]), 0, 0, g.Width, g.Height );
+			using (SolidBrush brush = new SolidBrush(layer.Colors[index-1]))
+				e.Graphics.FillRectangle( brush, 0, 0, g.Width, g.Height );
 		}
 
 		/// <summary>

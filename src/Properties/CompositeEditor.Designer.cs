@@ -691,23 +691,28 @@ namespace PRITAVIO.Properties
 			{
 				return;
 			}
-			e.Graphics.FillRectangle(new SolidBrush(binColors[IndexToColorIndex(index)]), 0, 0, box.Width, box.Height);
+			using (SolidBrush brush = new SolidBrush(binColors[IndexToColorIndex(index)]))
+			{
+				e.Graphics.FillRectangle(brush, 0, 0, box.Width, box.Height);
+			}
 		}
 
 		private bool EditBinColor(int idx)
 		{
-			ColorDialog editor = new ColorDialog();
-			editor.Color = binColors[IndexToColorIndex(idx)];
-			PRITAVIO.Colours.ColourManager.InitColorPicker(editor);
-
-			if (DialogResult.OK == editor.ShowDialog())
+			using (ColorDialog editor = new ColorDialog())
 			{
-				binColors[IndexToColorIndex(idx)] = editor.Color;
-				PRITAVIO.Colours.ColourManager.CommitColorPicker(editor);
-				return true;
-			}
+				editor.Color = binColors[IndexToColorIndex(idx)];
+				PRITAVIO.Colours.ColourManager.InitColorPicker(editor);
 
-			return false;
+				if (DialogResult.OK == editor.ShowDialog())
+				{
+					binColors[IndexToColorIndex(idx)] = editor.Color;
+					PRITAVIO.Colours.ColourManager.CommitColorPicker(editor);
+					return true;
+				}
+
+				return false;
+			}
 		}
 
 		private void colorBox_Click(object sender, EventArgs e)
@@ -1365,6 +1370,7 @@ namespace PRITAVIO.Properties
 
                 m_Layer.UpdateLayer();
             }
+            dlg.Dispose();
 		}
 
 		private void ctlMinimum_Click(object sender, EventArgs e)
@@ -1401,6 +1407,7 @@ namespace PRITAVIO.Properties
 
 
             }
+            dlg.Dispose();
 		}
 
 		private void ctlManualFunction_SelectedIndexChanged(object sender, EventArgs e)

@@ -378,6 +378,7 @@ namespace PRITAVIO.Properties
                     ctlMinimum.Text = m_Layer.DenormalizeValue(0f).ToString("G4");
                 m_Layer.UpdateLayer();
             }
+            dlg.Dispose();
         }
 
         private void ctlMaximum_Click(object sender, System.EventArgs e)
@@ -398,6 +399,7 @@ namespace PRITAVIO.Properties
                     ctlMaximum.Text = m_Layer.DenormalizeValue(1f).ToString("G4");
                 m_Layer.UpdateLayer();
             }
+            dlg.Dispose();
         }
     }
 }

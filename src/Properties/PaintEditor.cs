@@ -141,6 +141,7 @@ namespace PRITAVIO.Properties
 			{
 				layer.RevertUserPaint();
 			}
+			dlg.Dispose();
 			layer.UpdateLayer();
 		}
 

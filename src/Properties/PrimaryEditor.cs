@@ -758,24 +758,25 @@ namespace PRITAVIO.Properties
     /// <returns></returns>
     private bool EditBinColor( int idx )
     {
-      ColorDialog dlg = new ColorDialog();
-
-      dlg.Color = binColors[IndexToColorIndex(idx)];
-
-      ColourManager.InitColorPicker(dlg);
-
-      if (DialogResult.OK == dlg.ShowDialog())
+      using (ColorDialog dlg = new ColorDialog())
       {
-        ColourManager.CommitColorPicker(dlg);
+        dlg.Color = binColors[IndexToColorIndex(idx)];
 
-        // Changed; update the underlying array to keep
-        // things in sync:
-        binColors[IndexToColorIndex(idx)] = dlg.Color;
+        ColourManager.InitColorPicker(dlg);
 
-        return true;
+        if (DialogResult.OK == dlg.ShowDialog())
+        {
+          ColourManager.CommitColorPicker(dlg);
+
+          // Changed; update the underlying array to keep
+          // things in sync:
+          binColors[IndexToColorIndex(idx)] = dlg.Color;
+
+          return true;
+        }
+
+        return false;
       }
-
-      return false;
     }
     #endregion
 
@@ -1276,17 +1277,19 @@ namespace PRITAVIO.Properties
 
         if (m_Layer.HasCustomMaximum)
         {
-          ctlMaximum.Text = m_Layer.CustomMaximum.ToString("G4");
+          ctlMaximum.Text = m_Layer.CustomMaximum.ToString("G6");
         }
         else
         {
-          ctlMaximum.Text = m_Layer.DenormalizeValue(1).ToString("G4");
+          ctlMaximum.Text = m_Layer.DenormalizeValue(1).ToString("G6");
         }
 
         FireChanged();
 
         m_Layer.UpdateLayer();
       }
+
+      dlg.Dispose();
     }
 
     private void ctlMinimum_Click( object sender, EventArgs e )
@@ -1326,6 +1329,8 @@ namespace PRITAVIO.Properties
 
         m_Layer.UpdateLayer();
       }
+
+      dlg.Dispose();
     }
 
     /// <summary>
