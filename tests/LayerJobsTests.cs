@@ -31,6 +31,15 @@ namespace PRITAVIO.Tests
 			Assert.Equal(new[] { 10, 20 }, layer.GetCategorySet());
 			Ui.Run(() => Ui.Find(editor, "ctlCategoryPanel").Controls.OfType<TextBox>().First().Text = "Forest");
 			Assert.Equal("Forest", layer.CategoryNames[10]);
+			Ui.Run(() =>
+			{
+				using (EditCategoricalDlg dialog = new EditCategoricalDlg(layer, new PictureBox()))
+				{
+					PickClass(Ui.Find(dialog, "binPalette1"), 2, layer.Colors.Count);
+					Ui.Call(Ui.Find(dialog, "ctlCategoryPanel").Controls.OfType<PictureBox>().Last(), "OnClick", EventArgs.Empty);
+				}
+			});
+			Assert.Equal(new Dictionary<int, byte> { { 10, 1 }, { 20, 2 } }, layer.CategoricalMap);
 
 			Ui.Run(() => ((ComboBox)Ui.Find(editor, "cmbType")).SelectedIndex = 1);
 			Assert.Equal(DataLayerType.DiskNumericalCategorical, layer.Type);
@@ -58,6 +67,20 @@ namespace PRITAVIO.Tests
 
 			Assert.Equal(new[] { "Wheat", "Barley" }, Ui.Run(() => Ui.Find(Editor<CategoricalEditor>(), "ctlCategoryPanel")
 				.Controls.OfType<TextBox>().Select(t => t.Text).ToArray()));
+		}
+
+		[Fact]
+		public void CategoricalEditorSortedByLabelKeepsARowForEachCategoryOfASharedLabel()
+		{
+			string mcas = Project();
+			string landcover = Primary(mcas, "landcover.tif");
+			File.WriteAllText(Path.ChangeExtension(landcover, ".txt"), "10=Forest\n20=Forest\n");
+			File.WriteAllText(Path.ChangeExtension(landcover, ".tip"), "landcover\nCategorySort: true\n");
+			Ui.Answer<AskCategoricalDlg>(d => Ui.Click(d, "ctlCategorical"));
+			DataLayerItem layer = Drop(new PrimaryItem(landcover));
+
+			Ui.Run(() => Ui.Call(Ui.Find(Editor<CategoricalEditor>(), "ctlCategoryPanel").Controls.OfType<PictureBox>().First(), "OnClick", EventArgs.Empty));
+			Assert.Equal(new[] { 10, 20 }, Ui.Run(() => layer.CategoricalMap.Keys.OrderBy(k => k).ToArray()));
 		}
 
 		[Fact]
@@ -157,6 +180,14 @@ namespace PRITAVIO.Tests
 			});
 			Assert.Equal(0.6f, composite.ClassSplits[0], 1);
 			Assert.Equal(1.51f, composite.ClassSplits[1], 3);
+
+			Ui.Run(() =>
+			{
+				BinContinuous histogram = new BinContinuous();
+				histogram.LayerItem = composite;
+				histogram.LayerItem = null;
+				histogram.Dispose();
+			});
 		}
 
 		[Fact]
@@ -302,6 +333,16 @@ namespace PRITAVIO.Tests
 			float[][] distances = Values(range);
 			Assert.Equal(0f, distances[0][0], 1);
 			Assert.Equal(500f, distances[4][3], 1);
+
+			Ui.Run(() =>
+			{
+				PRITAVIO.Controls.ClassSplitter rows = new PRITAVIO.Controls.ClassSplitter();
+				rows.Layer = range;
+				rows.Layer = range;
+				Assert.Equal(5 * range.BinCount, rows.Controls.Count);
+				rows.Layer = null;
+				rows.Dispose();
+			});
 		}
 
 		[Fact]

@@ -127,6 +127,12 @@ namespace PRITAVIO.Controls
             get { return m_Layer; }
             set
             {
+                // The previous layer's handler and rows go before the new layer's are added.
+                if (m_ChangedEvent != null)
+                    m_Layer.Changed -= m_ChangedEvent;
+                m_ChangedEvent = null;
+                while (binColorControls.Count > 0)
+                    RemoveBinEditRow();
                 m_Layer = value;
                 if (m_Layer != null)
                 {
@@ -258,8 +264,8 @@ namespace PRITAVIO.Controls
             List<Color> colors = m_Layer.Colors;
             PictureBox box = sender as PictureBox;
             int idx = binColorControls.IndexOf(box);
-            e.Graphics.FillRectangle(new SolidBrush(colors[IndexToColorIndex(idx)]),
-                0, 0, box.Width, box.Height);
+            using (SolidBrush brush = new SolidBrush(colors[IndexToColorIndex(idx)]))
+                e.Graphics.FillRectangle(brush, 0, 0, box.Width, box.Height);
 
         }
 
@@ -360,16 +366,18 @@ namespace PRITAVIO.Controls
         private bool EditBinColor(int idx)
         {
             List<Color> colors = m_Layer.Colors;
-            ColorDialog dlg = new ColorDialog();
-            dlg.Color = colors[IndexToColorIndex(idx)];
-            ColourManager.InitColorPicker(dlg);
-            if (DialogResult.OK == dlg.ShowDialog())
+            using (ColorDialog dlg = new ColorDialog())
             {
-                ColourManager.CommitColorPicker(dlg);
-                colors[IndexToColorIndex(idx)] = dlg.Color;
-                return true;
+                dlg.Color = colors[IndexToColorIndex(idx)];
+                ColourManager.InitColorPicker(dlg);
+                if (DialogResult.OK == dlg.ShowDialog())
+                {
+                    ColourManager.CommitColorPicker(dlg);
+                    colors[IndexToColorIndex(idx)] = dlg.Color;
+                    return true;
+                }
+                return false;
             }
-            return false;
         }
 
         #endregion

@@ -4,6 +4,7 @@ using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
 using System.IO;
+using System.Linq;
 using PRITAVIO.Colours;
 
 using static PRITAVIO.VisualModel;
@@ -571,26 +572,27 @@ namespace PRITAVIO.Properties
 
         private bool EditBinColor(int idx)
         {
-            ColorDialog d = new ColorDialog();
-            d.Color = binColors[idx];
-            ColourManager.InitColorPicker(d);
+            using (ColorDialog d = new ColorDialog()) {
+                d.Color = binColors[idx];
+                ColourManager.InitColorPicker(d);
 
-            if (DialogResult.OK == d.ShowDialog()) {
-                ColourManager.CommitColorPicker(d);
-                binColorControls[idx].Invalidate();
-                this.binPalette1.Invalidate();
-                foreach (PictureBox p in this.categoryColorControls) {
-                    p.Invalidate();
+                if (DialogResult.OK == d.ShowDialog()) {
+                    ColourManager.CommitColorPicker(d);
+                    binColorControls[idx].Invalidate();
+                    this.binPalette1.Invalidate();
+                    foreach (PictureBox p in this.categoryColorControls) {
+                        p.Invalidate();
+                    }
+                    // The Invalidate calls above only queue repaints. The paint handlers run later
+                    // and read binColors, so they see this new colour.
+                    binColors[idx] = d.Color;
+                    m_Layer.Colors = binColors;
+                    m_Layer.UpdateLayer();
+                    this.FireChanged();
+                    return true;
                 }
-                // The Invalidate calls above only queue repaints. The paint handlers run later and
-                // read binColors, so they see this new colour.
-                binColors[idx] = d.Color;
-                m_Layer.Colors = binColors;
-                m_Layer.UpdateLayer();
-                this.FireChanged();
-                return true;
+                return false;
             }
-            return false;
         }
 
         private void colorBox_Paint(object sender, PaintEventArgs e)
@@ -599,7 +601,9 @@ namespace PRITAVIO.Properties
             int idx = this.binColorControls.IndexOf(p);
 
             if ((idx >= 0) && (idx < this.binColors.Count)) {
-                e.Graphics.FillRectangle(new SolidBrush(this.binColors[idx]), 0, 0, p.Width, p.Height);
+                using (SolidBrush brush = new SolidBrush(this.binColors[idx])) {
+                    e.Graphics.FillRectangle(brush, 0, 0, p.Width, p.Height);
+                }
             }
         }
 
@@ -645,7 +649,9 @@ namespace PRITAVIO.Properties
                 // The bin number is 1-based. A category mapped to a bin beyond the current count
                 // is left unpainted. For example, bin 7 after the count drops to 5 shows no fill.
                 if ((colorIdx >= 1) && (colorIdx <= this.binColors.Count)) {
-                    e.Graphics.FillRectangle(new SolidBrush(this.binColors[colorIdx - 1]), 0, 0, p.Width, p.Height);
+                    using (SolidBrush brush = new SolidBrush(this.binColors[colorIdx - 1])) {
+                        e.Graphics.FillRectangle(brush, 0, 0, p.Width, p.Height);
+                    }
                 }
             }
         }
@@ -979,19 +985,14 @@ namespace PRITAVIO.Properties
             // When sorting is requested and default labels exist, rows follow the default labels
             // in natural order, not GetCategorySet.
             if (("true" == this.m_Layer.GetTipValue("CategorySort")) && (defaultCats != null)) {
-                Dictionary<string, int> labelToID = new Dictionary<string, int>();
-                foreach (int categoryKey in defaultCats.Keys) {
-                    // Inverts the label table so each sorted label can be traced back to its
-                    // category id.
-                    labelToID[defaultCats[categoryKey]] = categoryKey;
-                }
-                List<string> labels = new List<string>(defaultCats.Values);
-                labels.Sort(new StringNumericComparer());
+                // The category ids are sorted by their labels, so categories that share a label
+                // each keep their own row.
+                List<int> ids = defaultCats.Keys.OrderBy(id => defaultCats[id], new StringNumericComparer()).ToList();
 
                 // Rows start at y = 2 and step by 24. For example, the fourth row sits at y = 74.
                 int y = 2;
-                for (int i = 0; i < labels.Count; i++) {
-                    int idx = labelToID[labels[i]];
+                for (int i = 0; i < ids.Count; i++) {
+                    int idx = ids[i];
                     CreateCategoryRow(y, idx, m_Layer.CategoryNames, defaultCats);
                     y += kCategoryRowHeight;
                 }
@@ -1080,6 +1081,7 @@ namespace PRITAVIO.Properties
                 this.FireChanged();
                 this.m_Layer.UpdateLayer();
             }
+            dlg.Dispose();
         }
 
         private void ctlMaximum_Click(object sender, EventArgs e)
@@ -1099,6 +1101,7 @@ namespace PRITAVIO.Properties
                 this.FireChanged();
                 this.m_Layer.UpdateLayer();
             }
+            dlg.Dispose();
         }
 
         #endregion
