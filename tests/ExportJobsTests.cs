@@ -26,8 +26,15 @@ namespace PRITAVIO.Tests
 			Ui.Open(Data.Project(mcas));
 			string export = Ui.TempFolder();
 
-			Ui.Answer<ExportDataSetDlg>(d => { Ui.Find(d, "txtFolder").Text = export; Ui.Click(d, "btnOK"); });
-			Ui.Run(() => Ui.Menu(Ui.Window, "File", "Export..."));
+			Ui.Run(() => Ui.Window.BeginInvoke((MethodInvoker)(() => Ui.Menu(Ui.Window, "File", "Export..."))));
+			Ui.WaitFor(() => Application.OpenForms.OfType<ExportDataSetDlg>().Any(d => d.Visible));
+			ExportDataSetDlg dlg = Ui.Run(() => Application.OpenForms.OfType<ExportDataSetDlg>().Single());
+			// OK with no folder says why and leaves the dialog open.
+			string said = null;
+			Ui.AnswerMessage(DialogResult.OK, s => said = s);
+			Ui.Run(() => Ui.Click(dlg, "btnOK"));
+			Assert.NotNull(said);
+			Ui.Run(() => { Ui.Find(dlg, "txtFolder").Text = export; Ui.Click(dlg, "btnOK"); });
 
 			Assert.Equal(new float[] { 0.5f, 1.5f, 2.5f, 3.5f, 10.5f, 11.5f, 12.5f, 13.5f, 20.5f, 21.5f, 22.5f, 23.5f },
 				Mcb(Path.Combine(export, "Primary", "east.mcb"), 4, 3));

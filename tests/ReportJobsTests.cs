@@ -20,8 +20,26 @@ namespace PRITAVIO.Tests
 		{
 			Open();
 			DataLayerItem alpha = Layer("Alpha");
-			LiveReport report = Report(alpha, "radCells", null);
+			// The graph of a report by cells, scrolled to its end, then of one with two rows draws them from its left.
+			LiveReport report = Report(alpha, "radCells", null, "cells.tif");
+			Ui.Run(() =>
+			{
+				ScrollBar bar = (ScrollBar)Ui.Find(report, "hScrollBar1");
+				bar.Value = bar.Maximum - bar.LargeChange;
+				Ui.Call(bar, "OnScroll", new ScrollEventArgs(ScrollEventType.ThumbPosition, bar.Value));
+			});
+			report = Report(alpha, "radCells", null);
 			Assert.Equal(new[] { "West,3,3,2,2,2", "East,2,2,2,3,3" }, Ui.Run(() => Rows(report.ListItems)));
+			Ui.Run(() =>
+			{
+				Control chart = Ui.Find(report, "pictureBox1");
+				using (Bitmap b = new Bitmap(chart.Width, chart.Height))
+				using (Graphics g = Graphics.FromImage(b))
+				{
+					Ui.Call(chart, "OnPaint", new PaintEventArgs(g, new Rectangle(0, 0, chart.Width, chart.Height)));
+					Assert.Equal(Color.AliceBlue.ToArgb(), b.GetPixel(30, chart.Height - 32).ToArgb());
+				}
+			});
 			Color plain = Ui.Run(() => alpha.GetBitmap(60, 40).GetPixel(0, 0));
 			Ui.Run(() =>
 			{
@@ -31,6 +49,14 @@ namespace PRITAVIO.Tests
 				Ui.Mouse(rows, "OnMouseUp", 30, rows.Font.Height * 3 / 2);
 			});
 			Assert.NotEqual(plain, Ui.Run(() => alpha.GetBitmap(60, 40).GetPixel(0, 0)));
+			// A grid whose report is taken away drops its header buttons and takes a press on its rows.
+			Ui.Run(() =>
+			{
+				DataGridTest.LiveReportGrid grid = (DataGridTest.LiveReportGrid)Ui.Find(report, "ctlGrid");
+				grid.Report = null;
+				Assert.Empty(grid.Controls.OfType<Button>());
+				Ui.Mouse(Ui.Find(grid, "liveReportContent1"), "OnMouseDown", 30, 5);
+			});
 
 			report = Report(Layer("Combo"), "radArea", alpha);
 			Assert.Equal(new[] { "West,0,0,0,0,120000", "East,0,0,0,0,120000" }, Ui.Run(() => Rows(report.ListItems)));
@@ -83,7 +109,8 @@ namespace PRITAVIO.Tests
 		/// <summary>
 		/// Opens a project of 6 x 4 rasters of 100 m cells: Alpha the values 1 to 24 by rows (five even
 		/// classes), Beta (25 - Alpha) * 2, Combo the composite Alpha + Beta (all class 5), Soil classes
-		/// 1 (rows 0 and 1) and 2, and the regions Mask/zones.tif, 1 West (columns 0 to 2) and 2 East.
+		/// 1 (rows 0 and 1) and 2, the regions Mask/zones.tif, 1 West (columns 0 to 2) and 2 East, and
+		/// Mask/cells.tif, a region of each cell.
 		/// </summary>
 		static void Open()
 		{
@@ -94,6 +121,7 @@ namespace PRITAVIO.Tests
 			Data.Classes(Path.Combine(data, "Classified", "soil.tif"), 6, 4, (x, y) => y < 2 ? 1 : 2);
 			Data.Classes(Path.Combine(data, "Mask", "zones.tif"), 6, 4, (x, y) => x < 3 ? 1 : 2);
 			File.WriteAllText(Path.Combine(data, "Mask", "zones.txt"), "1=West\n2=East\n");
+			Data.Classes(Path.Combine(data, "Mask", "cells.tif"), 6, 4, (x, y) => y * 6 + x + 1);
 			string colors = "<colors>" + string.Concat(Enumerable.Repeat("<color red=\"9\" green=\"99\" blue=\"199\" />", 5)) + "</colors>";
 			Ui.Open(Data.Project(mcas, "<layers>" +
 				"<layer layer-id=\"1\" type=\"continuous\" caption=\"Alpha\" path=\"Data\\Primary\\alpha.tif\" X=\"20\" Y=\"20\" Width=\"200\" Height=\"150\">" + colors + "</layer>" +
@@ -110,10 +138,10 @@ namespace PRITAVIO.Tests
 		}
 
 		/// <summary>
-		/// Reporting... on the layer, answering ReportingDlg with the zones, cell counts or areas (the radio
+		/// Reporting... on the layer, answering ReportingDlg with the regions, cell counts or areas (the radio
 		/// button named) and the grid layer when the dialog asks for one; returns the live report window.
 		/// </summary>
-		static LiveReport Report(DataLayerItem layer, string measure, DataLayerItem grid)
+		static LiveReport Report(DataLayerItem layer, string measure, DataLayerItem grid, string regions = "zones.tif")
 		{
 			Ui.Select(layer);
 			bool asked = false;
@@ -122,7 +150,7 @@ namespace PRITAVIO.Tests
 				ComboBox grids = (ComboBox)Ui.Find(d, "cmbGrid");
 				asked = grids.Enabled;
 				grids.SelectedItem = grid ?? layer;
-				((ComboBox)Ui.Find(d, "cmbRegion")).SelectedItem = "zones.tif";
+				((ComboBox)Ui.Find(d, "cmbRegion")).SelectedItem = regions;
 				((RadioButton)Ui.Find(d, measure)).Checked = true;
 				Ui.Click(d, "btnOK");
 			});

@@ -170,10 +170,12 @@ namespace PRITAVIO.Controls
                     // The label is centred across the whole 50-pixel slot, while the bar spans +10
                     // to +50.
                     RectangleF textrect = new RectangleF(left, h + 5, barStep, 25);
-                    StringFormat sf = new StringFormat();
-                    sf.Alignment = StringAlignment.Center;
+                    using (StringFormat sf = new StringFormat())
+                    {
+                        sf.Alignment = StringAlignment.Center;
 
-                    g.DrawString(lvi.Text, this.Font, Brushes.Black, textrect, sf);
+                        g.DrawString(lvi.Text, this.Font, Brushes.Black, textrect, sf);
+                    }
                     left += barStep;
                 }
             }
@@ -262,6 +264,7 @@ namespace PRITAVIO.Controls
                     cmbGraph.SelectedIndex = report.DefaultGraphColumn - 1;
                 }
                 UpdateScrollers();
+                scrollTo(hScrollBar1.Value);
                 pictureBox1.Invalidate(); // redraw chart
             }
         }

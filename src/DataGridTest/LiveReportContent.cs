@@ -102,14 +102,14 @@ namespace DataGridTest
 				if (i >= sely1 && i < sely2 && selx1 == 0)
 				{
 					// hack for fast full-width selection
-					g.Clip = new Region(new Rectangle(
+					g.SetClip(new Rectangle(
 						0, y,
 						Width, lineHeight
 						));
 					g.FillRectangle(SystemBrushes.Highlight, 0, y, Width, lineHeight);
 					for (int j = 0; j < nCols; j++)
 					{
-						g.Clip = new Region(new Rectangle(
+						g.SetClip(new Rectangle(
 							ColumnStart(j) - hdelta, y,
 							ColumnWidth(j), lineHeight
 							));
@@ -121,7 +121,7 @@ namespace DataGridTest
 				{
 					for (int j = 0; j < nCols; j++)
 					{				
-						g.Clip = new Region(new Rectangle(
+						g.SetClip(new Rectangle(
 							ColumnStart(j) - hdelta, y,
 							ColumnWidth(j), lineHeight
 							));
@@ -164,7 +164,7 @@ namespace DataGridTest
 
 		private int XToCell(int x)
 		{
-			int n = ownerGrid.Report.Columns.Count;
+			int n = ownerGrid.Report != null ? ownerGrid.Report.Columns.Count : 0;
 			for (int i = 0; i < n; i++)
 			{
 				if (x >= ColumnStart(i) && x < ColumnStart(i) + ColumnWidth(i))

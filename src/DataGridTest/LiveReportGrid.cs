@@ -36,17 +36,20 @@ namespace DataGridTest
 			set
 			{
 				report = value;
-				if (report == null)
-					return;
 
 				// Old header buttons are removed first so assigning another report does not stack
-				// buttons.
+				// buttons, and no report leaves none.
 				if (buttons != null)
 				{
 					foreach (Button button in buttons)
+					{
 						this.Controls.Remove(button);
+						button.Dispose();
+					}
 					buttons = null;
 				}
+				if (report == null)
+					return;
 
 				buttons = new Button[report.Columns.Count];
 				for (int i = 0; i < report.Columns.Count; i++)

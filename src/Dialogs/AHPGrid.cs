@@ -300,16 +300,22 @@ namespace PRITAVIO.Dialogs
                 string key1 = m_SelX + "," + m_SelY;
                 string key2 = m_SelY + "," + m_SelX;
 
-                // Values below 1 are taken as a negated mirror weight, matching the getter.
+                // Negative values are taken as a negated mirror weight and 0 clears the pair,
+                // matching the getter.
                 if (value >= 1)
                 {
                     m_ValueMap[key1] = value;
                     m_ValueMap.Remove(key2);
                 }
-                else
+                else if (value < 0)
                 {
                     m_ValueMap[key2] = -value;
                     m_ValueMap.Remove(key1);
+                }
+                else
+                {
+                    m_ValueMap.Remove(key1);
+                    m_ValueMap.Remove(key2);
                 }
 
                 RedrawBox(m_SelX, m_SelY);

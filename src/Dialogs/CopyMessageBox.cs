@@ -24,6 +24,7 @@ namespace PRITAVIO.Dialogs
                 dlg.Bounds = LastBounds;
 
             dlg.ShowDialog(parent);
+            dlg.Dispose();
 		}
 
         public CopyMessageBox(string contentLocation, string content)
@@ -57,9 +58,9 @@ namespace PRITAVIO.Dialogs
                 int end = 0;
 
                 // Text up to the first colon is bolded as a label, unless the colon is the first
-                // character.
+                // character or lies in a link.
                 int colon = line.IndexOf(":");
-                if (colon > 0)
+                if (colon > 0 && (urls.Count == 0 || colon < urls[0].Index))
                 {
                     text.Append("<b>");
                     text.Append(System.Net.WebUtility.HtmlEncode(line.Substring(0, colon + 1)));

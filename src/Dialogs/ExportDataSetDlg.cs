@@ -189,8 +189,14 @@ namespace PRITAVIO.Dialogs
 		private void btnOK_Click(object sender, System.EventArgs e)
 		{
 			string destPath = txtFolder.Text;
-			// Created first, because log appends into this folder.
-			Directory.CreateDirectory(destPath);
+			// Created first, because log appends into this folder. A folder that can't be made
+			// (none given, say) is shown and the dialog stays open.
+			try {
+				Directory.CreateDirectory(destPath);
+			} catch (Exception ex) {
+				MessageBox.Show(this, ex.Message);
+				return;
+			}
 			DataSetScanner scanner = new DataSetScanner();
 			ArrayList primaryList = scanner.ScanFolder(m_Project.PrimaryFolder);
 			ArrayList maskList = scanner.ScanFolder(m_Project.MaskFolder);
@@ -253,6 +259,7 @@ namespace PRITAVIO.Dialogs
 								// logged.
 								proc.WaitForExit ();
 								processerror = proc.ExitCode;
+								proc.Dispose ();
 								if (processerror != 0) {
 									log (destPath, "Exit code " + processerror);
 								}
@@ -276,8 +283,9 @@ namespace PRITAVIO.Dialogs
 						// mask fails to open.
 						convCount++;
 						log (destPath, "Exporting " + maskItem.Name );
+						IntPtr maskHandle = IntPtr.Zero;
 						try {
-							IntPtr maskHandle = DataLayerItem.OpenDataLayer (maskItem.Name);
+							maskHandle = DataLayerItem.OpenDataLayer (maskItem.Name);
 							if (maskHandle != IntPtr.Zero) {
 								dlg.UpdateDisplay (convCount + "/" + totalConversions + ": " 
 									+ Path.GetFileNameWithoutExtension(maskItem.Name));
@@ -302,6 +310,9 @@ namespace PRITAVIO.Dialogs
 							}
 						}
 						catch (Exception ex) {
+							if (maskHandle != IntPtr.Zero && maskHandle != maskPtr) {
+								DataLayerItem.LayerDispose (maskHandle);
+							}
 							log (destPath, "Exception " + ex.Message);
 						}
 					}
