@@ -350,7 +350,8 @@ namespace PRITAVIO
             // A box's bin is its position in binColorControls, so that list must stay in step with
             // binColors.
             int idx = binColorControls.IndexOf(pb);
-            e.Graphics.FillRectangle(new SolidBrush(binColors[idx]), 0, 0, pb.Width, pb.Height);
+            using (SolidBrush brush = new SolidBrush(binColors[idx]))
+                e.Graphics.FillRectangle(brush, 0, 0, pb.Width, pb.Height);
         }
 
         private void colorBox_Click(object sender, EventArgs e)

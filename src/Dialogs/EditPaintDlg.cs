@@ -228,6 +228,7 @@ namespace PRITAVIO.Dialogs
 				picLayer.Invalidate();
 				layer.UpdateLayer();
 			}
+			regFill.Dispose();
 		}
 
 		/// <summary>

@@ -229,6 +229,7 @@ namespace PRITAVIO.Dialogs
 			// closes with OK as well.
 			if(DialogResult.OK == dlg.ShowDialog(this))
 				DialogResult = DialogResult.OK;
+			dlg.Dispose();
 		}
 
 		public DataLayerItem Layer {
