@@ -400,6 +400,10 @@ namespace PRITAVIO.Tests
 				DataLayerItem domain = new DataLayerItem(s_Project, DataLayerItem.OpenDataLayer(domainPath), domainPath, DataLayerType.ContinuousData);
 				DataLayerItem range = new DataLayerItem(s_Project, DataLayerType.OverlayRange);
 				range.OverlayRangeDomain = domain;
+				range.OverlayPath = Path.Combine(folder, "gone");
+				float[] none = new float[8];
+				range.RawCompositeInput(domain.GeoBounds(), 8, 8).GetRow(0, none);
+				Assert.All(none, v => Assert.True(float.IsNaN(v)));
 				range.OverlayPath = folder;
 				FloatDataProvider provider = range.RawCompositeInput(domain.GeoBounds(), 8, 8);
 				return Enumerable.Range(0, 8).Select(y => { float[] row = new float[8]; provider.GetRow(y, row); return row; }).ToArray();

@@ -27,6 +27,8 @@ namespace PRITAVIO.Evaluate
             this.height = height;
             this.bounds = bounds;
             this.domainProvider = domainProvider;
+            if (ovl == null)
+                return;
 
             rangeFinder = new PointDistanceFinder(bounds);
             for (int i = 0; i < ovl.Points.Count; i++)
