@@ -570,6 +570,7 @@ namespace PRITAVIO
                 // The loop stops at the first short read, including a truncated final record.
                 stream.Position = bytesSoFar * 48;
             }
+            stream.Close();
             
             return rtn;
         }

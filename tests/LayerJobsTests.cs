@@ -58,6 +58,8 @@ namespace PRITAVIO.Tests
 
 			Assert.Equal(new[] { "Wheat", "Barley" }, Ui.Run(() => Ui.Find(Editor<CategoricalEditor>(), "ctlCategoryPanel")
 				.Controls.OfType<TextBox>().Select(t => t.Text).ToArray()));
+			// The table was closed after reading, so it can be written again.
+			File.OpenWrite(Path.Combine(grid, "vat.adf")).Close();
 		}
 
 		[Fact]
