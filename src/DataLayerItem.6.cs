@@ -465,8 +465,8 @@ namespace PRITAVIO {
 			// Load category names from file, if available
 			Dictionary<int, string> result = new Dictionary<int, string>();
 			Dictionary<int, string> names = LoadReportingLayerNames(path);
-			// GetCategorySet returns null for non-integer data, and foreach over null throws here.
-			foreach (int category in GetCategorySet(data)) {
+			// GetCategorySet returns null for non-integer data; the regions named in the file then stand alone.
+			foreach (int category in GetCategorySet(data) ?? new List<int>(names.Keys).ToArray()) {
 				string name;
 				if (!names.TryGetValue(category, out name)) {
 					name = "Region " + category.ToString();

@@ -36,6 +36,12 @@ namespace PRITAVIO.Tests
 			Assert.Equal(new[] { "West,0,0,0,0,120000", "East,0,0,0,0,120000" }, Ui.Run(() => Rows(report.ListItems)));
 			Assert.Equal(plain, Ui.Run(() => alpha.GetBitmap(60, 40).GetPixel(0, 0)));
 			Ui.Run(() => report.Close());
+
+			// Regions given as floats, one not whole, keep the names of the zones' name file.
+			Data.Raster(Path.Combine(Ui.Run(() => Ui.Window.ProjectFolder), "Data", "Mask", "zones.tif"), 6, 4, (x, y) => x < 3 ? (x + y == 0 ? 1.25f : 1) : 2);
+			report = Report(alpha, "radCells", null);
+			Assert.Equal(new[] { "West,3,3,2,2,2", "East,2,2,2,3,3" }, Ui.Run(() => Rows(report.ListItems)));
+			Ui.Run(() => report.Close());
 		}
 
 		[Fact]
