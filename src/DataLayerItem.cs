@@ -618,7 +618,10 @@ namespace PRITAVIO
         {
             IntPtr newPtr = OpenClassifiedLayer(m_Path);
             if (newPtr != IntPtr.Zero)
+            {
+                LayerDispose(m_DataPtr);
                 m_DataPtr = newPtr;
+            }
         }
 
         public bool HasFloat()
