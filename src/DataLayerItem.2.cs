@@ -785,7 +785,6 @@ namespace PRITAVIO
 			Bitmap bitmap = null;
 			IntPtr nativeHandle = IntPtr.Zero;
 			IntPtr shadeHandle = IntPtr.Zero;
-			Font labelFont = new Font("Arial", 8.0f);
 			
 			drawBounds = new double[4];
 
@@ -893,6 +892,7 @@ namespace PRITAVIO
 				bitmap = Image.FromHbitmap(nativeHandle);
 			}
 
+			Font labelFont = new Font("Arial", 8.0f);
 			Bitmap underlayBitmap = null;
 			DataLayerItem underlayLayer = VisualModel.MainWnd.UnderlayLayer;
 			if (underlayLayer != null)
@@ -1078,6 +1078,8 @@ namespace PRITAVIO
 							g.DrawString(p.name, labelFont, currentBrush, (float)nx, (float)ny);
 						}
 					}
+					if (pathCol != Color.Black)
+						currentBrush.Dispose();
 				}
 				g.SmoothingMode = System.Drawing.Drawing2D.SmoothingMode.Default;
 			}
@@ -1090,8 +1092,11 @@ namespace PRITAVIO
 				DisposeLayerBitmap(nativeHandle);
 			}
 
+			if (underlayBitmap != null)
+				underlayBitmap.Dispose();
 			if (shadeHandle != IntPtr.Zero)
 				DisposeLayerBitmap(shadeHandle);
+			labelFont.Dispose();
 		}
 
 		/// <summary>
