@@ -422,14 +422,14 @@ namespace PRITAVIO
             string path = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(m_Path), name + ".txt");
             if (System.IO.File.Exists(path))
             {
-                System.IO.StreamReader r = System.IO.File.OpenText(path);
+                using System.IO.StreamReader r = System.IO.File.OpenText(path);
                 string line;
                 Dictionary<int, string> rtn = new Dictionary<int, string>();
                 while ((line = r.ReadLine()) != null)
                 {
                     // Lines without '=' or starting with '=' are skipped. A key that is not an
-                    // integer makes int.Parse throw, and the reader is then left open. Later lines
-                    // overwrite earlier ones with the same key.
+                    // integer makes int.Parse throw. Later lines overwrite earlier ones with the
+                    // same key.
                     int index = line.IndexOf("=");
                     if (index > 0)
                     {

@@ -274,8 +274,8 @@ namespace PRITAVIO
 
     private bool DrawLayerPoint(Graphics g, int x, int y, float dx, float dy)
     {
-      Font fontTitle = new Font("Arial", 8, FontStyle.Bold);
-      Font fontTail = new Font("Arial", 8);
+      using Font fontTitle = new Font("Arial", 8, FontStyle.Bold);
+      using Font fontTail = new Font("Arial", 8);
       int nClass = GetPointClass(dx, dy);
       if (nClass == 0 || nClass == 255 || nClass == 254)
         return false;
@@ -300,6 +300,8 @@ namespace PRITAVIO
         classBrush = Brushes.Black;
       
       g.FillRectangle(classBrush, x + 2, y, 12, 12);
+      if (classBrush != Brushes.Black)
+        classBrush.Dispose();
       g.DrawRectangle(Pens.Black, x + 2, y, 12, 12);
 
       g.DrawString(Caption, fontTitle, Brushes.Black, x + 16, y);
@@ -469,8 +471,8 @@ namespace PRITAVIO
 
     public void DrawToPalette(Graphics g, float width, float height, int y, float dx, float dy)
     {
-      Font fontTitle = new Font("Arial", 8, FontStyle.Bold);
-      Font fontTail = new Font("Arial", 8);
+      using Font fontTitle = new Font("Arial", 8, FontStyle.Bold);
+      using Font fontTail = new Font("Arial", 8);
       if (IsBroken) return;
       string overlayLayerPointName = GetHoverOverlayPointName(dx, dy);
       if (overlayLayerPointName != null)
@@ -577,6 +579,7 @@ namespace PRITAVIO
               {
                 SolidBrush brush = new SolidBrush(m_Colors[nClass - 1]);
                 g.FillRectangle(brush, xofs + 4 + bin + i * bin, y + j * bin, bin, bin);
+                brush.Dispose();
               }
             }
           for (i = 0; i <= nx; i++)
@@ -590,6 +593,7 @@ namespace PRITAVIO
           {
             SolidBrush brush = new SolidBrush(XAxis.Colors[i]);
             g.FillRectangle(brush, xofs + 4 + bin + i * bin, y + ny * bin + 4, bin, bin);
+            brush.Dispose();
             g.DrawRectangle(Pens.Black, xofs + 4 + bin + i * bin, y + ny * bin + 4, bin, bin);
           }
 
@@ -597,6 +601,7 @@ namespace PRITAVIO
           {
             SolidBrush brush = new SolidBrush(YAxis.Colors[ny - 1 - j]);
             g.FillRectangle(brush, xofs, y + j * bin, bin, bin);
+            brush.Dispose();
             g.DrawRectangle(Pens.Black, xofs, y + j * bin, bin, bin);
           }
 
@@ -675,7 +680,10 @@ namespace PRITAVIO
           float xo = ic * binWidth;
 
           if (l != null)
-            g.FillRectangle(new SolidBrush(l.Colors[ic]), xofs + xo, -3, binWidth, 6);
+          {
+            using (SolidBrush brush = new SolidBrush(l.Colors[ic]))
+              g.FillRectangle(brush, xofs + xo, -3, binWidth, 6);
+          }
           else
             g.FillRectangle(Brushes.Blue, xofs + xo, -3, binWidth, 6);
         }
@@ -710,6 +718,7 @@ namespace PRITAVIO
 
         g.Restore(state);
       }
+      f.Dispose();
     }
 
     public  void SaveDefault()

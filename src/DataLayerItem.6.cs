@@ -487,7 +487,7 @@ namespace PRITAVIO {
 			if (File.Exists(nameFilePath)) {
 				// Use the name file if available
 				try {
-					StreamReader reader = File.OpenText(nameFilePath);
+					using StreamReader reader = File.OpenText(nameFilePath);
 					string line;
 					while ((line = reader.ReadLine()) != null) {
 						int pos = line.IndexOf("=");
@@ -803,7 +803,7 @@ namespace PRITAVIO {
 		public void WriteUserLayerLog() {
 			// Overwrites the sidecar .xml next to SourcePath with the layer's range, classes and
 			// colours. "float-data" is always false here.
-			XmlTextWriter logWriter = new XmlTextWriter(Path.ChangeExtension(SourcePath, ".xml"), Encoding.UTF8);
+			using XmlTextWriter logWriter = new XmlTextWriter(Path.ChangeExtension(SourcePath, ".xml"), Encoding.UTF8);
 			logWriter.WriteStartElement("classified-data");
 			logWriter.WriteAttributeString("reverse", m_Reverse.ToString());
 			logWriter.WriteAttributeString("min-value", EffectiveMinimum.ToString());

@@ -93,7 +93,7 @@ namespace PRITAVIO.Model
             string path2 = System.IO.Path.ChangeExtension(path, ".txt");
             if (File.Exists(path2))
             {
-                StreamReader streamReader = File.OpenText(path2);
+                using StreamReader streamReader = File.OpenText(path2);
                 string text3;
                 while ((text3 = streamReader.ReadLine()) != null)
                 {
