@@ -346,6 +346,19 @@ namespace PRITAVIO.Tests
 			Ui.Run(() => Ui.Menu(Ui.Window, "File", "Save"));
 			Ui.Open(mcas);
 			Assert.Equal(painted, Classes(Ui.Run(() => Pane.Project.Layers.Single(l => l.Type == DataLayerType.UserLayer))));
+
+			// Cleared classes have no names: the saved paint's log names them by number.
+			Ui.Select(Ui.Run(() => Pane.Project.Layers.First()));
+			Ui.Answer<NewPaintDlg>(d =>
+			{
+				Ui.Find(d, "txtFilename").Text = "cleared";
+				((CheckBox)Ui.Find(d, "chkClearExisting")).Checked = true;
+				Ui.Click(d, "btnOK");
+			});
+			Ui.LayerMenu("New User Layer...");
+			Ui.Answer<EditPaintDlg>(d => d.BeginInvoke((MethodInvoker)(() => Ui.Click(d, "btnSave"))));
+			Ui.Run(() => Ui.Click(Editor<PaintEditor>(), "btnEdit"));
+			Assert.Contains("name=\"Class 2\"", File.ReadAllText(Path.ChangeExtension(Classified(mcas, "cleared.tif"), ".xml")));
 		}
 
 
