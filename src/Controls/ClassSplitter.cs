@@ -366,18 +366,16 @@ namespace PRITAVIO.Controls
         private bool EditBinColor(int idx)
         {
             List<Color> colors = m_Layer.Colors;
-            using (ColorDialog dlg = new ColorDialog())
+            using ColorDialog dlg = new ColorDialog();
+            dlg.Color = colors[IndexToColorIndex(idx)];
+            ColourManager.InitColorPicker(dlg);
+            if (DialogResult.OK == dlg.ShowDialog())
             {
-                dlg.Color = colors[IndexToColorIndex(idx)];
-                ColourManager.InitColorPicker(dlg);
-                if (DialogResult.OK == dlg.ShowDialog())
-                {
-                    ColourManager.CommitColorPicker(dlg);
-                    colors[IndexToColorIndex(idx)] = dlg.Color;
-                    return true;
-                }
-                return false;
+                ColourManager.CommitColorPicker(dlg);
+                colors[IndexToColorIndex(idx)] = dlg.Color;
+                return true;
             }
+            return false;
         }
 
         #endregion

@@ -572,27 +572,26 @@ namespace PRITAVIO.Properties
 
         private bool EditBinColor(int idx)
         {
-            using (ColorDialog d = new ColorDialog()) {
-                d.Color = binColors[idx];
-                ColourManager.InitColorPicker(d);
+            using ColorDialog d = new ColorDialog();
+            d.Color = binColors[idx];
+            ColourManager.InitColorPicker(d);
 
-                if (DialogResult.OK == d.ShowDialog()) {
-                    ColourManager.CommitColorPicker(d);
-                    binColorControls[idx].Invalidate();
-                    this.binPalette1.Invalidate();
-                    foreach (PictureBox p in this.categoryColorControls) {
-                        p.Invalidate();
-                    }
-                    // The Invalidate calls above only queue repaints. The paint handlers run later
-                    // and read binColors, so they see this new colour.
-                    binColors[idx] = d.Color;
-                    m_Layer.Colors = binColors;
-                    m_Layer.UpdateLayer();
-                    this.FireChanged();
-                    return true;
+            if (DialogResult.OK == d.ShowDialog()) {
+                ColourManager.CommitColorPicker(d);
+                binColorControls[idx].Invalidate();
+                this.binPalette1.Invalidate();
+                foreach (PictureBox p in this.categoryColorControls) {
+                    p.Invalidate();
                 }
-                return false;
+                // The Invalidate calls above only queue repaints. The paint handlers run later and
+                // read binColors, so they see this new colour.
+                binColors[idx] = d.Color;
+                m_Layer.Colors = binColors;
+                m_Layer.UpdateLayer();
+                this.FireChanged();
+                return true;
             }
+            return false;
         }
 
         private void colorBox_Paint(object sender, PaintEventArgs e)

@@ -699,20 +699,18 @@ namespace PRITAVIO.Properties
 
 		private bool EditBinColor(int idx)
 		{
-			using (ColorDialog editor = new ColorDialog())
+			using ColorDialog editor = new ColorDialog();
+			editor.Color = binColors[IndexToColorIndex(idx)];
+			PRITAVIO.Colours.ColourManager.InitColorPicker(editor);
+
+			if (DialogResult.OK == editor.ShowDialog())
 			{
-				editor.Color = binColors[IndexToColorIndex(idx)];
-				PRITAVIO.Colours.ColourManager.InitColorPicker(editor);
-
-				if (DialogResult.OK == editor.ShowDialog())
-				{
-					binColors[IndexToColorIndex(idx)] = editor.Color;
-					PRITAVIO.Colours.ColourManager.CommitColorPicker(editor);
-					return true;
-				}
-
-				return false;
+				binColors[IndexToColorIndex(idx)] = editor.Color;
+				PRITAVIO.Colours.ColourManager.CommitColorPicker(editor);
+				return true;
 			}
+
+			return false;
 		}
 
 		private void colorBox_Click(object sender, EventArgs e)

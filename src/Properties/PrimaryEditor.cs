@@ -758,25 +758,24 @@ namespace PRITAVIO.Properties
     /// <returns></returns>
     private bool EditBinColor( int idx )
     {
-      using (ColorDialog dlg = new ColorDialog())
+      using ColorDialog dlg = new ColorDialog();
+
+      dlg.Color = binColors[IndexToColorIndex(idx)];
+
+      ColourManager.InitColorPicker(dlg);
+
+      if (DialogResult.OK == dlg.ShowDialog())
       {
-        dlg.Color = binColors[IndexToColorIndex(idx)];
+        ColourManager.CommitColorPicker(dlg);
 
-        ColourManager.InitColorPicker(dlg);
+        // Changed; update the underlying array to keep
+        // things in sync:
+        binColors[IndexToColorIndex(idx)] = dlg.Color;
 
-        if (DialogResult.OK == dlg.ShowDialog())
-        {
-          ColourManager.CommitColorPicker(dlg);
-
-          // Changed; update the underlying array to keep
-          // things in sync:
-          binColors[IndexToColorIndex(idx)] = dlg.Color;
-
-          return true;
-        }
-
-        return false;
+        return true;
       }
+
+      return false;
     }
     #endregion
 
