@@ -203,9 +203,8 @@ namespace PRITAVIO.Dialogs
 
         private void ahpGrid1_SelChange(AHPGrid grid)
         {
-            // A layer compared with itself gets no weight choice. The cast to object makes this a
-            // reference comparison.
-            cmbWeighting.Enabled = ((object)grid.XAxis != grid.YAxis);
+            // A layer compared with itself gets no weight choice.
+            cmbWeighting.Enabled = (grid.XAxis != grid.YAxis);
             lblLeftLayer.Text = grid.XAxis.Caption;
             lblRightLayer.Text = grid.YAxis.Caption;
 
@@ -221,10 +220,10 @@ namespace PRITAVIO.Dialogs
             }
             else if (w > 1)
             {
-                cmbWeighting.SelectedIndex = 7 + (int)w;
+                cmbWeighting.SelectedIndex = 7 + w;
             }
             else
-                cmbWeighting.SelectedIndex = 9 + (int)w;
+                cmbWeighting.SelectedIndex = 9 + w;
             m_Initializing = false;
         }
 

@@ -199,8 +199,8 @@ namespace PRITAVIO.Dialogs
 				int[] maskKeys = new int[maskCount];
 				int[] maskFills = new int[regFill.MaskFills.Count];
 				for (int i = 0; i < maskCount; i++) {
-					maskKeys[i] = (int) regFill.MaskKeys[i];
-					maskFills[i] = (int) regFill.MaskFills[i];
+					maskKeys[i] = regFill.MaskKeys[i];
+					maskFills[i] = regFill.MaskFills[i];
 				}
 				int clipping = cmbClip.SelectedIndex;
 				PRITAVIO.Evaluate.DirectFloatDataProvider maskData = new PRITAVIO.Evaluate.DirectFloatDataProvider(
@@ -282,7 +282,7 @@ namespace PRITAVIO.Dialogs
 				// cell is not restamped, and zero steps draws nothing. Example: moving from
 				// (10,10) to (14,12) stamps (11,10), (12,11), (13,11) and (14,12).
 				int steps = Math.Max (Math.Abs (cx - lastX), Math.Abs (cy - lastY));
-				int clipping = (int) cmbClip.SelectedIndex;
+				int clipping = cmbClip.SelectedIndex;
 				for (int i = 1; i <= steps; i++) {
 					int x = lastX + (cx - lastX) * i / steps;
 					int y = lastY + (cy - lastY) * i / steps;
