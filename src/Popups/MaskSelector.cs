@@ -153,12 +153,12 @@ namespace PRITAVIO.Popups
 	public class MaskHeading : MaskFolder
 	{
 		private string m_Path;
-		MaskDataLayer ddata;
+		MaskDataLayer m_MaskData;
 		
-		internal MaskHeading(MaskDataLayer ddata, string caption, string path, int indent) : base(caption, indent)
+		internal MaskHeading(MaskDataLayer maskData, string caption, string path, int indent) : base(caption, indent)
 		{
 			m_Path = path;
-			this.ddata = ddata;
+			m_MaskData = maskData;
 		}
 		
 		/// <summary>
@@ -168,7 +168,7 @@ namespace PRITAVIO.Popups
 		{
 			get
 			{
-				return ddata.LoadMaskData();
+				return m_MaskData.LoadMaskData();
 			}
 		}
 		
