@@ -133,17 +133,17 @@ namespace PRITAVIO.Dialogs
 				int length = (int)g.MeasureString(s, f).Width;
 				if (length > margin)
 				{
-					string ex = "...";
+					string ellipsis = "...";
 					// Drops one character at a time until the caption plus "..." fits the 80 px
 					// margin. length then holds the shortened width, which is used for right
 					// alignment.
 					do
 					{
 						s = s.Substring(0, s.Length - 1);
-						length = (int)g.MeasureString(s + ex, f).Width;
+						length = (int)g.MeasureString(s + ellipsis, f).Width;
 
 					} while (length > margin);
-					s += ex;
+					s += ellipsis;
 				}
 
 				// Right-aligns the row caption against the grid's left edge.
@@ -172,7 +172,7 @@ namespace PRITAVIO.Dialogs
 				{
 					int x0 = margin + x * boxSize;
 					int y0 = margin + y * boxSize;
-					bool hasValue = false;
+					bool noWeight = false;
 					string s = "1";
 
 					string key1 = x + "," + y;
@@ -192,7 +192,7 @@ namespace PRITAVIO.Dialogs
 					{
 						// Set only when no weight is stored in either direction; such cells are
 						// drawn light gray with "1".
-						hasValue = true;
+						noWeight = true;
 					}
 
 					// Fills start one pixel in and are one pixel short, so the grid lines stay
@@ -201,7 +201,7 @@ namespace PRITAVIO.Dialogs
 						g.FillRectangle(System.Drawing.SystemBrushes.Highlight, x0 + 1, y0 + 1, boxSize - 1, boxSize - 1);
 					else if (x == y)
 						g.FillRectangle(System.Drawing.Brushes.Gray, x0 + 1, y0 + 1, boxSize - 1, boxSize - 1);
-					else if (hasValue)
+					else if (noWeight)
 						g.FillRectangle(System.Drawing.Brushes.LightGray, x0 + 1, y0 + 1, boxSize - 1, boxSize - 1);
 					else
 						g.FillRectangle(System.Drawing.SystemBrushes.Window, x0 + 1, y0 + 1, boxSize - 1, boxSize - 1);
