@@ -260,9 +260,9 @@ namespace DataGridTest
 			}
 		}
 
-		internal void AutoHScroll(int dy)
+		internal void AutoHScroll(int dx)
 		{
-			int val = hScrollBar.Value + dy;
+			int val = hScrollBar.Value + dx;
 			if (val < hScrollBar.Minimum)
 				val = hScrollBar.Minimum;
 			// Same limit a user can reach by dragging the thumb.
