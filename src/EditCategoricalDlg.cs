@@ -314,8 +314,8 @@ namespace PRITAVIO {
 			// Keyed by category value. Example: row 0 with category 7 in bin 3 sets palette[7] = 3.
 			Dictionary<int, byte> palette = new Dictionary<int, byte>();
 			foreach (int i in m_CategoryColors.Keys) {
-                int assignedBin = (int)categoryMap[i];
-                palette[assignedBin] = (byte)(int)m_CategoryColors[i];
+                int category = (int)categoryMap[i];
+                palette[category] = (byte)(int)m_CategoryColors[i];
 			} 
 			m_Layer.CategoricalMap = palette;
 

@@ -558,8 +558,8 @@ namespace PRITAVIO.Properties
             categoryMap.Add(idx);
 
             if (m_Layer.CategoricalMap != null && m_Layer.CategoricalMap.ContainsKey(idx)) {
-                byte category = m_Layer.CategoricalMap[idx];
-                m_CategoryColors.Add(newIdx, category);
+                byte bin = m_Layer.CategoricalMap[idx];
+                m_CategoryColors.Add(newIdx, bin);
             } else {
                 // A category with no stored mapping starts in bin 1.
                 m_CategoryColors.Add(newIdx, 1);
@@ -679,13 +679,13 @@ namespace PRITAVIO.Properties
         private void recategorize()
         {
             Dictionary<int, byte> newMap = new Dictionary<int, byte>();
-            foreach (int newIdx in m_CategoryColors.Keys) {
+            foreach (int row in m_CategoryColors.Keys) {
 
-                int oldIdx = categoryMap[newIdx];
+                int category = categoryMap[row];
 
                 // The new map holds only categories that currently have a row. It replaces the
                 // layer's map as a whole.
-                newMap[oldIdx] = (byte)m_CategoryColors[newIdx];
+                newMap[category] = (byte)m_CategoryColors[row];
             }
             m_Layer.CategoricalMap = newMap;
 
