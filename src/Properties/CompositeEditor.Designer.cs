@@ -931,8 +931,8 @@ namespace PRITAVIO.Properties
 
 				while (binColorControls.Count < newCount)
 				{
-					int y = binColorControls.Count;
-					CreateBinEditRow(164 + y * 28, y + 1, m_Layer.BinNames);
+					int position = binColorControls.Count;
+					CreateBinEditRow(164 + position * 28, position + 1, m_Layer.BinNames);
 				}
 
 				while (binColorControls.Count > newCount)
@@ -1230,8 +1230,8 @@ namespace PRITAVIO.Properties
             }
             else if (radioManualWeighting.Checked)
             {
-                PRITAVIO.Dialogs.SensitivityTestDlg ahpDlg = new PRITAVIO.Dialogs.SensitivityTestDlg(m_Project, m_Layer);
-                ahpDlg.ShowDialog(this);
+                PRITAVIO.Dialogs.SensitivityTestDlg testDlg = new PRITAVIO.Dialogs.SensitivityTestDlg(m_Project, m_Layer);
+                testDlg.ShowDialog(this);
             }
         }
 
@@ -1242,7 +1242,7 @@ namespace PRITAVIO.Properties
 			if (idx >= 0)
 			{
 				CheckBox b = m_AHPPickers[idx] as CheckBox;
-				DataLayerItem layer = m_Layers[idx] as DataLayerItem;
+				DataLayerItem layer = m_Layers[idx];
 
 				if (b.Checked)
 				{
