@@ -175,7 +175,7 @@ namespace PRITAVIO.Properties
       this.btnInfo.Size = new System.Drawing.Size(56, 24);
       this.btnInfo.TabIndex = 27;
       this.btnInfo.Text = "Info";
-      this.btnInfo.Click += new System.EventHandler(this.btnInfo_Click_1);
+      this.btnInfo.Click += new System.EventHandler(this.btnInfo_Click);
       // 
       // btnLog
       // 
@@ -185,7 +185,7 @@ namespace PRITAVIO.Properties
       this.btnLog.Size = new System.Drawing.Size(56, 24);
       this.btnLog.TabIndex = 15;
       this.btnLog.Text = "Log";
-      this.btnLog.Click += new System.EventHandler(this.btnInfo_Click);
+      this.btnLog.Click += new System.EventHandler(this.btnLog_Click);
       // 
       // btnSavePrimary
       // 
@@ -1245,7 +1245,7 @@ namespace PRITAVIO.Properties
     /// <summary>
     /// Wired to the Log button, so it shows the layer's log text.
     /// </summary>
-    private void btnInfo_Click( object sender, EventArgs e )
+    private void btnLog_Click( object sender, EventArgs e )
     {
       MessageBox.Show(this, m_Layer.LogText, m_Layer.Caption);
     }
@@ -1335,7 +1335,7 @@ namespace PRITAVIO.Properties
     /// <summary>
     /// Wired to the Info button, so it shows the layer info captioned with its source path.
     /// </summary>
-    private void btnInfo_Click_1( object sender, EventArgs e )
+    private void btnInfo_Click( object sender, EventArgs e )
     {
       CopyMessageBox.Show(this, m_Layer.SourcePath, m_Layer.Info);
     }
