@@ -559,19 +559,19 @@ namespace PRITAVIO.Properties
       {
         TextBox descriptionBox = binDescriptionControls[c] as TextBox;
         
-        int box = -1;
+        int bin = -1;
 
         if (m_Layer.Reverse)
         {
-          box = m_Layer.BinCount - c;
+          bin = m_Layer.BinCount - c;
         }
         else
         {
-          box = c + 1;
+          bin = c + 1;
         }
 
         string s;
-        if (m_Layer.BinNames.TryGetValue(box, out s))
+        if (m_Layer.BinNames.TryGetValue(bin, out s))
         {
           descriptionBox.Text = s;
           descriptionBox.ForeColor = Color.Black;
@@ -580,7 +580,7 @@ namespace PRITAVIO.Properties
         {
           // A gray "class N" is a placeholder meaning no custom name is stored. Black text is a
           // real name.
-          descriptionBox.Text = "class " + box.ToString();
+          descriptionBox.Text = "class " + bin.ToString();
           descriptionBox.ForeColor = Color.Gray;
         }
       }
@@ -841,17 +841,17 @@ namespace PRITAVIO.Properties
       {
         textBox.ForeColor = Color.Gray;
 
-        int box;
+        int bin;
         if (m_Layer.Reverse)
         {
-          box = m_Layer.BinCount - index;
+          bin = m_Layer.BinCount - index;
         }
         else
         {
-          box = index + 1;
+          bin = index + 1;
         }
 
-        textBox.Text = "class " + box.ToString();
+        textBox.Text = "class " + bin.ToString();
       }
     }
 
@@ -879,12 +879,12 @@ namespace PRITAVIO.Properties
       }
 
       TextBox textBox = sender as TextBox;
-      int control = binSplitControls.IndexOf(textBox);
+      int idx = binSplitControls.IndexOf(textBox);
 
       float newValue = 0.0f;
 
       // Row 0 is the fixed data minimum, not a movable split.
-      if (control == 0)
+      if (idx == 0)
       {
         return;
       }
@@ -901,7 +901,7 @@ namespace PRITAVIO.Properties
       }
 
       // Move the split point
-      binContinuous1.ChangeSplitPoint(control, newValue, false, false);
+      binContinuous1.ChangeSplitPoint(idx, newValue, false, false);
 
       // A typed split point no longer matches any automatic distribution, so the mode is switched
       // to custom.
@@ -913,13 +913,13 @@ namespace PRITAVIO.Properties
     private void fromTextBox_LostFocus( object sender, EventArgs e )
     {
       TextBox splitBox = sender as TextBox;
-      int control = binSplitControls.IndexOf(splitBox);
+      int idx = binSplitControls.IndexOf(splitBox);
 
-      if (control > 0)
+      if (idx > 0)
       {
         // On leaving the box, its text is replaced by the split value binContinuous1 actually
         // holds. This discards any unparsed text.
-        binContinuous1_SplitChanged(control, binContinuous1.SplitPoint(control));
+        binContinuous1_SplitChanged(idx, binContinuous1.SplitPoint(idx));
       }
     }
 
@@ -1176,30 +1176,30 @@ namespace PRITAVIO.Properties
 
       TextBox textBox = sender as TextBox;
 
-      int box;
+      int bin;
       if (m_Layer.Reverse)
       {
-        box = m_Layer.BinCount - binDescriptionControls.IndexOf(textBox);
+        bin = m_Layer.BinCount - binDescriptionControls.IndexOf(textBox);
       }
       else
       {
-        box = binDescriptionControls.IndexOf(textBox) + 1;
+        bin = binDescriptionControls.IndexOf(textBox) + 1;
       }
 
       string newText = textBox.Text;
 
       // Typing text equal to the placeholder "class N" removes any stored custom name instead of
       // saving it as one.
-      if (newText == "class " + box.ToString())
+      if (newText == "class " + bin.ToString())
       {
-        if (m_Layer.BinNames.ContainsKey(box))
+        if (m_Layer.BinNames.ContainsKey(bin))
         {
-          m_Layer.BinNames.Remove(box);
+          m_Layer.BinNames.Remove(bin);
         }
       }
       else
       {
-        m_Layer.BinNames[box] = newText;
+        m_Layer.BinNames[bin] = newText;
       }
     }
 
