@@ -220,15 +220,15 @@ namespace PRITAVIO.Controls
 
             binColorControls.Add(box);
 
-            Label dbt = new Label();
-            dbt.Location = new Point(250, y + 2);
-            dbt.Size = new Size(38, 20);
+            Label deviation = new Label();
+            deviation.Location = new Point(250, y + 2);
+            deviation.Size = new Size(38, 20);
             // The label is added in every mode but has text only for standard deviation, so row
             // indexes stay aligned across the lists.
             if (m_Layer.DistributionMode == DistributionMode.StandardDeviation)
-                dbt.Text = m_Layer.DeviationLabel(idx - 1);
-            this.Controls.Add(dbt);
-            binDeviationLabels.Add(dbt);
+                deviation.Text = m_Layer.DeviationLabel(idx - 1);
+            this.Controls.Add(deviation);
+            binDeviationLabels.Add(deviation);
         }
 
         /// <summary>
