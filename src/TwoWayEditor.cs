@@ -270,7 +270,7 @@ namespace PRITAVIO
 			Graphics g = e.Graphics;
 			int nx = m_Layer.XAxis.BinCount;
 			int ny = m_Layer.YAxis.BinCount;
-			int bin = Math.Min((ctlMap.Width - 8) / (nx + 1), (ctlMap.Height - 8) / (ny + 1));
+			int cell = Math.Min((ctlMap.Width - 8) / (nx + 1), (ctlMap.Height - 8) / (ny + 1));
 			int[,] map = m_Layer.Map;
 			List<Color> colors = m_Layer.Colors;
 
@@ -278,18 +278,18 @@ namespace PRITAVIO
 			{
 				for (int j = 0; j < ny; j++)
 				{
-					Rectangle r = new Rectangle(bin + 4 + i * bin, j * bin, bin, bin);
+					Rectangle r = new Rectangle(cell + 4 + i * cell, j * cell, cell, cell);
 					if (map[i, j] > 0)
 						g.FillRectangle(new SolidBrush(colors[map[i, j] - 1]), r);
 					g.DrawRectangle(Pens.Black, r);
 				}
-				Rectangle rx = new Rectangle(bin + 4 + i * bin, ny * bin + 4, bin, bin);
+				Rectangle rx = new Rectangle(cell + 4 + i * cell, ny * cell + 4, cell, cell);
 				g.FillRectangle(new SolidBrush(m_Layer.XAxis.Colors[i]), rx);
 				g.DrawRectangle(Pens.Black, rx);
 			}
 			for (int j = 0; j < ny; j++)
 			{
-				Rectangle ry = new Rectangle(0, j * bin, bin, bin);
+				Rectangle ry = new Rectangle(0, j * cell, cell, cell);
 				g.FillRectangle(new SolidBrush(m_Layer.YAxis.Colors[ny - 1 - j]), ry);
 				g.DrawRectangle(Pens.Black, ry);
 			}
