@@ -152,8 +152,6 @@ namespace PRITAVIO.Properties
 
 		private void BinContinuous_MouseDown(object sender, System.Windows.Forms.MouseEventArgs e)
 		{
-			int x = e.X;
-
 			int trackSplit;
 			if (FindSplit(out trackSplit, e.X))
 			{
@@ -191,8 +189,6 @@ namespace PRITAVIO.Properties
 
 		private void BinContinuous_MouseMove(object sender, System.Windows.Forms.MouseEventArgs e)
 		{
-			int x = e.X;
-
 			int trackSplit;
 			bool found = false;
 			if (this.Capture)
