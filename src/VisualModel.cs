@@ -2256,7 +2256,7 @@ namespace PRITAVIO
 
 			for(int i = 0; i < projects.Count; i ++)
 			{
-				key.SetValue("RecentProject" + ((int)(i+1)).ToString(), projects[i]);
+				key.SetValue("RecentProject" + (i+1).ToString(), projects[i]);
 			}
 
 			key.Close();

@@ -1063,8 +1063,8 @@ namespace PRITAVIO
 					if (my < (int)(test.Y * m_ZoomFactor)) continue;
 					if (mx >= (int)((test.X + test.Width) * m_ZoomFactor)) continue;
 					if (my >= (int)((test.Y + test.Height) * m_ZoomFactor)) continue;
-					float shapeOffsetX = (float)((mx - (int)(test.X * m_ZoomFactor)) / (test.Width * m_ZoomFactor));
-					float shapeOffsetY = (float)((my - (int)(test.Y * m_ZoomFactor)) / (test.Height * m_ZoomFactor));
+					float shapeOffsetX = (mx - (int)(test.X * m_ZoomFactor)) / (test.Width * m_ZoomFactor);
+					float shapeOffsetY = (my - (int)(test.Y * m_ZoomFactor)) / (test.Height * m_ZoomFactor);
 					float dataX, dataY;
 					test.OffsetToDelta(shapeOffsetX, shapeOffsetY, out dataX, out dataY);
 					// Deltas outside [0, 1) are rejected
@@ -1101,8 +1101,8 @@ namespace PRITAVIO
 						Invalidate();
 						if (m_TrackingResize)
 						{
-							float dx = Math.Max(20, ((mx - m_TrackingDeltaX) - (float)(m_TrackingLayer.X * m_ZoomFactor)) / m_ZoomFactor);
-							float dy = Math.Max(20, ((my - m_TrackingDeltaY) - (float)(m_TrackingLayer.Y * m_ZoomFactor)) / m_ZoomFactor);
+							float dx = Math.Max(20, ((mx - m_TrackingDeltaX) - m_TrackingLayer.X * m_ZoomFactor) / m_ZoomFactor);
+							float dy = Math.Max(20, ((my - m_TrackingDeltaY) - m_TrackingLayer.Y * m_ZoomFactor) / m_ZoomFactor);
 							if (dx > dy)
 							{
 								m_TrackingLayer.Width = dx;
@@ -1138,7 +1138,7 @@ namespace PRITAVIO
 			}
 			else
 			{
-				DataLayerItem layer; ;
+				DataLayerItem layer;
 				float dataX, dataY;
 				PointToLayer(out layer, out dataX, out dataY, mx, my);
 				m_Model.UpdateMultiWayPalette(layer, dataX, dataY);
@@ -1201,15 +1201,15 @@ namespace PRITAVIO
 			{
 				Cursor = m_GrabCursor;
 			}
-			else if (((int)GetKeyState(32) & 32768) != 0)
+			else if ((GetKeyState(32) & 32768) != 0)
 			{
 				m_GrabMode = true;
 				m_ZoomMode = false;
 				this.Cursor = m_OpenGrabCursor;
 			}
-			else if (((int)GetKeyState(17) & 32768) != 0)
+			else if ((GetKeyState(17) & 32768) != 0)
 			{
-				if (((int)GetKeyState(16) & 32768) != 0)
+				if ((GetKeyState(16) & 32768) != 0)
 					Cursor=m_DemagnifyCursor;
 				else
 					Cursor = m_MagnifyCursor;
@@ -1375,7 +1375,7 @@ namespace PRITAVIO
                 float f4 = Math.Min(f1, f2);
                 if (f4 > f3)
                 {
-                    Bitmap bitmap = (Bitmap)item.GetBitmap((int)(item.Width * f4), (int)(item.Height * f4));
+                    Bitmap bitmap = item.GetBitmap((int)(item.Width * f4), (int)(item.Height * f4));
                     g.RotateTransform(90, System.Drawing.Drawing2D.MatrixOrder.Append);
                     g.TranslateTransform((item.Height) * f4, 0, System.Drawing.Drawing2D.MatrixOrder.Append);
                     g.TranslateTransform(e.MarginBounds.Left, e.MarginBounds.Top, System.Drawing.Drawing2D.MatrixOrder.Append);
@@ -1384,7 +1384,7 @@ namespace PRITAVIO
                 }
                 else
                 {
-                    Bitmap bitmap = (Bitmap)item.GetBitmap((int)(item.Width * f3), (int)(item.Height * f3));
+                    Bitmap bitmap = item.GetBitmap((int)(item.Width * f3), (int)(item.Height * f3));
                     if (bitmap != null)
                         g.DrawImage(bitmap, e.MarginBounds.Left + ((int)(item.Width * f3) - bitmap.Width) / 2, e.MarginBounds.Top + ((int)(item.Height * f3) - bitmap.Height) / 2, bitmap.Width, bitmap.Height);
                 }
@@ -1460,7 +1460,7 @@ namespace PRITAVIO
         {
             if (SingleSelectedLayer != null)
             {
-                Bitmap bitmap = (Bitmap)SingleSelectedLayer.GetBitmap(1024, 1024);
+                Bitmap bitmap = SingleSelectedLayer.GetBitmap(1024, 1024);
                 if (bitmap != null)
                     Clipboard.SetDataObject(bitmap, true);
             }
@@ -1597,7 +1597,7 @@ namespace PRITAVIO
 				{
 					if (dlg.Mode == 0)
 					{
-						Bitmap bitmap = (Bitmap)SingleSelectedLayer.GetBitmap(1024, 1024);
+						Bitmap bitmap = SingleSelectedLayer.GetBitmap(1024, 1024);
 						if (bitmap != null)
 						{
 							SaveFileDialog saveBmp = new SaveFileDialog();
