@@ -949,19 +949,19 @@ namespace PRITAVIO
             // 
             this.menuHelpUserGuide.Index = 0;
             this.menuHelpUserGuide.Text = "User Guide";
-            this.menuHelpUserGuide.Click += new System.EventHandler(this.menuHelpAbout_Click);
+            this.menuHelpUserGuide.Click += new System.EventHandler(this.menuHelpUserGuide_Click);
             // 
             // menuHelpWebsite
             // 
             this.menuHelpWebsite.Index = 1;
             this.menuHelpWebsite.Text = "MCAS-S website";
-            this.menuHelpWebsite.Click += new System.EventHandler(this.menuHelpStarted_Click);
+            this.menuHelpWebsite.Click += new System.EventHandler(this.menuHelpWebsite_Click);
             // 
             // menuHelpPartners
             // 
             this.menuHelpPartners.Index = 2;
             this.menuHelpPartners.Text = "Development Partners";
-            this.menuHelpPartners.Click += new System.EventHandler(this.menuHelpRunning_Click);
+            this.menuHelpPartners.Click += new System.EventHandler(this.menuHelpPartners_Click);
             // 
             // menuItem16
             // 
@@ -2344,12 +2344,12 @@ namespace PRITAVIO
 		{
 		}
 
-		private void menuHelpAbout_Click(object sender, System.EventArgs e)
+		private void menuHelpUserGuide_Click(object sender, System.EventArgs e)
 		{
 			ShowHelpFile("index.html");
 		}
 
-        private void menuHelpStarted_Click(object sender, EventArgs e)
+        private void menuHelpWebsite_Click(object sender, EventArgs e)
         {
             try
             {
@@ -2358,7 +2358,7 @@ namespace PRITAVIO
             catch { }
         }
 
-		private void menuHelpRunning_Click(object sender, System.EventArgs e)
+		private void menuHelpPartners_Click(object sender, System.EventArgs e)
 		{
 			ShowHelpFile(Path.Combine("partners", "partners.html"));
 		}
