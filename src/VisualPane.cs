@@ -1646,7 +1646,7 @@ namespace PRITAVIO
 					DataLayerItem.EstablishTransformProjection(basisLayerProjection);
 					double[] leastBounds = SingleSelectedLayer.GeoBounds();
 
-					int[] nes = SingleSelectedLayer.MaxSamplesForBounds(leastBounds);
+					int[] maxSamples = SingleSelectedLayer.MaxSamplesForBounds(leastBounds);
 					double basisLeft = leastBounds[0];
 					double basisTop = leastBounds[1];
 					double basisWidth = leastBounds[2] - leastBounds[0];
@@ -1715,8 +1715,8 @@ namespace PRITAVIO
 						}
 					}
 
-					int imageWidth = nes[0];
-					int imageHeight = nes[1];
+					int imageWidth = maxSamples[0];
+					int imageHeight = maxSamples[1];
 
 					if (imageWidth == 0)
 						imageWidth = 3000;
