@@ -5,7 +5,6 @@ using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
 using PRITAVIO.Controls;
-using Pen = System.Drawing.Pen;
 
 namespace PRITAVIO
 {
