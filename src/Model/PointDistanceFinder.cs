@@ -66,8 +66,8 @@ namespace PRITAVIO.Model
         /// </summary>
         public void AddPointIfInDomain(OverlayPoint pt)
         {
-            bool flag2;
-            bool flag = flag2 = false;
+            bool insideY;
+            bool insideX = insideY = false;
             if (pt.x < this.bounds[0] - 1.5 * (this.bounds[2] - this.bounds[0]))
             {
                 return;
@@ -78,7 +78,7 @@ namespace PRITAVIO.Model
             }
             if (pt.x >= this.bounds[0] && pt.x < this.bounds[2])
             {
-                flag = true;
+                insideX = true;
             }
             if (pt.y < this.bounds[1] - 1.5 * (this.bounds[3] - this.bounds[1]))
             {
@@ -90,10 +90,10 @@ namespace PRITAVIO.Model
             }
             if (pt.y >= this.bounds[1] && pt.y < this.bounds[3])
             {
-                flag2 = true;
+                insideY = true;
             }
             this.points.Add(pt);
-            if (flag && flag2)
+            if (insideX && insideY)
             {
                 this.countInZone++;
             }
@@ -107,62 +107,62 @@ namespace PRITAVIO.Model
         /// </summary>
         public void AddLineIfInDomain(OverlayLine l)
         {
-            int num = 0;
-            int num2 = 0;
+            int startOutcode = 0;
+            int endOutcode = 0;
             if (l.x < this.bounds[0] - 1.5 * (this.bounds[2] - this.bounds[0]))
             {
-                num |= 1;
+                startOutcode |= 1;
             }
             if (l.x2 < this.bounds[0] - 1.5 * (this.bounds[2] - this.bounds[0]))
             {
-                num2 |= 1;
+                endOutcode |= 1;
             }
             if (l.x > this.bounds[2] + 1.5 * (this.bounds[2] - this.bounds[0]))
             {
-                num |= 2;
+                startOutcode |= 2;
             }
             if (l.x2 > this.bounds[2] + 1.5 * (this.bounds[2] - this.bounds[0]))
             {
-                num2 |= 2;
+                endOutcode |= 2;
             }
-            if ((num2 & num) != 0)
+            if ((endOutcode & startOutcode) != 0)
             {
                 return;
             }
-            num = 0;
-            num2 = 0;
+            startOutcode = 0;
+            endOutcode = 0;
             if (l.y < this.bounds[1] - 1.5 * (this.bounds[3] - this.bounds[1]))
             {
-                num |= 1;
+                startOutcode |= 1;
             }
             if (l.y2 < this.bounds[1] - 1.5 * (this.bounds[3] - this.bounds[1]))
             {
-                num2 |= 1;
+                endOutcode |= 1;
             }
             if (l.y > this.bounds[3] + 1.5 * (this.bounds[3] - this.bounds[1]))
             {
-                num |= 2;
+                startOutcode |= 2;
             }
             if (l.y2 > this.bounds[3] + 1.5 * (this.bounds[3] - this.bounds[1]))
             {
-                num2 |= 2;
+                endOutcode |= 2;
             }
-            if ((num2 & num) != 0)
+            if ((endOutcode & startOutcode) != 0)
             {
                 return;
             }
             this.lines.Add(l);
-            bool flag = false;
-            bool flag2 = false;
+            bool insideX = false;
+            bool insideY = false;
             if (l.x >= this.bounds[0] && l.x < this.bounds[2] || (l.x2 >= this.bounds[0] && l.x2 < this.bounds[2]))
             {
-                flag = true;
+                insideX = true;
             }
             if (l.y >= this.bounds[1] && l.y < this.bounds[3] || (l.y2 >= this.bounds[1] && l.y2 < this.bounds[3]))
             {
-                flag2 = true;
+                insideY = true;
             }
-            if (flag && flag2)
+            if (insideX && insideY)
             {
                 this.countInZone++;
             }
@@ -170,25 +170,25 @@ namespace PRITAVIO.Model
 
         public double RangeFromPoint(double x, double y)
         {
-            double num = (this.bounds[0] + this.bounds[2]) / 2.0;
-            double num2 = (this.bounds[1] + this.bounds[3]) / 2.0;
-            int num3 = 0;
+            double midX = (this.bounds[0] + this.bounds[2]) / 2.0;
+            double midY = (this.bounds[1] + this.bounds[3]) / 2.0;
+            int quadrant = 0;
             // Quadrant index: bit 1 is set for the upper y half and bit 0 for the upper x half. It
             // matches the subquad order built below.
             if (this.bounds[1] < this.bounds[3])
             {
-                if (y >= num2)
+                if (y >= midY)
                 {
-                    num3 += 2;
+                    quadrant += 2;
                 }
             }
-            else if (y <= num2)
+            else if (y <= midY)
             {
-                num3 += 2;
+                quadrant += 2;
             }
-            if (x >= num)
+            if (x >= midX)
             {
-                num3++;
+                quadrant++;
             }
             // The split happens on first query, once a cell holds more than 10 features and is
             // less than 20 levels deep. Children with nothing strictly inside them are dropped,
@@ -196,10 +196,10 @@ namespace PRITAVIO.Model
             if (this.subquad == null && this.points.Count + this.lines.Count > 10 && this.depth < 20)
             {
                 this.subquad = new PointDistanceFinder[4];
-                this.subquad[0] = new PointDistanceFinder(new double[]{this.bounds[0], this.bounds[1], num, num2}, this.depth + 1);
-                this.subquad[1] = new PointDistanceFinder(new double[]{num, this.bounds[1], this.bounds[2], num2}, this.depth + 1);
-                this.subquad[2] = new PointDistanceFinder(new double[]{this.bounds[0], num2, num, this.bounds[3]}, this.depth + 1);
-                this.subquad[3] = new PointDistanceFinder(new double[]{num, num2, this.bounds[2], this.bounds[3]}, this.depth + 1);
+                this.subquad[0] = new PointDistanceFinder(new double[]{this.bounds[0], this.bounds[1], midX, midY}, this.depth + 1);
+                this.subquad[1] = new PointDistanceFinder(new double[]{midX, this.bounds[1], this.bounds[2], midY}, this.depth + 1);
+                this.subquad[2] = new PointDistanceFinder(new double[]{this.bounds[0], midY, midX, this.bounds[3]}, this.depth + 1);
+                this.subquad[3] = new PointDistanceFinder(new double[]{midX, midY, this.bounds[2], this.bounds[3]}, this.depth + 1);
                 for (int i = 0; i < this.points.Count; i++)
                 {
                     for (int j = 0; j < 4; j++)
@@ -222,24 +222,24 @@ namespace PRITAVIO.Model
                     }
                 }
             }
-            if (this.subquad != null && this.subquad[num3] != null)
+            if (this.subquad != null && this.subquad[quadrant] != null)
             {
-                return this.subquad[num3].RangeFromPoint(x, y);
+                return this.subquad[quadrant].RangeFromPoint(x, y);
             }
             // Squared distances are compared, and the square root is taken once at the end.
-            double num4 = 0.0;
+            double nearestSq = 0.0;
             for (int i = 0; i < this.points.Count; i++)
             {
                 OverlayPoint overlayPoint = (OverlayPoint)this.points[i];
-                double num5 = (overlayPoint.x - x) * (overlayPoint.x - x) + (overlayPoint.y - y) * (overlayPoint.y - y);
-                if (i == 0 || num5 < num4)
+                double distSq = (overlayPoint.x - x) * (overlayPoint.x - x) + (overlayPoint.y - y) * (overlayPoint.y - y);
+                if (i == 0 || distSq < nearestSq)
                 {
-                    num4 = num5;
+                    nearestSq = distSq;
                 }
             }
-            // When there are no points, the first segment seeds the minimum; otherwise num4
+            // When there are no points, the first segment seeds the minimum; otherwise nearestSq
             // already holds a point distance. If the cell is empty on both counts the result is 0.
-            bool flag = this.points.Count == 0;
+            bool noPoints = this.points.Count == 0;
             for (int k = 0; k < this.lines.Count; k++)
             {
                 OverlayLine overlayLine = (OverlayLine)this.lines[k];
@@ -247,35 +247,35 @@ namespace PRITAVIO.Model
                 // segment: 0 at (x,y) and 1 at (x2,y2). For example, a segment from 0,0 to 10,0
                 // with query 4,3 gives 0.4 and a distance of 3. A zero-length segment divides by
                 // zero.
-                double num6 = ((x - overlayLine.x) * (overlayLine.x2 - overlayLine.x) + (y - overlayLine.y) * (overlayLine.y2 - overlayLine.y)) / ((overlayLine.x2 - overlayLine.x) * (overlayLine.x2 - overlayLine.x) + (overlayLine.y2 - overlayLine.y) * (overlayLine.y2 - overlayLine.y));
-                if (num6 >= 0.0 && num6 <= 1.0)
+                double along = ((x - overlayLine.x) * (overlayLine.x2 - overlayLine.x) + (y - overlayLine.y) * (overlayLine.y2 - overlayLine.y)) / ((overlayLine.x2 - overlayLine.x) * (overlayLine.x2 - overlayLine.x) + (overlayLine.y2 - overlayLine.y) * (overlayLine.y2 - overlayLine.y));
+                if (along >= 0.0 && along <= 1.0)
                 {
-                    double num7 = overlayLine.x + num6 * (overlayLine.x2 - overlayLine.x);
-                    double num8 = overlayLine.y + num6 * (overlayLine.y2 - overlayLine.y);
-                    double num9 = (num7 - x) * (num7 - x) + (num8 - y) * (num8 - y);
-                    if (k == 0 && flag || num9 < num4)
+                    double footX = overlayLine.x + along * (overlayLine.x2 - overlayLine.x);
+                    double footY = overlayLine.y + along * (overlayLine.y2 - overlayLine.y);
+                    double distSq = (footX - x) * (footX - x) + (footY - y) * (footY - y);
+                    if (k == 0 && noPoints || distSq < nearestSq)
                     {
-                        num4 = num9;
+                        nearestSq = distSq;
                     }
                 }
-                else if (num6 < 0.0)
+                else if (along < 0.0)
                 {
-                    double num10 = (overlayLine.x - x) * (overlayLine.x - x) + (overlayLine.y - y) * (overlayLine.y - y);
-                    if (k == 0 && flag || num10 < num4)
+                    double distSq = (overlayLine.x - x) * (overlayLine.x - x) + (overlayLine.y - y) * (overlayLine.y - y);
+                    if (k == 0 && noPoints || distSq < nearestSq)
                     {
-                        num4 = num10;
+                        nearestSq = distSq;
                     }
                 }
                 else
                 {
-                    double num11 = (overlayLine.x2 - x) * (overlayLine.x2 - x) + (overlayLine.y2 - y) * (overlayLine.y2 - y);
-                    if (k == 0 && flag || num11 < num4)
+                    double distSq = (overlayLine.x2 - x) * (overlayLine.x2 - x) + (overlayLine.y2 - y) * (overlayLine.y2 - y);
+                    if (k == 0 && noPoints || distSq < nearestSq)
                     {
-                        num4 = num11;
+                        nearestSq = distSq;
                     }
                 }
             }
-            return Math.Sqrt(num4);
+            return Math.Sqrt(nearestSq);
         }
 
 
