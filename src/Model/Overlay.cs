@@ -88,75 +88,75 @@ namespace PRITAVIO.Model
             overlay.PointColor = Color.Black;
             // These defaults name the attribute fields used for point data and point labels unless
             // the .txt file gives "data" and "name".
-            string text = "POP2006";
-            string text2 = "UCL_NAME";
-            string path2 = System.IO.Path.ChangeExtension(path, ".txt");
-            if (File.Exists(path2))
+            string dataField = "POP2006";
+            string nameField = "UCL_NAME";
+            string settingsPath = System.IO.Path.ChangeExtension(path, ".txt");
+            if (File.Exists(settingsPath))
             {
-                using StreamReader streamReader = File.OpenText(path2);
-                string text3;
-                while ((text3 = streamReader.ReadLine()) != null)
+                using StreamReader streamReader = File.OpenText(settingsPath);
+                string line;
+                while ((line = streamReader.ReadLine()) != null)
                 {
-                    int num = text3.IndexOf("=");
-                    if (num >= 0)
+                    int split = line.IndexOf("=");
+                    if (split >= 0)
                     {
-                        string text4 = text3.Substring(0, num).Trim();
+                        string key = line.Substring(0, split).Trim();
                         // Only the first '=' splits the line, so a value may itself contain '='.
-                        string text5 = text3.Substring(num + 1).Trim();
-                        if (text4 == "data")
+                        string value = line.Substring(split + 1).Trim();
+                        if (key == "data")
                         {
-                            text = text5;
+                            dataField = value;
                         }
-                        else if (text4 == "name")
+                        else if (key == "name")
                         {
-                            text2 = text5;
+                            nameField = value;
                         }
-                        else if (text4 == "color" || text4 == "colour")
+                        else if (key == "color" || key == "colour")
                         {
-                            overlay.PointColor = Overlay.ParseColor(text5);
+                            overlay.PointColor = Overlay.ParseColor(value);
                         }
-                        else if (text4 == "pointFilter")
+                        else if (key == "pointFilter")
                         {
                             // double.Parse and bool.Parse use the current culture and throw on bad
                             // text, which aborts the whole load.
-                            overlay.PointFilter = double.Parse(text5);
+                            overlay.PointFilter = double.Parse(value);
                         }
-                        else if (text4 == "nameFilter")
+                        else if (key == "nameFilter")
                         {
-                            overlay.NameFilter = double.Parse(text5);
+                            overlay.NameFilter = double.Parse(value);
                         }
-                        else if (text4 == "showName")
+                        else if (key == "showName")
                         {
-                            overlay.ShowName = bool.Parse(text5);
+                            overlay.ShowName = bool.Parse(value);
                         }
                     }
                 }
                 streamReader.Close();
             }
-            IntPtr intPtr = DataLayerItem.FirstOverlayPoint(dl, text, text2);
-            while (intPtr != IntPtr.Zero)
+            IntPtr feature = DataLayerItem.FirstOverlayPoint(dl, dataField, nameField);
+            while (feature != IntPtr.Zero)
             {
-                double overlayPointX = DataLayerItem.GetOverlayPointX(intPtr);
-                double overlayPointY = DataLayerItem.GetOverlayPointY(intPtr);
+                double overlayPointX = DataLayerItem.GetOverlayPointX(feature);
+                double overlayPointY = DataLayerItem.GetOverlayPointY(feature);
                 OverlayPoint overlayPoint = new OverlayPoint();
                 overlayPoint.x = overlayPointX;
                 overlayPoint.y = overlayPointY;
-                overlayPoint.data = DataLayerItem.GetOverlayPointData(intPtr);
+                overlayPoint.data = DataLayerItem.GetOverlayPointData(feature);
                 // The native call writes the name into this buffer, which is given 512 characters
                 // of capacity.
                 StringBuilder stringBuilder = new StringBuilder(512);
-                DataLayerItem.GetOverlayPointName(intPtr, stringBuilder);
+                DataLayerItem.GetOverlayPointName(feature, stringBuilder);
                 overlayPoint.name = stringBuilder.ToString();
                 overlay.points.Add(overlayPoint);
-                intPtr = DataLayerItem.NextOverlayPoint(intPtr);
+                feature = DataLayerItem.NextOverlayPoint(feature);
             }
             // Sorts by data in descending order (see OverlayPoint.CompareTo), so the largest
             // values come first.
             overlay.Points.Sort();
-            int num2 = 0;
-            for (intPtr = DataLayerItem.FirstOverlayPath(dl); intPtr != IntPtr.Zero; intPtr = DataLayerItem.NextOverlayPath(intPtr))
+            int segmentCount = 0;
+            for (feature = DataLayerItem.FirstOverlayPath(dl); feature != IntPtr.Zero; feature = DataLayerItem.NextOverlayPath(feature))
             {
-                int overlayPathCount = DataLayerItem.GetOverlayPathCount(intPtr);
+                int overlayPathCount = DataLayerItem.GetOverlayPathCount(feature);
                 OverlayLinePath overlayLinePath = new OverlayLinePath();
                 overlayLinePath.count = overlayPathCount;
                 // Coordinates are stored interleaved as x0,y0,x1,y1,...; count is the number of
@@ -164,10 +164,10 @@ namespace PRITAVIO.Model
                 overlayLinePath.points = new double[overlayPathCount * 2];
                 for (int i = 0; i < overlayPathCount; i++)
                 {
-                    overlayLinePath.points[i * 2] = DataLayerItem.GetOverlayPathPointX(intPtr, i);
-                    overlayLinePath.points[i * 2 + 1] = DataLayerItem.GetOverlayPathPointY(intPtr, i);
+                    overlayLinePath.points[i * 2] = DataLayerItem.GetOverlayPathPointX(feature, i);
+                    overlayLinePath.points[i * 2 + 1] = DataLayerItem.GetOverlayPathPointY(feature, i);
                 }
-                num2 += overlayPathCount - 1;
+                segmentCount += overlayPathCount - 1;
                 overlay.linepaths.Add(overlayLinePath);
             }
             return overlay;
