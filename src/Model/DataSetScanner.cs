@@ -37,49 +37,49 @@ namespace PRITAVIO.Model
             try
             {
                 string pathWithoutExtension = Path.GetFileNameWithoutExtension(path);
-                bool flag = false;
-                int num = 0;
-                int num2 = 0;
+                bool inDigits = false;
+                int runLength = 0;
+                int runStart = 0;
                 
                 for (int i = 0; i < pathWithoutExtension.Length; i++)
                 {
                     if (char.IsDigit(pathWithoutExtension[i]))
                     {
-                        if (!flag)
+                        if (!inDigits)
                         {
-                            num = 0;
-                            num2 = i;
+                            runLength = 0;
+                            runStart = i;
                         }
-                        num++;
-                        flag = true;
+                        runLength++;
+                        inDigits = true;
                     }
-                    else if (flag)
+                    else if (inDigits)
                     {
                         // The first 6- or 8-digit run wins, so a name with two date runs is dated
                         // by the earlier one.
-                        if (num == 6 || num == 8)
+                        if (runLength == 6 || runLength == 8)
                         {
                             break;
                         }
-                        flag = false;
+                        inDigits = false;
                     }
                 }
 
                 // Reached only when the name ends in digits or the loop broke on a 6- or 8-digit
-                // run; otherwise flag is false and the result is false.
-                if (flag)
+                // run; otherwise inDigits is false and the result is false.
+                if (inDigits)
                 {
-                    if (num == 6)
+                    if (runLength == 6)
                     {
                         // For example "rain200703" gives 1 March 2007. Month values out of range
                         // make the DateTime constructor throw, and the catch turns that into
                         // false.
-                        dt = new DateTime(int.Parse(pathWithoutExtension.Substring(num2, 4)), int.Parse(pathWithoutExtension.Substring(num2 + 4, 2)), 1);
+                        dt = new DateTime(int.Parse(pathWithoutExtension.Substring(runStart, 4)), int.Parse(pathWithoutExtension.Substring(runStart + 4, 2)), 1);
                         return true;
                     }
-                    if (num == 8)
+                    if (runLength == 8)
                     {
-                        dt = new DateTime(int.Parse(pathWithoutExtension.Substring(num2, 4)), int.Parse(pathWithoutExtension.Substring(num2 + 4, 2)), int.Parse(pathWithoutExtension.Substring(num2 + 6, 2)));
+                        dt = new DateTime(int.Parse(pathWithoutExtension.Substring(runStart, 4)), int.Parse(pathWithoutExtension.Substring(runStart + 4, 2)), int.Parse(pathWithoutExtension.Substring(runStart + 6, 2)));
                         return true;
                     }
                 }
@@ -101,16 +101,16 @@ namespace PRITAVIO.Model
             xmlTextWriter.WriteStartDocument();
             xmlTextWriter.WriteStartElement("temporal-data");
 
-            foreach (string text in datasetNames)
+            foreach (string name in datasetNames)
             {
-                DateTime o;
-                if (this.IsApparentTemporalMember(out o, text))
+                DateTime date;
+                if (this.IsApparentTemporalMember(out date, name))
                 {
                     xmlTextWriter.WriteStartElement("temporal-item");
-                    xmlTextWriter.WriteAttributeString("path", Path.GetFileName(text));
+                    xmlTextWriter.WriteAttributeString("path", Path.GetFileName(name));
                     // Dates are written in ISO form, for example 2007-03-01, so the output does
                     // not depend on the machine's culture.
-                    xmlTextWriter.WriteAttributeString("date", o.ToString("yyyy-MM-dd"));
+                    xmlTextWriter.WriteAttributeString("date", date.ToString("yyyy-MM-dd"));
                     xmlTextWriter.WriteEndElement();
                 }
             }
@@ -134,41 +134,41 @@ namespace PRITAVIO.Model
             {
                 return true;
             }
-            ArrayList arrayList = new ArrayList();
-            foreach (string text in Directory.GetFiles(path))
+            ArrayList datedItems = new ArrayList();
+            foreach (string file in Directory.GetFiles(path))
             {
-                if (!this.FileIsDataset(text))
+                if (!this.FileIsDataset(file))
                 {
                     continue;
                 }
-                DateTime o;
-                if (this.IsApparentTemporalMember(out o, text))
+                DateTime date;
+                if (this.IsApparentTemporalMember(out date, file))
                 {
-                    arrayList.Add(text);
+                    datedItems.Add(file);
                     continue;
                 }
                 // A single undated raster means the folder is an ordinary folder, so no series
                 // file is written.
                 return false;
             }
-            foreach (string text2 in Directory.GetDirectories(path))
+            foreach (string folder in Directory.GetDirectories(path))
             {
-                if (!DataSetScanner.FolderIsActualDataset(text2))
+                if (!DataSetScanner.FolderIsActualDataset(folder))
                 {
                     continue;
                 }
-                DateTime o2;
-                if (this.IsApparentTemporalMember(out o2, text2))
+                DateTime date;
+                if (this.IsApparentTemporalMember(out date, folder))
                 {
-                    arrayList.Add(text2);
+                    datedItems.Add(folder);
                     continue;
                 }
                 return false;
             }
             // One dated item alone is not a series.
-            if (arrayList.Count > 1)
+            if (datedItems.Count > 1)
             {
-                this.AutogenTemporalXML(path, arrayList);
+                this.AutogenTemporalXML(path, datedItems);
                 return true;
             }
             return false;
@@ -180,29 +180,29 @@ namespace PRITAVIO.Model
         /// </summary>
         private void FillDirectoryList(ArrayList list, string path, int indent)
         {
-            foreach (string text in Directory.GetFiles(path))
+            foreach (string file in Directory.GetFiles(path))
             {
-                FileInfo fileInfo = new FileInfo(text);
+                FileInfo fileInfo = new FileInfo(file);
                 // Hidden files are skipped, but hidden folders are not.
-                if ((fileInfo.Attributes & FileAttributes.Hidden) == 0 && FileIsDataset(text))
+                if ((fileInfo.Attributes & FileAttributes.Hidden) == 0 && FileIsDataset(file))
                 {
-                    list.Add(new DataSetItem(false, text, indent));
+                    list.Add(new DataSetItem(false, file, indent));
                 }
             }
-            foreach (string text in Directory.GetDirectories(path))
+            foreach (string folder in Directory.GetDirectories(path))
             {
-                if (FolderIsDataset(text))
+                if (FolderIsDataset(folder))
                 {
-                    DataSetItem dataSetItem = new DataSetItem(false, text, indent);
-                    dataSetItem.IsTemporal = DataLayerItem.IsTemporalDataset(text);
+                    DataSetItem dataSetItem = new DataSetItem(false, folder, indent);
+                    dataSetItem.IsTemporal = DataLayerItem.IsTemporalDataset(folder);
                     list.Add(dataSetItem);
                 }
                 else
                 {
-                    list.Add(new DataSetItem(true, text, indent));
+                    list.Add(new DataSetItem(true, folder, indent));
                     // A folder that is not a dataset appears as a folder entry, and its contents
                     // follow directly after it at one level deeper.
-                    FillDirectoryList(list, text, indent + 1);
+                    FillDirectoryList(list, folder, indent + 1);
                 }
             }
         }
