@@ -43,23 +43,21 @@ namespace PRITAVIO.Model
             DirectoryInfo directoryInfo = new DirectoryInfo(folderPath);
             DirectoryInfo[] directories = directoryInfo.GetDirectories();
 
-            foreach (DirectoryInfo directoryInfo2 in directories)
+            foreach (DirectoryInfo child in directories)
             {
                 // Folders named "info" are skipped at every level; the match is case-sensitive.
-                if (directoryInfo2.Name != "info")
+                if (child.Name != "info")
                 {
-                    if (this.IsOverlay(directoryInfo2))
+                    if (this.IsOverlay(child))
                     {
-                        OverlayItem val = new OverlayItem(directoryInfo2.FullName, indent, false);
-                        list.Add(val);
+                        list.Add(new OverlayItem(child.FullName, indent, false));
                     }
                     else
                     {
-                        OverlayItem val2 = new OverlayItem(directoryInfo2.FullName, indent, true);
-                        list.Add(val2);
+                        list.Add(new OverlayItem(child.FullName, indent, true));
                         // Non-overlay folders are listed and then searched recursively, one indent
                         // deeper.
-                        this.LoadFolder(list, directoryInfo2.FullName, indent + 1);
+                        this.LoadFolder(list, child.FullName, indent + 1);
                     }
                 }
             }
