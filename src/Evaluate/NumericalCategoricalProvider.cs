@@ -23,7 +23,7 @@ namespace PRITAVIO.Evaluate
         
         public override void GetRow(int row, float[] data)
         {
-            Dictionary<int, float> ci = layer.AppliedCategoryWeights;
+            Dictionary<int, float> weights = layer.AppliedCategoryWeights;
             
             provider.GetRow(row, data);
             for (int i = 0; i < width; i++)
@@ -39,10 +39,9 @@ namespace PRITAVIO.Evaluate
                     // The cast truncates toward zero, so 2.7 looks up class 2 and -0.5 looks up
                     // class 0.
                     int cls = (int)v;
-                    if (ci.ContainsKey(cls))
+                    if (weights.ContainsKey(cls))
                     {
-                        float ratio = ci[cls];
-                        data[i] = ratio;
+                        data[i] = weights[cls];
                     }
                     else
                     {
