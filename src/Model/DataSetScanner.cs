@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using System.IO;
-using System.Runtime.CompilerServices;
 using System.Xml;
 using System.Text;
 

@@ -1,7 +1,3 @@
-using System.Runtime.CompilerServices;
-
-
-
 namespace PRITAVIO.Model
 {
     /// <summary>

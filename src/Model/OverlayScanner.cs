@@ -1,6 +1,5 @@
 using System.Collections;
 using System.IO;
-using System.Runtime.CompilerServices;
 
 
 
