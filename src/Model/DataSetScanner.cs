@@ -211,8 +211,8 @@ namespace PRITAVIO.Model
         /// </summary>
         private bool FileIsDataset(string path)
         {
-            string extension;
-            return (extension = System.IO.Path.GetExtension(path).ToLower()) == ".flt" || extension == ".bil" || extension == ".tif";
+            string extension = System.IO.Path.GetExtension(path).ToLower();
+            return extension == ".flt" || extension == ".bil" || extension == ".tif";
         }
         
         /// <summary>

@@ -65,8 +65,8 @@ namespace PRITAVIO.Model
         /// </summary>
         public void AddPointIfInDomain(OverlayPoint pt)
         {
-            bool insideY;
-            bool insideX = insideY = false;
+            bool insideX = false;
+            bool insideY = false;
             if (pt.x < this.bounds[0] - 1.5 * (this.bounds[2] - this.bounds[0]))
             {
                 return;
