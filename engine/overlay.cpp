@@ -223,6 +223,7 @@ EXPORT void ExportOverlayXML(Overlay* o, const char* filename, Layer* coordLayer
     auto xy = [&](double x, double y, double& ox, double& oy) {
         if (coordLayer) geoToPixel(coordLayer->gt, x, y, ox, oy);
         else { ox = x; oy = y; }
+        // Adding 0.0 turns -0 into 0, so "-0" is never written.
         ox += 0.0;
         oy += 0.0;
     };
