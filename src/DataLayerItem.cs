@@ -288,13 +288,11 @@ namespace PRITAVIO
         private bool m_GrayscaleClassified = false;
 
         /// <summary>
-        /// Type value 0 is compared as an integer because it has no named member in the checks
-        /// here. Layers of that type count as having resolution, along with the disk and user layer
-        /// types.
+        /// Primary layers count as having resolution, along with the disk and user layer types.
         /// </summary>
         public bool HasResolution
         {
-            get { return ((int)Type == 0 || Type == DataLayerType.DiskClassifiedData || 
+            get { return (Type == DataLayerType.PrimaryLayer || Type == DataLayerType.DiskClassifiedData || 
                 Type == DataLayerType.DiskCategoricalData || Type == DataLayerType.DiskNumericalCategorical || 
                 Type ==DataLayerType.UserLayer); }
         }
@@ -626,13 +624,13 @@ namespace PRITAVIO
 
         public bool HasFloat()
         {
-            if (m_Type == DataLayerType.CompositeLayer || (int)m_Type == 0)
+            if (m_Type == DataLayerType.CompositeLayer || m_Type == DataLayerType.PrimaryLayer)
                 return true;
             return false;
         }
         public bool HasUnderlyingFloat()
         {
-            if (m_Type == DataLayerType.CompositeLayer || (int)m_Type == 0 || m_Type == DataLayerType.DiskCategoricalData)
+            if (m_Type == DataLayerType.CompositeLayer || m_Type == DataLayerType.PrimaryLayer || m_Type == DataLayerType.DiskCategoricalData)
                 return true;
             return false;
         }
@@ -678,7 +676,7 @@ namespace PRITAVIO
         {
             get
             {
-                if ((int)m_Type == 0)
+                if (m_Type == DataLayerType.PrimaryLayer)
                     return true; // has class ranges
                 if (m_Type == DataLayerType.CompositeLayer)
                     return true; // is class ranges
@@ -693,7 +691,7 @@ namespace PRITAVIO
 
         public bool HasClassified()
         {
-            if ((int)m_Type == 0 || m_Type == DataLayerType.CompositeLayer)
+            if (m_Type == DataLayerType.PrimaryLayer || m_Type == DataLayerType.CompositeLayer)
                 return true;// can also be classified
             return false;
         }
@@ -704,7 +702,7 @@ namespace PRITAVIO
         /// </summary>
         public void SwitchNumericalCategorical()
         {
-            if (m_Type == DataLayerType.DiskCategoricalData || (int)m_Type == 0 ||
+            if (m_Type == DataLayerType.DiskCategoricalData || m_Type == DataLayerType.PrimaryLayer ||
                 m_Type == DataLayerType.DiskClassifiedData)
             {
                 m_Type = DataLayerType.DiskNumericalCategorical;
@@ -720,7 +718,7 @@ namespace PRITAVIO
         /// </summary>
         public void SwitchClassifiedCategorical()
         {
-            if (m_Type == DataLayerType.DiskNumericalCategorical || (int)m_Type == 0 ||
+            if (m_Type == DataLayerType.DiskNumericalCategorical || m_Type == DataLayerType.PrimaryLayer ||
                 m_Type == DataLayerType.DiskClassifiedData)
             {
                 m_Type = DataLayerType.DiskCategoricalData;
