@@ -201,10 +201,10 @@ namespace PRITAVIO
 				
 				for (int i=0; i<m_AHPLayers.Count; i++)
 				{
-					DataLayerItem l1 = (DataLayerItem)m_AHPLayers[i];
+					DataLayerItem l1 = m_AHPLayers[i];
 					for (int j=0; j<m_AHPLayers.Count; j++)
 					{
-						DataLayerItem l2 = (DataLayerItem)m_AHPLayers[j];
+						DataLayerItem l2 = m_AHPLayers[j];
 						sum += GetAHPWeight(l1, l2);
 					}
 				}
@@ -215,12 +215,12 @@ namespace PRITAVIO
 				
 				for (int i=0; i<m_AHPLayers.Count; i++)
 				{
-					DataLayerItem l1 = (DataLayerItem)m_AHPLayers[i];
+					DataLayerItem l1 = m_AHPLayers[i];
 					
 					double lSum = 0;
 					for (int j=0; j<m_AHPLayers.Count; j++)
 					{
-						DataLayerItem l2 = (DataLayerItem)m_AHPLayers[j];
+						DataLayerItem l2 = m_AHPLayers[j];
 						lSum += GetAHPWeight(l1, l2);
 					}
 					
@@ -710,12 +710,12 @@ namespace PRITAVIO
 				return;
 			}
 
-			LayerLiveReport(regionLayer, (float)(int)regions[0]);
+			LayerLiveReport(regionLayer, (int)regions[0]);
 			for (int i = 1; i < regions.Count; i++)
 			{
 				LayerLiveReportAddItem((int)regions[i]);
 			}
-			LayerLiveClassRange(reportGray & true ? 1 : 0, startReportClass, endReportClass);
+			LayerLiveClassRange(reportGray ? 1 : 0, startReportClass, endReportClass);
 		}
 
 		/* ========================= Paths ======================== */

@@ -145,7 +145,7 @@ namespace PRITAVIO
         {
             if (m_Type == DataLayerType.ContinuousData)
             {
-                return new DirectFloatDataProvider((IntPtr)m_DataPtr, bounds, width, height, projection);
+                return new DirectFloatDataProvider(m_DataPtr, bounds, width, height, projection);
             }
             return null;
         }
@@ -158,7 +158,7 @@ namespace PRITAVIO
         {
             if (m_Type == DataLayerType.ContinuousData)
             {
-                FloatDataProvider raw = new DirectFloatDataProvider((IntPtr)m_DataPtr, bounds, width, height, projection);
+                FloatDataProvider raw = new DirectFloatDataProvider(m_DataPtr, bounds, width, height, projection);
                 // The lower crop is applied before the upper crop, and both wrap the raw values in
                 // that order.
                 if (m_CropLower)
@@ -180,7 +180,7 @@ namespace PRITAVIO
             }
             else if (m_Type == DataLayerType.DiskNumericalCategorical)
             {
-                DirectFloatDataProvider raw = new DirectFloatDataProvider((IntPtr)m_DataPtr, bounds, width, height, projection);
+                DirectFloatDataProvider raw = new DirectFloatDataProvider(m_DataPtr, bounds, width, height, projection);
 
                  return new NumericalCategoricalProvider(this,
                         raw, width);
@@ -309,7 +309,7 @@ namespace PRITAVIO
             }
             else if (m_Type == DataLayerType.DiskCategoricalData)
             {
-                DirectFloatDataProvider raw = new DirectFloatDataProvider((IntPtr)m_DataPtr, bounds, width, height, projection);
+                DirectFloatDataProvider raw = new DirectFloatDataProvider(m_DataPtr, bounds, width, height, projection);
                 return new CategoricalProvider(this, raw, width);
             }
             else if (m_Type == DataLayerType.DiskNumericalCategorical || m_Type == DataLayerType.MultiWayLayer
@@ -361,7 +361,7 @@ namespace PRITAVIO
             }
             else if (m_Type == DataLayerType.UserLayer || m_Type == DataLayerType.DiskClassifiedData)
             {
-                return new DirectClassifiedDataProvider((IntPtr)m_DataPtr, BinCount, bounds, width, height, projection);
+                return new DirectClassifiedDataProvider(m_DataPtr, BinCount, bounds, width, height, projection);
             }
             else if (m_Type == DataLayerType.ReclassLayer)
             {
@@ -742,7 +742,7 @@ namespace PRITAVIO
             PRITAVIO.Evaluate.ClassifiedDataProvider reportData = null;
             if (currentLiveRegionLayer != IntPtr.Zero)
             {
-                regionData = new DirectFloatDataProvider((IntPtr)currentLiveRegionLayer, bounds, renderWidth, renderHeight, null);
+                regionData = new DirectFloatDataProvider(currentLiveRegionLayer, bounds, renderWidth, renderHeight, null);
                 reportData = currentLiveReportLayer.ClassifiedData(bounds, renderWidth, renderHeight, null);
                 // These row buffers are sized from the requested width, which is at least 16,
                 // while rows are read at renderWidth. renderWidth is never larger than the clamped

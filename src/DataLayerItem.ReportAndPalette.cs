@@ -118,7 +118,7 @@ namespace PRITAVIO
             caption = dcs[cat];
           if (caption == null)
             caption = "category " + (cat + 1);
-          output.WriteLine("{0} for {1}", ClassName((int)cls), caption);
+          output.WriteLine("{0} for {1}", ClassName(cls), caption);
         }
       }
       else if (m_Type == DataLayerType.DiskNumericalCategorical)

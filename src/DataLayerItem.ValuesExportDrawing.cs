@@ -1053,7 +1053,7 @@ namespace PRITAVIO
 					// on top.
 					for (int li = namedPoints.Count - 1;li >= 0;--li)
 					{
-						OverlayPoint p = (OverlayPoint)namedPoints[li];
+						OverlayPoint p = namedPoints[li];
 						float wid = 4 * 2;
 						double dx = outX + (p.x - minX) / rangeX;
 						double dy = outY + (p.y - minY) / rangeY;
@@ -1065,7 +1065,7 @@ namespace PRITAVIO
 					{
 						for (int li = namedPoints.Count - 1;li >= 0;--li)
 						{
-							OverlayPoint p = (OverlayPoint)namedPoints[li];
+							OverlayPoint p = namedPoints[li];
 							double dx = outX + (p.x - minX) / rangeX;
 							double dy = outY + (p.y - minY) / rangeY;
 
@@ -1075,7 +1075,7 @@ namespace PRITAVIO
 							float nx = (float)dx + (8 / 2 + 2);
 							float ny = (float)dy - size.Height / 2;
 
-							g.DrawString(p.name, labelFont, currentBrush, (float)nx, (float)ny);
+							g.DrawString(p.name, labelFont, currentBrush, nx, ny);
 						}
 					}
 					if (pathCol != Color.Black)
