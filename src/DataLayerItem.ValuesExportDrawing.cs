@@ -504,8 +504,7 @@ namespace PRITAVIO
 					StringBuilder outProj = new StringBuilder(2048);
 					GetLayerProjection(m_DataPtr, outProj);
 					if (outProj.Length > 0) {
-						string res = outProj.ToString();
-						return res;
+						return outProj.ToString();
 					}
 				}
 				else if (m_Type == DataLayerType.OverlayRange && m_OverlayRangeDomain != null)
