@@ -519,14 +519,14 @@ namespace PRITAVIO
             {
                 System.Collections.Generic.List<double> values = m_Source.ValueRows(m_Source.ValueField);
                 System.Collections.Generic.List<double> weights = m_Source.ValueRows(selected);
-                Dictionary<int, float> array = new Dictionary<int,float>();
+                Dictionary<int, float> categoryWeights = new Dictionary<int,float>();
                 for (int t=0;t<values.Count;t++)
                 {
                     // Values are rounded to the nearest integer key, so 2.6 becomes key 3. Rows
                     // are paired by index, so both lists are assumed to be the same length.
-                    array[(int)Math.Round(values[t])] = (float)weights[t];
+                    categoryWeights[(int)Math.Round(values[t])] = (float)weights[t];
                 }
-                return array;
+                return categoryWeights;
             }
             return new Dictionary<int, float>();
         }
@@ -554,7 +554,7 @@ namespace PRITAVIO
             if (stream == null)
                 return null;
             byte[] fields = new byte[48];
-            int bytesSoFar = 0;
+            int recordsRead = 0;
             Dictionary<int, string> rtn = new Dictionary<int, string>();
             while (48 == stream.Read(fields, 0, 48))
             {
@@ -566,9 +566,9 @@ namespace PRITAVIO
                 // ends.
                 string s = System.Text.Encoding.UTF8.GetString(fields, 8, 40).Trim();
                 rtn[v] = s;
-                ++bytesSoFar;
+                ++recordsRead;
                 // The loop stops at the first short read, including a truncated final record.
-                stream.Position = bytesSoFar * 48;
+                stream.Position = recordsRead * 48;
             }
             stream.Close();
             
@@ -736,8 +736,8 @@ namespace PRITAVIO
             colors[0] = 0x00FFFFFF;
             StartBuildClassifiedBitmap(renderWidth, renderHeight);
             PRITAVIO.Evaluate.ClassifiedDataProvider maskProvider = GetMaskProvider(bounds, renderWidth, renderHeight, null);
-            float[] regionProvider = null;
-            byte[] reportProvider = null;
+            float[] regionRow = null;
+            byte[] reportRow = null;
             PRITAVIO.Evaluate.FloatDataProvider regionData = null;
             PRITAVIO.Evaluate.ClassifiedDataProvider reportData = null;
             if (currentLiveRegionLayer != IntPtr.Zero)
@@ -747,8 +747,8 @@ namespace PRITAVIO
                 // These row buffers are sized from the requested width, which is at least 16,
                 // while rows are read at renderWidth. renderWidth is never larger than the clamped
                 // width, so every row fits.
-                regionProvider = new float[width];
-                reportProvider = new byte[width];
+                regionRow = new float[width];
+                reportRow = new byte[width];
             }
             if (data != null)
             {
@@ -770,10 +770,10 @@ namespace PRITAVIO
                     }
                     if (regionData != null)
                     {
-                        regionData.GetRow(t, regionProvider);
-                        reportData.GetRow(t, reportProvider);
+                        regionData.GetRow(t, regionRow);
+                        reportData.GetRow(t, reportRow);
                     }
-                    AddClassifiedBitmapRow(scanline, colors, null, regionProvider, reportProvider);
+                    AddClassifiedBitmapRow(scanline, colors, null, regionRow, reportRow);
                 }
             }
             return CompleteBuildBitmap(bounds[0], bounds[1],

@@ -426,15 +426,15 @@ namespace PRITAVIO
                 if (!masks.Contains(item.MaskData))
                     masks.Add(item.MaskData);
             }
-            foreach (IntPtr mayEqual in masks)
+            foreach (IntPtr maskData in masks)
             {
                 ArrayList tempList = new ArrayList();
                 foreach (PRITAVIO.Popups.MaskItem item in VisualModel.MainWnd.CurrentMasks)
                 {
-                    if (item.MaskData == mayEqual)
+                    if (item.MaskData == maskData)
                         tempList.Add(item.MaskIndex);
                 }
-                MaskProvider newProvider = new MaskProvider(new DirectFloatDataProvider(mayEqual,
+                MaskProvider newProvider = new MaskProvider(new DirectFloatDataProvider(maskData,
                     bounds, width, height, projection), width,
                     tempList);
                 inputs.Add(newProvider);
