@@ -172,11 +172,11 @@ namespace PRITAVIO
         }
       }
 
-      XmlElement ItemNodesItem = (XmlElement)item.SelectSingleNode("class-names");
+      XmlElement namesItem = (XmlElement)item.SelectSingleNode("class-names");
 
-      if (ItemNodesItem != null)
+      if (namesItem != null)
       {
-        foreach (XmlElement itemNode in ItemNodesItem.SelectNodes("class-item"))
+        foreach (XmlElement itemNode in namesItem.SelectNodes("class-item"))
         {
           int index = Int32.Parse(itemNode.GetAttribute("index"));
           string name = itemNode.GetAttribute("name");
@@ -187,11 +187,11 @@ namespace PRITAVIO
         }
       }
 
-      ItemNodesItem = (XmlElement) item.SelectSingleNode("category-names");
+      namesItem = (XmlElement) item.SelectSingleNode("category-names");
 
-      if (ItemNodesItem != null)
+      if (namesItem != null)
       {
-        foreach (XmlElement itemNode in ItemNodesItem.SelectNodes("category-item"))
+        foreach (XmlElement itemNode in namesItem.SelectNodes("category-item"))
         {
           int index = Int32.Parse(itemNode.GetAttribute("index"));
           string name = itemNode.GetAttribute("name");
@@ -503,11 +503,11 @@ namespace PRITAVIO
           }
 
           m_AHPMap = new List<AHPItem>();
-          foreach (XmlElement item2 in item.SelectNodes("ahp-map/ahp-choice"))
+          foreach (XmlElement choice in item.SelectNodes("ahp-map/ahp-choice"))
           {
-            DataLayerItem a = FindLayerById(layers, item2.GetAttribute("a"));
-            DataLayerItem b = FindLayerById(layers, item2.GetAttribute("b"));
-            int w = int.Parse(item2.GetAttribute("w"));
+            DataLayerItem a = FindLayerById(layers, choice.GetAttribute("a"));
+            DataLayerItem b = FindLayerById(layers, choice.GetAttribute("b"));
+            int w = int.Parse(choice.GetAttribute("w"));
 
             m_AHPMap.Add(new AHPItem(a, b, w));
           }
