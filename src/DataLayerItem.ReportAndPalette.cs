@@ -366,9 +366,9 @@ namespace PRITAVIO
       }
       else if (m_Type == DataLayerType.MultiWayLayer)
       {
-        float intPointValue;
-        intPointValue = GetPointData(dx, dy);
-        g.DrawString(intPointValue.ToString(), fontTail, Brushes.Black, x + xOfs + 4, y);
+        float pointValue;
+        pointValue = GetPointData(dx, dy);
+        g.DrawString(pointValue.ToString(), fontTail, Brushes.Black, x + xOfs + 4, y);
       }
       else if (m_Type == DataLayerType.CompositeLayer)
       {

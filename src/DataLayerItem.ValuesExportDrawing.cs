@@ -642,7 +642,7 @@ namespace PRITAVIO
 
 					float[] row = new float[width];
 
-					int[] rowbytes = new int[width];
+					int[] saveRow = new int[width];
 					if (bFloatAsInt) {
 						if (!LayerStartClassifiedSave(format, path, projection, transform, width, height, -999))
 							return false;
@@ -663,14 +663,14 @@ namespace PRITAVIO
 						if (bFloatAsInt) {
 							for (int x = 0; x < width; x++) {
 								if (float.IsNaN(row[x]))
-									rowbytes[x] = -999;
+									saveRow[x] = -999;
 								else if (row[x] == -9998)
-									rowbytes[x] = -9999;
+									saveRow[x] = -9999;
 								else
-									rowbytes[x] = (int) (row[x] * dFloatIntScale);
+									saveRow[x] = (int) (row[x] * dFloatIntScale);
 							}
 
-							LayerSaveAddIntRow(y, width, rowbytes);
+							LayerSaveAddIntRow(y, width, saveRow);
 						}
 						else {
 							for (int x = 0; x < width; x++) {
@@ -975,9 +975,9 @@ namespace PRITAVIO
 				{
 					// Point and name limits scale with the bitmap area per 10,000 pixels; for
 					// example a 200x100 image with PointFilter 5 allows 10 points.
-					int i = (int)((area / 10000.0) * cur.PointFilter);
+					int pointLimit = (int)((area / 10000.0) * cur.PointFilter);
 
-					int maxPoints = (int)((area / 10000.0) * cur.NameFilter);
+					int nameLimit = (int)((area / 10000.0) * cur.NameFilter);
 
 					int count = 0;
 					List<OverlayPoint> namedPoints = new List<OverlayPoint> ();
@@ -996,31 +996,31 @@ namespace PRITAVIO
 
 					// Both point limits are pushed forward past runs of equal data values, so a
 					// cut never splits points that share one value.
-					while (i + 1 < cur.Points.Count)
+					while (pointLimit + 1 < cur.Points.Count)
 					{
-						OverlayPoint pB = (OverlayPoint) cur.Points[i];
-						OverlayPoint pC = (OverlayPoint) cur.Points[i+1];
+						OverlayPoint pB = (OverlayPoint) cur.Points[pointLimit];
+						OverlayPoint pC = (OverlayPoint) cur.Points[pointLimit+1];
 
 						if (pB.data == pC.data)
-							++i;
+							++pointLimit;
 						else
 							break;
 					}
-					while (maxPoints + 1 < cur.Points.Count)
+					while (nameLimit + 1 < cur.Points.Count)
 					{
-						OverlayPoint pB = (OverlayPoint) cur.Points[maxPoints];
-						OverlayPoint pC = (OverlayPoint) cur.Points[maxPoints+1];
+						OverlayPoint pB = (OverlayPoint) cur.Points[nameLimit];
+						OverlayPoint pC = (OverlayPoint) cur.Points[nameLimit+1];
 
 						if (pB.data == pC.data)
-							++maxPoints;
+							++nameLimit;
 						else
 							break;
 					}
-					overlayVisiblePointMap[cur] = i;
+					overlayVisiblePointMap[cur] = pointLimit;
 
-					// Only points inside the image count toward the limit; the first maxPoints of
+					// Only points inside the image count toward the limit; the first nameLimit of
 					// them are held back and drawn later with larger markers so they sit on top.
-					for (int pi = 0;count < i && pi < cur.Points.Count;++pi)
+					for (int pi = 0;count < pointLimit && pi < cur.Points.Count;++pi)
 					{
 						OverlayPoint p = (OverlayPoint)cur.Points[pi];
 
@@ -1031,7 +1031,7 @@ namespace PRITAVIO
 							dy >= 0 && dy <= imageHeight)
 						{
 							float wid = 4;
-							if (count < maxPoints)
+							if (count < nameLimit)
 							{
 								namedPoints.Add(p);
 								wid = 4 * 2;
