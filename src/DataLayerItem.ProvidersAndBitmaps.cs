@@ -695,19 +695,19 @@ namespace PRITAVIO
                     }
                     SetGrayScaleColors(palette);
                 }
-                PRITAVIO.Evaluate.FloatDataProvider layer = NormalCompositeInput(bounds, renderWidth, renderHeight, null);
-                if (layer != null)
+                PRITAVIO.Evaluate.FloatDataProvider grayData = NormalCompositeInput(bounds, renderWidth, renderHeight, null);
+                if (grayData != null)
                 {
                     PRITAVIO.Evaluate.ClassifiedDataProvider grayMask = GetMaskProvider(bounds, renderWidth, renderHeight, null);
                     if (grayMask != null)
                     {
                         // Masked cells are set to -9998, the same fill value that
                         // RawCompositeInput uses when a data mask applies.
-                        layer = new ApplyMaskProvider(layer, grayMask, renderWidth, -9998f);
+                        grayData = new ApplyMaskProvider(grayData, grayMask, renderWidth, -9998f);
                     }
                     for (int t = 0; t < renderHeight; t++)
                     {
-                        layer.GetRow(t, grayScanline);
+                        grayData.GetRow(t, grayScanline);
                         AddGrayBitmapRow(grayScanline, null, null, null);
                     }
                 }
@@ -723,13 +723,13 @@ namespace PRITAVIO
             {
                 return IntPtr.Zero;
             }
-            List<Color> list = Colors;
+            List<Color> classColors = Colors;
             byte[] scanline = new byte[renderWidth];
             byte[] masked = new byte[renderWidth];
-            int[] colors = new int[list.Count + 1];
-            for (int t = 0; t < list.Count; t++)
+            int[] colors = new int[classColors.Count + 1];
+            for (int t = 0; t < classColors.Count; t++)
             {
-                colors[t + 1] = list[t].ToArgb();
+                colors[t + 1] = classColors[t].ToArgb();
             }
             // Class 0 maps to fully transparent white, and class k maps to Colors[k-1]. This is
             // why the table holds one more entry than the colour list.

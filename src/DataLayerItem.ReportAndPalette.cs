@@ -630,7 +630,7 @@ namespace PRITAVIO
       }
     }
 
-    private void DrawMultiWay(Graphics g, Hashtable v)
+    private void DrawMultiWay(Graphics g, Hashtable pointClasses)
     {
       ArrayList layers = new ArrayList();
 
@@ -651,7 +651,7 @@ namespace PRITAVIO
         float binWidth = (float)e / (float)(binCount + 1);
         float xofs = binWidth + 0;
 
-        int classPosition = (int)v[l];
+        int classPosition = (int)pointClasses[l];
         float p = xofs + (classPosition - 1) * binWidth + binWidth/2;
         
         float x = (float)(Math.Cos(angle) * p);
@@ -695,7 +695,7 @@ namespace PRITAVIO
           g.DrawLine(Pens.Black, xofs + xo, -5, xofs + xo, 5);
         }
         
-        int classPosition = (int)v[l];
+        int classPosition = (int)pointClasses[l];
         float cofs = xofs + (classPosition - 1) * binWidth;
         float cw = 12;
         g.FillEllipse(Brushes.White, cofs + binWidth / 2 - cw / 2, -cw / 2, cw, cw);
